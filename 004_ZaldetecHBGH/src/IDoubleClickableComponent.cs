@@ -1,0 +1,14 @@
+using System.Windows.Forms;
+using Grasshopper.Kernel;
+using GH_IO.Serialization;
+
+namespace Zaldetec.HB.GH
+{
+    /// <summary>
+    /// Implemented by components that react to a double-click on the canvas.
+    /// </summary>
+    public interface IDoubleClickableComponent
+    {
+        void RespondToMouseDoubleClick();
+    }
+}
