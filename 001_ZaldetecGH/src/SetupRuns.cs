@@ -9,15 +9,13 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 
-using Zaldetec.GH.Properties;
 using PollinationSDK.Api;
 using PollinationSDK;
 using PollinationSDK.Functions.Oauth2;
 using Zaldetec.UI;
 using Zaldetec.UI.Info;
-using Pollination.Core;
+using Core;
 using Pollination.RhinoHandlers;
-using Zaldetec.UI.Info.ExtensionMethods;
 using PollinationSDK.Interface.Io.Inputs;
 using PollinationSDK.Helpers;
 using PollinationSDK.Interface.Io.Outputs;

@@ -1,4 +1,3 @@
-using Honeybee.ToGH;
 using HoneybeeSchema;
 using Newtonsoft.Json;
 using Rhino;

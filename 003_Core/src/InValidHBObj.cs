@@ -15,12 +15,29 @@ namespace Core
         public Point3d MessageLocation { get; set; }
         public string ErrorDescription { get; set; }
 
-        public InValidHBObj(GeometryBase geometry, string message, string description = null) : base(message)
+        public InValidHBObj(GeometryBase geometry, string message, string description = null) : this(message, description)
+        {
+            AttachGeometry(geometry);
+        }
+
+        /// <summary>
+        /// An error without geometry yet; AttachGeometry can add it later.
+        /// </summary>
+        public InValidHBObj(string message, string description) : base(message)
+        {
+            this.ErrorDescription = description;
+        }
+
+        /// <summary>
+        /// The message followed by the description when there is one, e.g. "ConflictID: Conflict ID with ...".
+        /// </summary>
+        public string FormatedErrorMessage => string.IsNullOrEmpty(ErrorDescription) ? Message : $"{Message}: {ErrorDescription}";
+
+        public void AttachGeometry(GeometryBase geometry)
         {
             // Geometry must not be null; the centre of its loose bounding box is kept as the
             // message location.
             this.MessageLocation = geometry.GetBoundingBox(false).Center;
-            this.ErrorDescription = description;
             this.BadGeo = geometry;
         }
 

@@ -13,6 +13,7 @@ using System.Linq;
 using Eto.Forms;
 using Honeybee.UI;
 using Core.Data;
+using Core.Entity;
 using Core.Runner;
 using UnitsNet;
 using File = System.IO.File;
@@ -58,7 +59,7 @@ namespace Core
         private static ModelEnergyProperties _systemEnergyLib;
         private static ModelRadianceProperties _systemRadianceLib;
 
-        public static ModelEntity CurrentModel => ModelEntityTable.Instance.CurrentModel;
+        public static ModelEntity CurrentModel => ModelEntityTable.Instance.CurrentModelEntity;
         private HoneybeeSchema.Model HBObject { get; set; }
         public HoneybeeSchema.Model HBObjectCopy => HBObject.DuplicateModel();
         public HoneybeeSchema.ModelProperties HBModelProperties => HBObject.Properties;
@@ -379,16 +380,16 @@ namespace Core
         /// <summary>
         /// Get a HB model with default properties
         /// </summary>
-        /// <param name="withEnergy"></param>
-        /// <param name="withRadiance"></param>
+        /// <param name="includeEnergyOutside"></param>
+        /// <param name="includeRadOutside"></param>
         /// <returns></returns>
-        public HoneybeeSchema.Model GetHBModelWithPropertiesOnly(bool withEnergy, bool withRadiance)
+        public HoneybeeSchema.Model GetHBModelWithPropertiesOnly(bool includeEnergyOutside, bool includeRadOutside)
         {
             // With either flag false, that property side is null in the result. Otherwise the
             // current properties, or defaults when they are missing, are duplicated so the caller
             // cannot change this model.
-            var p1 = withEnergy ? HBObject.Properties?.Energy ?? ModelEnergyProperties.Default : null;
-            var p2 = withRadiance ? HBObject.Properties?.Radiance ?? ModelRadianceProperties.Default : null;
+            var p1 = includeEnergyOutside ? HBObject.Properties?.Energy ?? ModelEnergyProperties.Default : null;
+            var p2 = includeRadOutside ? HBObject.Properties?.Radiance ?? ModelRadianceProperties.Default : null;
 
             var prop = new ModelProperties(p1, p2).DuplicateModelProperties();
             var hbModel = new HoneybeeSchema.Model(ModelNameID, prop);
@@ -398,7 +399,7 @@ namespace Core
             var rhUnit = rhDoc.ModelUnitSystem;
             // The Rhino unit name must match a Honeybee Units member exactly. Any other unit
             // throws.
-            if (!Enum.TryParse(rhUnit.ToString(), out Units units))
+            if (!Enum.TryParse(rhUnit.ToString(), out HoneybeeSchema.Units units))
                 throw new ArgumentException($"Unit [{rhUnit}] is not supported by Honeybee Schema.");
             hbModel.Units = units;
             hbModel.Tolerance = rhDoc.ModelAbsoluteTolerance;
@@ -548,7 +549,7 @@ namespace Core
             foreach (var item in objs)
             {
                 var dataType = EntityHelper.TryGetHBDataType(item.Geometry);
-                if (dataType == DataType.None || dataType == DataType.Unset) continue;
+                if (dataType == DataType.NonHoneybee || dataType == DataType.Unset) continue;
 
                 // The ref is taken before the new object is given the old Id, so the delete
                 // targets the original document object.
@@ -910,7 +911,7 @@ namespace Core
                     item.Attributes = att;
                     item.CommitChanges();
 
-                    (item as HoneybeeBrepObject)?.ClearRenderMeshes();
+                    (item as HoneybeeBrepObject)?.RedrawMeshes();
                 }
             }
 
@@ -925,7 +926,7 @@ namespace Core
                     this.Update(objs);
                     foreach (var b in objs.OfType<HoneybeeBrepObject>())
                     {
-                        (b)?.ClearRenderMeshes();
+                        (b)?.RedrawMeshes();
                     }
                 };
             };
@@ -943,7 +944,7 @@ namespace Core
                     // clear cache mesh
                     foreach (var b in objs.OfType<HoneybeeBrepObject>())
                     {
-                        (b)?.ClearRenderMeshes();
+                        (b)?.RedrawMeshes();
                     }
                 };
             };

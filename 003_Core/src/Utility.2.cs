@@ -3,6 +3,11 @@ using Rhino;
 using Rhino.DocObjects;
 using System.Collections.Generic;
 using System.Drawing;
+using System;
+using System.Linq;
+using System.Reflection;
+using Pollination.Key;
+using Rhino.Runtime;
 
 namespace Core
 {
@@ -99,6 +104,112 @@ namespace Core
             var escaped = System.Text.RegularExpressions.Regex.Replace(value, @"(\\*)""", "$1$1\\\"");
             escaped = System.Text.RegularExpressions.Regex.Replace(escaped, @"(\\+)$", "$1$1");
             return "\"" + escaped + "\"";
+        }
+
+        #region Licence
+        /// <summary>
+        /// Asks the licence client whether this machine is licensed; the message says why not.
+        /// </summary>
+        public static bool CheckIfLicensed(out string message)
+        {
+            message = string.Empty;
+            return Key.CheckIfLicensed(ref message, false);
+        }
+
+        /// <summary>
+        /// One-time set-up of the licence client when a plug-in loads.
+        /// </summary>
+        public static void SetupLicenseLexActivator()
+        {
+            Key.SetupLexActivator();
+        }
+        #endregion
+
+        #region Python
+        private static PythonScript _pythonRuntime;
+
+        /// <summary>
+        /// The shared Python runtime of the host, created on first use.
+        /// </summary>
+        public static PythonScript GetPythonRuntime()
+        {
+            if (_pythonRuntime == null)
+                _pythonRuntime = PythonScript.Create();
+            return _pythonRuntime;
+        }
+
+        /// <summary>
+        /// Imports the Honeybee Python libraries once, so the first command that needs them does not wait for it.
+        /// A failure is only logged: the commands that need Python report it themselves.
+        /// </summary>
+        public static void PreLoadLBTPython()
+        {
+            try
+            {
+                GetPythonRuntime().ExecuteScript("import honeybee\nimport honeybee_energy\nimport honeybee_radiance\nimport ladybug_rhino");
+            }
+            catch (Exception e)
+            {
+                Zaldetec.LogHelper.Log?.Warning(e, "Failed to preload the Python libraries");
+            }
+        }
+        #endregion
+
+        #region Messages
+        /// <summary>
+        /// Shows an error message, with its inner exceptions.
+        /// </summary>
+        public static void ShowMessage(this Exception e)
+        {
+            ShowMessage(e, null);
+        }
+
+        /// <summary>
+        /// Shows an error message, with its inner exceptions, after a line telling what was being done.
+        /// </summary>
+        public static void ShowMessage(this Exception e, string context)
+        {
+            var error = e;
+            var msg = string.IsNullOrEmpty(context) ? e.Message : $"{context}{Environment.NewLine}{e.Message}";
+            while ((error = error.InnerException) != null)
+                msg += Environment.NewLine + error.Message;
+            Zaldetec.LogHelper.Log?.Error(e, msg);
+            Rhino.UI.Dialogs.ShowMessage(msg, "Error");
+        }
+
+        /// <summary>
+        /// Shows a message to the user.
+        /// </summary>
+        public static void ShowMessage(string message)
+        {
+            Rhino.UI.Dialogs.ShowMessage(message, "Message");
+        }
+        #endregion
+
+        /// <summary>
+        /// The loaded assembly of the Rhino plug-in.
+        /// </summary>
+        public static Assembly GetRhinoPluginAssembly()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Zaldetec.RH");
+        }
+
+        /// <summary>
+        /// The display name of a Honeybee object, or its identifier when it has none.
+        /// </summary>
+        public static string GetDisplayName(IIDdBase obj)
+        {
+            return string.IsNullOrEmpty(obj.DisplayName) ? obj.Identifier : obj.DisplayName;
+        }
+
+        /// <summary>
+        /// Lets the user pick a room in the document and returns its identifier (null when cancelled).
+        /// </summary>
+        public static string SelectRoomIdPicker()
+        {
+            var res = Rhino.Input.RhinoGet.GetMultipleObjects("Select a room", false, ObjectType.Brep, out var objRefs);
+            var room = res == Rhino.Commands.Result.Success ? objRefs.FirstOrDefault(_ => _.IsRoom()) : null;
+            return (room?.Object() as Objects.RoomObject)?.Data.Identifier;
         }
 
         public static Layer CreateLayer(RhinoDoc doc, string layername)

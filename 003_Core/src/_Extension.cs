@@ -1,5 +1,3 @@
-using Honeybee.DocObjects;
-using Honeybee.ToGH;
 using HoneybeeSchema;
 using Rhino.DocObjects;
 using Rhino.Geometry;

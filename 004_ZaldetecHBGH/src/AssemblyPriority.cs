@@ -1,6 +1,6 @@
 using Grasshopper;
 using Grasshopper.Kernel;
-using Pollination.Core;
+using Core;
 
 namespace Zaldetec.HB.GH
 {

@@ -97,7 +97,7 @@ namespace Zaldetec.HB.GH
         bool IsSensorGrid => POTypeName == Core.ModelEntity.ObjectType.SensorGrid.ToString();
         bool IsAnalyticalMesh => POTypeName == Core.ModelEntity.ObjectType.AnalyticalMesh.ToString();
         bool IsView => POTypeName == Core.ModelEntity.ObjectType.View.ToString();
-        bool IsBrepObject => !IsSensorGrid && !IsSensorGrid && !IsView && POTypeName != Core.ModelEntity.ObjectType.ModelObj.ToString();
+        bool IsBrepObject => !IsSensorGrid && !IsSensorGrid && !IsView && POTypeName != Core.ModelEntity.ObjectType.Model.ToString();
 
         /// <summary>
         /// Runs at most once per instance, and the flag is set even when no branch matches.

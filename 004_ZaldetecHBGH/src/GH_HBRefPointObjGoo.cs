@@ -9,7 +9,7 @@ using Grasshopper.Kernel.Types;
 
 using GH_IO.Serialization;
 
-using Pollination.Core;
+using Core;
 using Grasshopper;
 
 namespace Zaldetec.HB.GH

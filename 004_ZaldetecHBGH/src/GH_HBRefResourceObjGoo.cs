@@ -3,7 +3,7 @@ using Grasshopper.Kernel.Types;
 
 using GH_IO.Serialization;
 
-using Pollination.Core;
+using Core;
 
 using System;
 

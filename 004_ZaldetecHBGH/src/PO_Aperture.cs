@@ -4,7 +4,7 @@ using System.Drawing;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using HoneybeeSchema;
-using Pollination.Core;
+using Core;
 using Rhino.Geometry;
 using Grasshopper.Kernel.Parameters;
 
@@ -30,6 +30,6 @@ namespace Zaldetec.HB.GH
         { }
 
         internal override string _python_model_path => "model.orphaned_apertures";
-        internal override ModelEntity.ObjectType _objectType => ModelEntity.ObjectType.aperture;
+        internal override ModelEntity.ObjectType _objectType => ModelEntity.ObjectType.Aperture;
     }
 }

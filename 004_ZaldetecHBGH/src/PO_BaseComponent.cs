@@ -3,7 +3,7 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
 using HoneybeeSchema;
-using Pollination.Core;
+using Core;
 using Rhino;
 using Rhino.UI;
 using Rhino.UI.Controls;
@@ -74,15 +74,15 @@ namespace Zaldetec.HB.GH
         {
             // Apertures and doors take mesh references, shades take point references, every other
             // type takes brep references.
-            if (_objectType == ModelEntity.ObjectType.aperture
-                || _objectType == ModelEntity.ObjectType.door)
+            if (_objectType == ModelEntity.ObjectType.Aperture
+                || _objectType == ModelEntity.ObjectType.Door)
                 pManager.AddParameter(
                     new Param_HBRefMeshObj(_objectType)
                     , string.Empty
                     , string.Empty
                     , string.Empty
                     , GH_ParamAccess.list);
-            else if (_objectType == ModelEntity.ObjectType.shade)
+            else if (_objectType == ModelEntity.ObjectType.Shade)
                 pManager.AddParameter(
                     new Param_HBRefPointObj(_objectType)
                     , string.Empty
@@ -318,7 +318,7 @@ namespace Zaldetec.HB.GH
 
             // Whole models cannot be picked from Rhino geometry, so that menu entry is left out
             // for them.
-            if (_objectType != ModelEntity.ObjectType.model)
+            if (_objectType != ModelEntity.ObjectType.Model)
             {
                 
                 // get rhino geometry
@@ -349,7 +349,7 @@ namespace Zaldetec.HB.GH
             // solve reads the stored copy.
             if (HasGHInputSources)
             {
-                if (_objectType == ModelEntity.ObjectType.model)
+                if (_objectType == ModelEntity.ObjectType.Model)
                 {
                     // Model.FromJson cannot handle having multiple models.
                     if (_pythonObjs?.Count > 1)

@@ -3,7 +3,7 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using GH_IO.Serialization;
 using HoneybeeSchema;
-using Pollination.Core;
+using Core;
 using Rhino;
 using Rhino.UI;
 using Rhino.UI.Controls;

@@ -1,4 +1,4 @@
-using Pollination.Core;
+using Core;
 using System.Drawing;
 using System;
 

@@ -1,4 +1,4 @@
-using Pollination.Core;
+using Core;
 using System.Drawing;
 using System;
 
@@ -19,6 +19,6 @@ namespace Zaldetec.HB.GH
         /// Python path that reads orphaned faces out of a Honeybee model.
         /// </summary>
         internal override string _python_model_path => "model.orphaned_faces";
-        internal override ModelEntity.ObjectType _objectType => ModelEntity.ObjectType.Face;
+        internal override ModelEntity.ObjectType _objectType => ModelEntity.ObjectType.OrphanedFace;
     }
 }

@@ -1,13 +1,13 @@
 using Grasshopper.Kernel;
 using GH_IO.Serialization;
-using Pollination.Core;
+using Core;
 using Rhino;
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using Rhino.UI;
 using System.Drawing;
-using Pollination.Core.Objects;
+using Core.Objects;
 
 namespace Zaldetec.HB.GH
 {

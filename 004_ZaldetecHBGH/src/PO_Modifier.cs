@@ -1,7 +1,7 @@
 using Grasshopper.Kernel;
 using HoneybeeSchema.Radiance;
 using HoneybeeSchema;
-using Pollination.Core;
+using Core;
 using Rhino.UI;
 using Eto.Forms;
 using System.Drawing;

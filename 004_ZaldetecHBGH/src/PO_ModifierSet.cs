@@ -5,7 +5,7 @@ using Grasshopper.Kernel;
 using Honeybee.UI;
 using Eto.Forms;
 using HoneybeeSchema;
-using Pollination.Core;
+using Core;
 using Rhino.UI;
 
 namespace Zaldetec.HB.GH

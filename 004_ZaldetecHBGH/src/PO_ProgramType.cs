@@ -4,7 +4,7 @@ using Honeybee.UI;
 using Grasshopper.Kernel;
 using Eto.Forms;
 using HoneybeeSchema;
-using Pollination.Core;
+using Core;
 using Rhino.UI;
 using System.Linq;
 

@@ -1,5 +1,5 @@
 using Grasshopper.Kernel;
-using Pollination.Core;
+using Core;
 using System;
 using System.Drawing;
 

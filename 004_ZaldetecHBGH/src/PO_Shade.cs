@@ -3,7 +3,7 @@ using System.Drawing;
 
 using Grasshopper.Kernel;
 
-using Pollination.Core;
+using Core;
 
 namespace Zaldetec.HB.GH
 {

@@ -1,6 +1,6 @@
 using Grasshopper.Kernel;
 
-using Pollination.Core;
+using Core;
 
 using System;
 using System.Windows.Forms;

@@ -1,7 +1,7 @@
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 
-using Pollination.Core;
+using Core;
 
 using System;
 using System.Windows.Forms;

@@ -1,4 +1,6 @@
 using Zaldetec.RH.UI;
+using Core.Entity;
+using Pollination.Key;
 using PollinationSDK;
 using Rhino;
 using Rhino.Commands;
@@ -260,7 +262,7 @@ namespace Zaldetec.RH
 
                 // In single-object mode, only report the selection without expanding it. The
                 // finally block still raises EndSelectHBObjects.
-                if (Core.Setting.ObjectSelectMode == Core.Setting.SelectMode.SingleObj)
+                if (Core.Setting.ObjectSelectMode == Core.Setting.SelectMode.Single)
                     return;
 
                 var firstRoom = honeybeeObjs.FirstOrDefault();
@@ -294,7 +296,7 @@ namespace Zaldetec.RH
 
             if (_isDeselecting) return;
 
-            if (Core.Setting.ObjectSelectMode == Core.Setting.SelectMode.SingleObj)
+            if (Core.Setting.ObjectSelectMode == Core.Setting.SelectMode.Single)
                 return;
 
             // This handler also fires for selection. Only events with Selected false are treated
@@ -349,7 +351,7 @@ namespace Zaldetec.RH
 
             if (_isDeselecting) return;
 
-            if (Core.Setting.ObjectSelectMode == Core.Setting.SelectMode.SingleObj)
+            if (Core.Setting.ObjectSelectMode == Core.Setting.SelectMode.Single)
                 return;
 
             EndDeselectAllHBObjects?.Invoke(sender, null);
@@ -729,7 +731,7 @@ namespace Zaldetec.RH
                         var topObjs = transObjs.OfType<HoneybeeBrepObject>().Select(c => c.TopObj).GroupBy(c => c.ObjectId).Select(c => c.FirstOrDefault().Object()).OfType<HoneybeeBrepObject>();
                         foreach (var item in topObjs)
                         {
-                            item?.ClearRenderMeshes();
+                            item?.RedrawMeshes();
                         }
                         return;
                     }
@@ -919,7 +921,7 @@ namespace Zaldetec.RH
             var topObjs = groupedObjs.Select(c => c.FirstOrDefault().TopObj.Object()).OfType<HostBrepObject>();
             foreach (var item in topObjs)
             {
-                ((HoneybeeBrepObject)item)?.ClearRenderMeshes();
+                ((HoneybeeBrepObject)item)?.RedrawMeshes();
                 item?.ChildObjectUpdated();
             }
         }
@@ -1857,10 +1859,10 @@ namespace Zaldetec.RH
                 // Old faces whose identifiers are missing from the new geometry are the merged
                 // ones. For example, old A, B, C and new A plus one merged face gives B and C.
                 var mergedfaces = nonMergedFaceIds.Where(c => !mergedFaceIds.Contains(c.Identifier)).ToList();
-                var allAps = mergedfaces.SelectMany(c => c.Apertures).ToList();
-                var allDoors = mergedfaces.SelectMany(c => c.Doors).ToList();
-                var allIndoorShades = mergedfaces.SelectMany(c => c.IndoorShades).ToList();
-                var allOutdoorShades = mergedfaces.SelectMany(c => c.OutdoorShades).ToList();
+                var allAps = mergedfaces.SelectMany(c => c.ApertureObjRefsWithoutHistory).ToList();
+                var allDoors = mergedfaces.SelectMany(c => c.DoorObjRefsWithoutHistory).ToList();
+                var allIndoorShades = mergedfaces.SelectMany(c => c.IndoorShadeObjRefsWithoutHistory).ToList();
+                var allOutdoorShades = mergedfaces.SelectMany(c => c.OutdoorShadeObjRefsWithoutHistory).ToList();
 
                 //rebuild data
                 var roomFaceData = mergedfaces.FirstOrDefault();
@@ -2267,10 +2269,9 @@ namespace Zaldetec.RH
                     newDoorObjDup.SetDirectHost(ObjRef);
                     return newDoorObjDup;
                 case Core.Data.DataType.Shade:
-                    var dData = Core.EntityHelper.TryGetDoorDataCopy(geometry);
+                    var dData = Core.EntityHelper.TryGetShadeDataCopy(geometry);
                     var newDObj = dData.RecreateObject(geometry);
                     newDObj.ResetHBObjID(Core.Data.NewIdOption.ForceNew);
-                    newDObj.ResetBoundaryCondition(false);
                     newDObj.SetDirectHost(ObjRef);
                     return newDObj;
                 default:
@@ -2353,7 +2354,7 @@ namespace Zaldetec.RH
 
         private bool Recreate(RhinoObject obj, out SensorGridObject newSensorGridObj, Transform t, RhinoDoc doc)
         {
-            var isSupported = SensorGridObject.Recreate(obj, out SensorGridObject newObj, t, true);
+            var isSupported = SensorGridObject.Recreate(obj, out SensorGridObject newObj, true);
             newSensorGridObj = newObj;
             if (!isSupported) return false;
             isSupported = doc.Objects.Replace(new ObjRef(obj.Id), newObj);

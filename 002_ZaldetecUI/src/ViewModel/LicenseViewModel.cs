@@ -1,6 +1,7 @@
 using Eto.Drawing;
 using Eto.Forms;
 using PollinationSDK;
+using Pollination.Key;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -6,6 +6,7 @@ using Rhino.Geometry;
 using Rhino.Collections;
 
 using HoneybeeSchema;
+using Honeybee.UI;
 
 using Core.Objects;
 
@@ -43,7 +44,18 @@ namespace Core.Data
     /// <summary>
     /// Get the legend parameter
     /// </summary>
-    public Convert.LegendParameter LegendParameter { get; private set; }
+    public LegendParameter LegendParameter { get; private set; }
+
+    /// <summary>
+    /// The screen legend drawn from the legend parameter, made on first use; null without a parameter.
+    /// </summary>
+    public Render.LegendScreen LegendScreen => _legendScreen ?? (LegendParameter == null ? null : _legendScreen = new Render.LegendScreen(LegendParameter));
+    private Render.LegendScreen _legendScreen;
+
+    /// <summary>
+    /// Puts the legend back at its start position 10, 100, as ModelEntity does for cached legends.
+    /// </summary>
+    public void ResetLegendLocation() => LegendScreen?.Relocate(10, 100);
 
     /// <summary>
     /// This is always true for analytical meshes, whatever the data holds.
@@ -80,7 +92,7 @@ namespace Core.Data
     /// <param name="mesh">Honeybee Mesh3D</param>
     /// <param name="results">Analytical results</param>
     /// <param name="legendPar">Legend parameter</param>
-    public AnalyticalMeshData(Mesh3D mesh, IList<double> results, Convert.LegendParameter legendPar)
+    public AnalyticalMeshData(Mesh3D mesh, IList<double> results, LegendParameter legendPar)
     {
       HBObject = mesh;
       ResultValues = results;
@@ -90,7 +102,7 @@ namespace Core.Data
     /// <summary>
     /// Constructor from a Rhino mesh
     /// </summary>
-    public AnalyticalMeshData(Mesh mesh, IList<double> results, Convert.LegendParameter legendPar)
+    public AnalyticalMeshData(Mesh mesh, IList<double> results, LegendParameter legendPar)
       : this(Convert.ToHBMesh3D(mesh, false), results, legendPar)
     {
     }
@@ -184,7 +196,7 @@ namespace Core.Data
       {
         // If Max is missing, max stays 0, while Min still comes from the file.
         dict.TryGetDouble("Max", out var max);
-        LegendParameter = new Convert.LegendParameter(min, max);
+        LegendParameter = new LegendParameter(min, max);
       }
     }
 

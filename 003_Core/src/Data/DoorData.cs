@@ -103,13 +103,14 @@ namespace Core.Data
     /// <summary>
     /// Renew HBObject ID
     /// </summary>
-    public void RenewHBObjID()
+    public void RenewHBObjID() => ResetHBObjID(NewIdOption.ForceNew);
+
+    /// <summary>
+    /// Reset HBObject ID by the option
+    /// </summary>
+    public void ResetHBObjID(NewIdOption option)
     {
-      var guid = System.Guid.NewGuid().ToString();
-      // The full GUID keeps Identifier unique, while DisplayName takes only its first five
-      // characters.
-      HBObject.Identifier = "Door_" + guid;
-      HBObject.DisplayName = "Door " + guid.Substring(0, 5);
+      ResetID(HBObject, "Door", option);
       Write();
     }
 

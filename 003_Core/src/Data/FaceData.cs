@@ -44,6 +44,10 @@ namespace Core.Data
 
         public List<ObjRef> DoorObjRefsWithoutHistory => DoorObjRefs.Where(b => b.IsDoor()).ToList();
 
+        public List<ApertureObject> ApertureObjects => ApertureObjRefsWithoutHistory.Select(b => b.Object() as ApertureObject).ToList();
+
+        public List<DoorObject> DoorObjects => DoorObjRefsWithoutHistory.Select(b => b.Object() as DoorObject).ToList();
+
         public string Identifier => HBObject.Identifier;
 
         /// <summary>
@@ -124,13 +128,14 @@ namespace Core.Data
         /// <summary>
         /// generate new guid for identifier
         /// </summary>
-        public void RenewHBObjID()
+        public void RenewHBObjID() => ResetHBObjID(NewIdOption.ForceNew);
+
+        /// <summary>
+        /// Reset HBObject ID by the option
+        /// </summary>
+        public void ResetHBObjID(NewIdOption option)
         {
-            // Only the first 5 characters of the new guid are used for the display name, so
-            // display names can repeat while identifiers stay unique.
-            var guidStr = System.Guid.NewGuid().ToString();
-            HBObject.Identifier = $"Face_{guidStr}";
-            HBObject.DisplayName = $"Face {guidStr.Substring(0, 5)}";
+            ResetID(HBObject, "Face", option);
             Write();
         }
 
@@ -272,6 +277,17 @@ namespace Core.Data
             HBObject.BoundaryCondition = new HoneybeeSchema.Surface(new List<string> { adjacentFaceID, adjacentRoomID });
             // Writes only the face JSON, leaving the other stored keys as they are.
             Set("HBObject", HBObject.ToJson(false));
+        }
+
+        /// <summary>
+        /// Puts the room identifier in front of the face identifier, Honeybee style ("Room_1..Face_2"),
+        /// so faces copied into another room get identifiers of their own. A room part added before is
+        /// replaced.
+        /// </summary>
+        public void AddRoomID(string roomId)
+        {
+            HBObject.Identifier = $"{roomId}..{HBObject.Identifier.Split(new[] { ".." }, System.StringSplitOptions.None).Last()}";
+            Write();
         }
 
         public void UpdateHBObjectProperty(Face obj)

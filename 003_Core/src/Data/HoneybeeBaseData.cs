@@ -83,6 +83,39 @@ namespace Core.Data
         }
 
         /// <summary>
+        /// Gives the Honeybee object a new identifier. GenerateNewID and ForceNew use the type name and a
+        /// new guid; only ForceNew renews the display name too, taking 5 guid characters so display
+        /// names may repeat. The display-name options keep identifier characters only.
+        /// </summary>
+        protected static void ResetID(HoneybeeSchema.IIDdBase hbObj, string typeName, NewIdOption option)
+        {
+            var guid = System.Guid.NewGuid().ToString();
+            var id = hbObj.Identifier;
+            var name = System.Text.RegularExpressions.Regex.Replace(hbObj.DisplayName ?? id, @"[^.A-Za-z0-9_-]", "_");
+            switch (option)
+            {
+                case NewIdOption.ByDisplayName:
+                    hbObj.Identifier = name.Substring(0, System.Math.Min(name.Length, 100));
+                    break;
+                case NewIdOption.ByDisplayNameAndID:
+                    hbObj.Identifier = $"{name.Substring(0, System.Math.Min(name.Length, 91))}_{guid.Substring(0, 8)}";
+                    break;
+                case NewIdOption.AnotherNewId:
+                    // "Room_1" becomes "Room_3f2a9c1e"; an identifier without '_' keeps all of it.
+                    var stem = id.LastIndexOf('_') > 0 ? id.Substring(0, id.LastIndexOf('_')) : id;
+                    hbObj.Identifier = $"{stem.Substring(0, System.Math.Min(stem.Length, 91))}_{guid.Substring(0, 8)}";
+                    break;
+                case NewIdOption.ForceNew:
+                    hbObj.DisplayName = $"{typeName} {guid.Substring(0, 5)}";
+                    hbObj.Identifier = $"{typeName}_{guid}";
+                    break;
+                default:
+                    hbObj.Identifier = $"{typeName}_{guid}";
+                    break;
+            }
+        }
+
+        /// <summary>
         /// Writing would put Honeybee objects to UserText. It makes all the information
         /// available outside Grasshopper and easy to asses
         /// </summary>

@@ -10,6 +10,14 @@ namespace Core.Data
         /// </summary>
         GenerateNewID,
         ByDisplayName,
-        ByDisplayNameAndID
+        ByDisplayNameAndID,
+        /// <summary>
+        /// A new identifier and a new display name, as for a fresh object.
+        /// </summary>
+        ForceNew,
+        /// <summary>
+        /// The stem of the current identifier with a new random part, for a copy of an object.
+        /// </summary>
+        AnotherNewId
     }
 }

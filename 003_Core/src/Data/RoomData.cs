@@ -132,12 +132,14 @@ namespace Core.Data
         /// <summary>
         /// generate new guid for identifier
         /// </summary>
-        public void RenewHBObjID()
+        public void RenewHBObjID() => ResetHBObjID(NewIdOption.ForceNew);
+
+        /// <summary>
+        /// Reset HBObject ID by the option
+        /// </summary>
+        public void ResetHBObjID(NewIdOption option)
         {
-            // Only 5 guid characters are used in the display name, so display names may repeat.
-            var guidStr = System.Guid.NewGuid().ToString();
-            HBObject.Identifier = $"Room_{guidStr}";
-            HBObject.DisplayName = $"Room {guidStr.Substring(0, 5)}";
+            ResetID(HBObject, "Room", option);
             Write();
         }
 

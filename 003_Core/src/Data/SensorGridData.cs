@@ -49,6 +49,11 @@ namespace Core.Data
             }
         }
 
+        /// <summary>
+        /// The stored grid keeps its mesh object, emptied, when it came with one.
+        /// </summary>
+        public bool HasMesh => HBObject.Mesh != null;
+
         public static SensorGridData Invalid = new SensorGridData();
         #endregion
 
@@ -149,12 +154,14 @@ namespace Core.Data
         /// <summary>
         /// generate new guid for identifier
         /// </summary>
-        public void RenewHBObjID()
+        public void RenewHBObjID() => ResetHBObjID(NewIdOption.ForceNew);
+
+        /// <summary>
+        /// Reset HBObject ID by the option
+        /// </summary>
+        public void ResetHBObjID(NewIdOption option)
         {
-            // Only 5 guid characters are used in the display name, so display names may repeat.
-            var guidStr = System.Guid.NewGuid().ToString();
-            HBObject.Identifier = $"SensorGrid_{guidStr}";
-            HBObject.DisplayName = $"SensorGrid {guidStr.Substring(0, 5)}";
+            ResetID(HBObject, "SensorGrid", option);
             Write();
         }
         /// <summary>

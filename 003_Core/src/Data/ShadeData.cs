@@ -99,14 +99,14 @@ namespace Core.Data
       Write();
     }
 
-    public void RenewHBObjID()
+    public void RenewHBObjID() => ResetHBObjID(NewIdOption.ForceNew);
+
+    /// <summary>
+    /// Reset HBObject ID by the option
+    /// </summary>
+    public void ResetHBObjID(NewIdOption option)
     {
-      var newGuid = Guid.NewGuid().ToString();
-      // Both identifier and display name come from one new Guid, so the display name shows the
-      // first five characters of the same id.
-      HBObject.Identifier = $"Shade_{newGuid}";
-      HBObject.DisplayName = $"Shade {newGuid.Substring(0, 5)}";
-      
+      ResetID(HBObject, "Shade", option);
       Write();
     }
 

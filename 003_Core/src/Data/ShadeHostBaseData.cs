@@ -31,6 +31,10 @@ namespace Core.Data
       OutdoorShadeObjRefs
       .Where(b => b.IsShade()).ToList();
 
+    public List<Objects.ShadeObject> IndoorShadeObjects => IndoorShadeObjRefsWithoutHistory.Select(b => b.Object() as Objects.ShadeObject).ToList();
+
+    public List<Objects.ShadeObject> OutdoorShadeObjects => OutdoorShadeObjRefsWithoutHistory.Select(b => b.Object() as Objects.ShadeObject).ToList();
+
     #region Methods
 
     /// <summary>

@@ -89,12 +89,14 @@ namespace Core.Data
       HBObject.UpVector = HBObject.UpVector ?? Vector3d.ZAxis.ToDecimalList();
     }
 
-    public void RenewHBObjID()
+    public void RenewHBObjID() => ResetHBObjID(NewIdOption.ForceNew);
+
+    /// <summary>
+    /// Reset HBObject ID by the option
+    /// </summary>
+    public void ResetHBObjID(NewIdOption option)
     {
-      var newGuid = Guid.NewGuid().ToString();
-      HBObject.Identifier = $"View_{newGuid}";
-      HBObject.DisplayName = $"View {newGuid.Substring(0, 5)}";
-      
+      ResetID(HBObject, "View", option);
       Write();
     }
 

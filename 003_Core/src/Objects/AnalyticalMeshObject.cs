@@ -1,8 +1,7 @@
 using Core.Data;
 using Core.Entity;
-using Convert;
+using Honeybee.UI;
 using HoneybeeSchema;
-using LBT;
 using Rhino;
 using Rhino.Display;
 using Rhino.DocObjects;
@@ -47,9 +46,28 @@ namespace Core.Objects
         public AnalyticalMeshData Data { get; private set; }
         public Mesh LegendMesh { get; set; }
         public IList<Text3d> LegendTexts { get; set; }
+        /// <summary>
+        /// The screen legend of the result, kept by the data.
+        /// </summary>
+        public Render.LegendScreen LegendScreen => Data?.LegendScreen;
+
         public AnalyticalMeshObject()
         {
 
+        }
+
+        public AnalyticalMeshObject(Mesh mesh, AnalyticalMeshData data) : base(mesh)
+        {
+            SetData(data);
+        }
+
+        /// <summary>
+        /// Colours the mesh by the results through the legend; without a legend one is made over the
+        /// results' range.
+        /// </summary>
+        public AnalyticalMeshObject(Mesh mesh, IList<double> results, LegendParameter legendPar)
+            : this(RecolorMesh(mesh, results, out var aMesh, legendPar), new AnalyticalMeshData(aMesh.ResultMesh, results, aMesh.LegendParameter))
+        {
         }
 
 
@@ -192,7 +210,7 @@ namespace Core.Objects
                 CommitChanges();
             }
             // The object is recorded in the current model entity by its Id.
-            mEntity.AnalyticalMeshs.Add(new ObjRef(Id));
+            mEntity.Add(new List<RhinoObject> { this });
 
             return Id;
         }

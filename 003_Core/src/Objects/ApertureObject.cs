@@ -140,6 +140,10 @@ namespace Core.Objects
             }
         }
 
+        public List<ShadeObject> IndoorShadeObjects => IndoorShades.Select(b => b.Object() as ShadeObject).ToList();
+
+        public List<ShadeObject> OutdoorShadeObjects => OutdoorShades.Select(b => b.Object() as ShadeObject).ToList();
+
         /// <summary>
         /// The list is cached after the first non-empty build. If it is still empty it is rebuilt
         /// on every call, so an aperture without shades gathers the shade lists again each time.
@@ -241,7 +245,7 @@ namespace Core.Objects
             var topHost = new ObjRef(hbObj.Id);
             // The id is renewed after the topHost reference is taken, so the copy does not share
             // its id with the source.
-            hbObj.RenewHBObjID();
+            hbObj.ResetHBObjID();
 
             var indoorObjs = ReCreateShades(userData.IndoorShadeObjRefsWithoutHistory, topHost, transformed);
             var outdoorObjs = ReCreateShades(userData.OutdoorShadeObjRefsWithoutHistory, topHost, transformed);
@@ -281,9 +285,9 @@ namespace Core.Objects
         }
 
 
-        public void RenewHBObjID()
+        public void ResetHBObjID(NewIdOption option = NewIdOption.ForceNew)
         {
-            Data.RenewHBObjID();
+            Data.ResetHBObjID(option);
         }
 
         #region Manage Data
@@ -333,9 +337,22 @@ namespace Core.Objects
             Data.UpdateHBObjectProperty(obj);
         }
 
+        /// <summary>
+        /// Sets the boundary condition back to Outdoors; with onlySurface only a Surface condition,
+        /// the adjacency a new identifier breaks, is reset.
+        /// </summary>
+        public void ResetBoundaryCondition(bool onlySurface)
+        {
+            var hbObj = HBObjectCopy;
+            if (onlySurface && !(hbObj.BoundaryCondition.Obj is HoneybeeSchema.Surface))
+                return;
+            hbObj.BoundaryCondition = new Outdoors();
+            UpdateHBObjectProperty(hbObj);
+        }
+
         #endregion
 
-        public void AddShades(List<ShadeObject> shadeObjs, bool isIndoor)
+        public void AddShades(List<ShadeObject> shadeObjs, bool isIndoor = false)
         {
             // Children record this Id as their host, so an empty Guid would leave them pointing at
             // nothing.

@@ -1,7 +1,6 @@
 using Core.Data;
 using Core.Entity;
 using Core.Render;
-using Honeybee.Core;
 using HoneybeeSchema;
 using Rhino;
 using Rhino.Display;
@@ -86,6 +85,10 @@ namespace Core.Objects
                 return Data.OutdoorShadeObjRefsWithoutHistory;
             }
         }
+
+        public List<ShadeObject> IndoorShadeObjects => IndoorShades.Select(b => b.Object() as ShadeObject).ToList();
+
+        public List<ShadeObject> OutdoorShadeObjects => OutdoorShades.Select(b => b.Object() as ShadeObject).ToList();
 
         [DataMember]
         public override List<ObjRef> ChildObjects
@@ -181,26 +184,20 @@ namespace Core.Objects
         protected override IEnumerable<ObjRef> OnPick(PickContext context)
         {
             // Orphaned doors are always pickable; hosted ones follow the global select mode, and
-            // Off makes them unpickable.
+            // as for apertures, single selection makes them unpickable.
             if (Data.IsOrphaned)
                 return base.OnPick(context);
 
-            switch (Setting.ObjectSelectMode)
-            {
-                case ObjectSelectMode.Normal:
-                case ObjectSelectMode.Advanced:
-                case ObjectSelectMode.Locked:
-                default:
-                    return base.OnPick(context);
-                case ObjectSelectMode.Off:
-                    return null;
-            }
+            if (Setting.ObjectSelectMode == Setting.SelectMode.Single)
+                return null;
+
+            return base.OnPick(context);
         }
 
 
-        public void RenewHBObjID()
+        public void ResetHBObjID(NewIdOption option = NewIdOption.ForceNew)
         {
-            Data.RenewHBObjID();
+            Data.ResetHBObjID(option);
         }
 
         private void SetData(DoorData data)
@@ -237,6 +234,19 @@ namespace Core.Objects
         public void UpdateHBObjectProperty(Door obj)
         {
             Data.UpdateHBObjectProperty(obj);
+        }
+
+        /// <summary>
+        /// Sets the boundary condition back to Outdoors; with onlySurface only a Surface condition,
+        /// the adjacency a new identifier breaks, is reset.
+        /// </summary>
+        public void ResetBoundaryCondition(bool onlySurface)
+        {
+            var hbObj = HBObjectCopy;
+            if (onlySurface && !(hbObj.BoundaryCondition.Obj is HoneybeeSchema.Surface))
+                return;
+            hbObj.BoundaryCondition = new Outdoors();
+            UpdateHBObjectProperty(hbObj);
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace Core.Objects
                     newGeoSh.Transform(transformed);
                 var newShd = new ShadeObject(newGeoSh, hbSh);
                 newShd.Id = Guid.NewGuid();
-                newShd.RenewHBObjID();
+                newShd.ResetHBObjID();
                 newShd.Data.SetDirectHost(host);
                 shades.Add(newShd);
             }
@@ -98,7 +98,7 @@ namespace Core.Objects
                 // The new ID is set before the ref is made, because the shades must point at the
                 // new aperture, not the old one.
                 var newAptRef = new ObjRef(newApt.Id);
-                newApt.RenewHBObjID();
+                newApt.ResetHBObjID();
                 newApt.Data.SetDirectHost(host);
                 var newIndoorShds = ReCreateShades(oldAptData.IndoorShadeObjRefsWithoutHistory, newAptRef, transformed);
                 var newOutdoorShds = ReCreateShades(oldAptData.OutdoorShadeObjRefsWithoutHistory, newAptRef, transformed);
@@ -133,7 +133,7 @@ namespace Core.Objects
 
                 newDor.Id = Guid.NewGuid();
                 var newDorRef = new ObjRef(newDor.Id);
-                newDor.RenewHBObjID();
+                newDor.ResetHBObjID();
                 newDor.Data.SetDirectHost(host);
                 var newIndoorShds = ReCreateShades(oldDorData.IndoorShadeObjRefsWithoutHistory, newDorRef, transformed);
                 var newOutdoorShds = ReCreateShades(oldDorData.OutdoorShadeObjRefsWithoutHistory, newDorRef, transformed);

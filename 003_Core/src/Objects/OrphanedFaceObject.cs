@@ -53,6 +53,11 @@ namespace Core.Objects
         public List<ObjRef> OutdoorShades => !IsValid ?
             new List<ObjRef>() : Data.OutdoorShadeObjRefsWithoutHistory;
 
+        public List<ApertureObject> ApertureObjects => Apertures.Select(b => b.Object() as ApertureObject).ToList();
+        public List<DoorObject> DoorObjects => Doors.Select(b => b.Object() as DoorObject).ToList();
+        public List<ShadeObject> IndoorShadeObjects => IndoorShades.Select(b => b.Object() as ShadeObject).ToList();
+        public List<ShadeObject> OutdoorShadeObjects => OutdoorShades.Select(b => b.Object() as ShadeObject).ToList();
+
         public override List<ObjRef> ChildObjects
         {
             get
@@ -198,9 +203,9 @@ namespace Core.Objects
         /// <summary>
         /// Change the HB Honeybee Object ID to a new ID
         /// </summary>
-        public void RenewHBObjID()
+        public void ResetHBObjID(NewIdOption option = NewIdOption.ForceNew)
         {
-            Data.RenewHBObjID();
+            Data.ResetHBObjID(option);
         }
 
         private void SetData(FaceData data)

@@ -127,6 +127,14 @@ namespace Core.Objects
             }
         }
 
+        public List<ApertureObject> ApertureObjects => Apertures.Select(b => b.Object() as ApertureObject).ToList();
+
+        public List<DoorObject> DoorObjects => Doors.Select(b => b.Object() as DoorObject).ToList();
+
+        public List<ShadeObject> IndoorShadeObjects => IndoorShades.Select(b => b.Object() as ShadeObject).ToList();
+
+        public List<ShadeObject> OutdoorShadeObjects => OutdoorShades.Select(b => b.Object() as ShadeObject).ToList();
+
         /// <summary>
         /// Get all the ObjRef of the room children, including doors, apertures and all shades.
         /// </summary>
@@ -172,6 +180,13 @@ namespace Core.Objects
         }
 
         #endregion
+
+        /// <summary>
+        /// The error of a brep kept as a room although it failed the room check; null otherwise.
+        /// </summary>
+        public string ErrorMessage { get; private set; }
+
+        public bool HasErrorMessage => !string.IsNullOrEmpty(ErrorMessage);
 
         #endregion
 
@@ -220,6 +235,15 @@ namespace Core.Objects
         {
             RoomData ad = new RoomData(hbObj);
             SetData(ad);
+        }
+
+        /// <summary>
+        /// Keeps a brep that failed the room check as a room, together with its error.
+        /// </summary>
+        public RoomObject(Brep brep, Room hbObj, InValidHBObj error)
+            : this(brep, hbObj)
+        {
+            ErrorMessage = error?.FormatedErrorMessage;
         }
 
         public RoomObject(Brep brep, Room hbObj, double tolerance)
@@ -297,7 +321,7 @@ namespace Core.Objects
 
             // The room and each face get new Honeybee identifiers, so the pasted room does not
             // share identifiers with its source.
-            room.RenewHBObjID();
+            room.ResetHBObjID();
 
             foreach (BrepFace face in room.BrepGeometry.Faces)
             {
@@ -351,9 +375,9 @@ namespace Core.Objects
         }
 
 
-        public void RenewHBObjID()
+        public void ResetHBObjID(NewIdOption option = NewIdOption.ForceNew)
         {
-            Data.RenewHBObjID();
+            Data.ResetHBObjID(option);
         }
 
         public void CleanHistory()
@@ -476,14 +500,21 @@ namespace Core.Objects
             ChildObjectUpdated();
         }
 
-        public RoomObject AddApertures(IEnumerable<BrepObject> fenestrationObjs, out List<ApertureObject> addedChildren, double tolerance, double angleTolerance)
+        /// <summary>
+        /// On a face with a Surface boundary condition each new aperture also gets a twin for the
+        /// adjacent room's face, returned in adjacencyPairs with that face and room identifier; the
+        /// two apertures point at each other.
+        /// </summary>
+        public RoomObject AddApertures(IEnumerable<BrepObject> fenestrationObjs, out List<ApertureObject> addedChildren, out List<AdjacencyTargetPair> adjacencyPairs, double tolerance, double angleTolerance)
         {
             addedChildren = new List<ApertureObject>();
+            adjacencyPairs = new List<AdjacencyTargetPair>();
             // The room is duplicated and its brep copied, so this object's geometry and data stay
             // as they were. The caller receives a new RoomObject and has to replace the old one.
             RoomObject room = DuplicateRoomObject();
-            // Children point at this room's Id, not at the duplicate, so the returned room is
-            // expected to take over the same Id.
+            // Children point at this room's Id, not at the duplicate, so the returned room takes
+            // over the same Id.
+            room.Id = Id;
             ObjRef hostRef = new ObjRef(Id);
             Brep roomBrep = room.BrepGeometry.DuplicateBrep();
 
@@ -500,6 +531,7 @@ namespace Core.Objects
                     continue;
 
                 FaceData faceData = EntityHelper.TryGetFaceDataCopy(face);
+                List<string> adjacentIds = (faceData.HBObjectCopy.BoundaryCondition.Obj as HoneybeeSchema.Surface)?.BoundaryConditionObjects;
                 List<ApertureObject> apertures = new List<ApertureObject>();
                 foreach (BrepObject item in matched)
                 {
@@ -520,6 +552,16 @@ namespace Core.Objects
                     aperture.Data.SetDirectHost(hostRef);
                     aperture.Attributes = attributes;
                     apertures.Add(aperture);
+
+                    if (adjacentIds == null)
+                        continue;
+                    // The twin is a new object, flipped to face the adjacent room.
+                    Brep twinBrep = cleaned.DuplicateBrep();
+                    twinBrep.Flip();
+                    ApertureObject twin = new ApertureObject(twinBrep) { Id = Guid.NewGuid(), Attributes = attributes.Duplicate() };
+                    twin.Data.SetAdjacentAperture(Data.Identifier, faceData.Identifier, aperture.Data.Identifier);
+                    aperture.Data.SetAdjacentAperture(adjacentIds[1], adjacentIds[0], twin.Data.Identifier);
+                    adjacencyPairs.Add(new AdjacencyTargetPair(adjacentIds, twin));
                 }
 
                 if (apertures.Any())
@@ -534,16 +576,19 @@ namespace Core.Objects
             // back into the new object.
             RoomData data = EntityHelper.TryGetRoomDataCopy(roomBrep);
             room = new RoomObject(roomBrep, data);
+            room.Id = Id;
             return room;
         }
 
         /// <summary>
         /// Same flow as AddApertures, but it creates DoorObject children.
         /// </summary>
-        public RoomObject AddDoors(IEnumerable<BrepObject> fenestrationObjs, out List<DoorObject> addedChildren, double tolerance, double angleTolerance)
+        public RoomObject AddDoors(IEnumerable<BrepObject> fenestrationObjs, out List<DoorObject> addedChildren, out List<AdjacencyTargetPair> adjacencyPairs, double tolerance, double angleTolerance)
         {
             addedChildren = new List<DoorObject>();
+            adjacencyPairs = new List<AdjacencyTargetPair>();
             RoomObject room = DuplicateRoomObject();
+            room.Id = Id;
             ObjRef hostRef = new ObjRef(Id);
             Brep roomBrep = room.BrepGeometry.DuplicateBrep();
 
@@ -558,6 +603,7 @@ namespace Core.Objects
                     continue;
 
                 FaceData faceData = EntityHelper.TryGetFaceDataCopy(face);
+                List<string> adjacentIds = (faceData.HBObjectCopy.BoundaryCondition.Obj as HoneybeeSchema.Surface)?.BoundaryConditionObjects;
                 List<DoorObject> doors = new List<DoorObject>();
                 foreach (BrepObject item in matched)
                 {
@@ -572,6 +618,15 @@ namespace Core.Objects
                     door.Data.SetDirectHost(hostRef);
                     door.Attributes = attributes;
                     doors.Add(door);
+
+                    if (adjacentIds == null)
+                        continue;
+                    Brep twinBrep = cleaned.DuplicateBrep();
+                    twinBrep.Flip();
+                    DoorObject twin = new DoorObject(twinBrep) { Id = Guid.NewGuid(), Attributes = attributes.Duplicate() };
+                    twin.Data.SetAdjacentAperture(Data.Identifier, faceData.Identifier, door.Data.Identifier);
+                    door.Data.SetAdjacentAperture(adjacentIds[1], adjacentIds[0], twin.Data.Identifier);
+                    adjacencyPairs.Add(new AdjacencyTargetPair(adjacentIds, twin));
                 }
 
                 if (doors.Any())
@@ -584,6 +639,33 @@ namespace Core.Objects
 
             RoomData data = EntityHelper.TryGetRoomDataCopy(roomBrep);
             room = new RoomObject(roomBrep, data);
+            room.Id = Id;
+            return room;
+        }
+
+        /// <summary>
+        /// Links apertures whose host is this room, but which no face lists, to the face they lie on.
+        /// Like AddApertures it returns a new room with this room's Id.
+        /// </summary>
+        public RoomObject RelinkApertures(IEnumerable<ApertureObject> apertures, double tolerance)
+            => Relink(apertures, Apertures, (f, refs) => f.AddApertures(refs), tolerance);
+
+        public RoomObject RelinkDoors(IEnumerable<DoorObject> doors, double tolerance)
+            => Relink(doors, Doors, (f, refs) => f.AddDoors(refs), tolerance);
+
+        private RoomObject Relink(IEnumerable<BrepObject> children, List<ObjRef> linked, Action<FaceData, List<ObjRef>> addToFace, double tolerance)
+        {
+            List<BrepObject> unlinked = children.Where(b => !linked.Any(r => r.ObjectId == b.Id)).ToList();
+            Brep roomBrep = BrepGeometry.DuplicateBrep();
+            foreach (BrepFace face in roomBrep.Faces)
+            {
+                FaceData faceData = EntityHelper.TryGetFaceDataCopy(face);
+                addToFace(faceData, HoneybeeRhinoExtension.GetMatchedChildBreps(face, unlinked, tolerance).Select(b => new ObjRef(b.Id)).ToList());
+                FaceData.SetData(face, faceData);
+            }
+
+            RoomObject room = new RoomObject(roomBrep, EntityHelper.TryGetRoomDataCopy(roomBrep));
+            room.Id = Id;
             return room;
         }
 
@@ -605,6 +687,7 @@ namespace Core.Objects
             // is not null-checked on this line, unlike on the line above.
             RoomObjectChanged = srcObj.RoomObjectChanged;
             RoomDataChanged = srcObj.RoomDataChanged;
+            ErrorMessage = srcObj.ErrorMessage;
         }
 
         protected override void OnTransform(Transform transform)

@@ -10,7 +10,6 @@ using System.Drawing;
 using System.Linq;
 using Core.Data;
 using Core.Entity;
-using Convert = Core.Entity.Convert;
 
 
 namespace Core.Objects
@@ -61,6 +60,14 @@ namespace Core.Objects
     {
       SetData(data);
     }
+
+    /// <summary>
+    /// Builds the object on the grid's own mesh.
+    /// </summary>
+    public static SensorGridObject FromHbObject(HoneybeeSchema.SensorGrid grid)
+    {
+      return new SensorGridObject(grid.ToRHMesh(), new SensorGridData(grid));
+    }
     #endregion
 
     public override string ShortDescription(bool plural)
@@ -74,7 +81,7 @@ namespace Core.Objects
     protected override void OnDuplicate(RhinoObject source)
     {
       base.OnDuplicate(source);
-      // Shares the source's data instance rather than a copy; call RenewHBObjID on the duplicate
+      // Shares the source's data instance rather than a copy; call ResetHBObjID on the duplicate
       // if it needs its own identifier.
       Data = (source as SensorGridObject)?.Data;
     }
@@ -98,15 +105,15 @@ namespace Core.Objects
 
       var mesh = metaData.RecreateObject(duplicatedObj.Geometry as Mesh);
       if (renewID)
-        mesh.RenewHBObjID();
+        mesh.ResetHBObjID();
 
       newHBObj = mesh;
       return true;
     }
 
-    public void RenewHBObjID()
+    public void ResetHBObjID(NewIdOption option = NewIdOption.ForceNew)
     {
-      Data.RenewHBObjID();
+      Data.ResetHBObjID(option);
     }
     #region Render
     protected override void OnDraw(DrawEventArgs e)
@@ -200,6 +207,16 @@ namespace Core.Objects
     public void UpdateHBObjectProperty(HoneybeeSchema.SensorGrid obj)
     {
       Data.UpdateHBObjectProperty(obj);
+    }
+
+    /// <summary>
+    /// Links the grid to the room it was made from.
+    /// </summary>
+    public void SetRoomID(string roomId)
+    {
+      var hbObj = HBObjectCopy;
+      hbObj.RoomIdentifier = roomId;
+      UpdateHBObjectProperty(hbObj);
     }
   }
 }

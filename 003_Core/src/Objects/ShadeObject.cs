@@ -104,15 +104,26 @@ namespace Core.Objects
       var brepObj = metaData.RecreateObject(duplicatedObj.Geometry as Brep);
       // Unlike the other Recreate methods, the ID is always renewed here, so a duplicate never
       // shares the source shade's identifier.
-      brepObj.RenewHBObjID();
+      brepObj.ResetHBObjID();
 
       newHBObj = brepObj;
       return true;
     }
 
-    public void RenewHBObjID()
+    /// <summary>
+    /// Records the id of the object the shade was made from in its user data, so all shades made from
+    /// one object share a group.
+    /// </summary>
+    public void SetGroupID(string groupId)
     {
-      Data.RenewHBObjID();
+      var hbObj = HBObjectCopy;
+      hbObj.AddUserData("__group__", groupId);
+      UpdateHBObjectProperty(hbObj);
+    }
+
+    public void ResetHBObjID(NewIdOption option = NewIdOption.ForceNew)
+    {
+      Data.ResetHBObjID(option);
     }
 
     /// <summary>
@@ -173,10 +184,10 @@ namespace Core.Objects
     protected override IEnumerable<ObjRef> OnPick(PickContext context)
     {
       // Orphaned shades stay pickable regardless of the select mode; hosted ones obey the global
-      // setting.
+      // setting and, as apertures, are not picked in single selection.
       if (Data.IsOrphaned) return base.OnPick(context);
 
-      if (Setting.ObjectSelectMode == ObjSelectMode.DontSelect) return null;
+      if (Setting.ObjectSelectMode == Setting.SelectMode.Single) return null;
 
       return base.OnPick(context);
     }

@@ -7,9 +7,10 @@ using Rhino.Display;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
+using System.Linq;
 using Core.Data;
 using HoneybeeSchema;
-using Convert = Core.Entity.Convert;
 using Point = Rhino.Geometry.Point;
 
 
@@ -144,15 +145,15 @@ namespace Core.Objects
 
       var point = metaData.RecreateObject();
       if (renewID)
-        point.RenewHBObjID();
+        point.ResetHBObjID();
 
       newHBObj = point;
       return true;
     }
 
-    public void RenewHBObjID()
+    public void ResetHBObjID(NewIdOption option = NewIdOption.ForceNew)
     {
-      Data.RenewHBObjID();
+      Data.ResetHBObjID(option);
     }
 
     protected override void OnPicked(PickContext context, IEnumerable<ObjRef> pickedItems)
@@ -188,9 +189,24 @@ namespace Core.Objects
       return Data.RecreateObject();
     }
 
-    public void UpdateHBObjectProperty(HoneybeeSchema.View obj)
+    /// <summary>
+    /// The new view may move the camera, so a new object built from the updated data comes back
+    /// to replace this one.
+    /// </summary>
+    public void UpdateHBObjectProperty(HoneybeeSchema.View obj, out ViewObject newObj)
     {
       Data.UpdateHBObjectProperty(obj);
+      newObj = DuplicateViewObject();
+    }
+
+    /// <summary>
+    /// The Radiance view options, e.g. "-vtv -vp 0 0 1 -vd 0 1 0 -vu 0 0 1 -vh 60 -vv 60".
+    /// </summary>
+    public string GetRadianceDefinition()
+    {
+      var view = ToHBObject();
+      string xyz(List<double> v) => string.Join(" ", v.Select(c => c.ToString(CultureInfo.InvariantCulture)));
+      return FormattableString.Invariant($"-vt{view.ViewType} -vp {xyz(view.Position)} -vd {xyz(view.Direction)} -vu {xyz(view.UpVector)} -vh {view.HSize} -vv {view.VSize}");
     }
   }
 }

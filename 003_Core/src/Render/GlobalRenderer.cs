@@ -1,5 +1,8 @@
+using Core.Objects;
+using Honeybee.UI;
 using Rhino;
 using Rhino.Display;
+using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 using Rhino.Commands;
 using System;
@@ -42,6 +45,27 @@ namespace Core.Render
 
     public static GlobalRenderer Instance => _instance ?? (_instance = new GlobalRenderer());
 
+    /// <summary>
+    /// A value mesh with its legend drawn over the model, such as a colour-by-value result; null
+    /// when there is none.
+    /// </summary>
+    public static RenderValueMesh RenderMesh { get; set; }
+
+    /// <summary>
+    /// Legend settings of RenderMesh.
+    /// </summary>
+    public static LegendParameter LegendParameter { get; private set; }
+
+    /// <summary>
+    /// Takes new legend settings and rebuilds the screen legend of RenderMesh with them.
+    /// </summary>
+    public static void SetLegendParameter(LegendParameter legendParameter)
+    {
+      LegendParameter = legendParameter;
+      if (RenderMesh != null)
+        RenderMesh = new RenderValueMesh(RenderMesh.ResultMesh, new LegendScreen(legendParameter));
+    }
+
     public static void ClearMeshCache()
     {
       // Clearing does nothing unless solid drawing is on.
@@ -52,6 +76,39 @@ namespace Core.Render
     private void ClearCache()
     {
       _cache?.Dispose();
+    }
+
+    /// <summary>
+    /// Draws the current model's render items while solid drawing is on.
+    /// </summary>
+    public void DrawSolidObjects(DrawEventArgs e, bool isEditingMode)
+    {
+      if (ObjectRenderer.DrawSolid)
+        DrawSolidObjects(e, CollectRenderItems(e, isEditingMode));
+    }
+
+    /// <summary>
+    /// Draws the current model's render items while transparency is on, then RenderMesh.
+    /// </summary>
+    public void DrawTransparentObjects(DrawEventArgs e, bool isEditingMode)
+    {
+      if (!ObjectRenderer.DrawSolid)
+        DrawTransparentObjects(e, CollectRenderItems(e, isEditingMode));
+      RenderMesh?.Render(e);
+    }
+
+    /// <summary>
+    /// Render items of the model's renderable objects that show in the viewport; the query runs
+    /// only when enumerated, so a valid cache costs nothing. In editing mode the objects locked
+    /// around the edited host are left to Rhino's locked display.
+    /// </summary>
+    private static IEnumerable<IRenderItem> CollectRenderItems(DrawEventArgs e, bool isEditingMode)
+    {
+      return ModelEntity.CurrentModel.AllObjects.Select(b => b.Object()).OfType<IRenderable>().Distinct()
+        .Where(b => b.IsRenderable && b.IsRenderFiltered && b.IsDrawableInView(e.Viewport))
+        .Where(b => !(isEditingMode && ((RhinoObject)b).IsLocked))
+        .SelectMany(b => b.GetRenderItems())
+        .Where(b => ObjectRenderer.ShowRenderNote || !(b is RenderText));
     }
 
     public void DrawSolidObjects(DrawEventArgs e, IEnumerable<IRenderItem> objects)

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Drawing = System.Drawing;
 using RhinoDoc = Rhino.RhinoDoc;
-using UI = Honeybee.UI;
 using Honeybee.UI;
 using Rhino;
 using Rhino.UI;
@@ -15,6 +14,8 @@ using Rhino.DocObjects;
 
 namespace Core.Render
 {
+    using UI = Honeybee.UI;
+
     /// <summary>
     /// Screen-space color legend: a cached bitmap plus text labels placed in pixels from the legend
     /// parameter.
@@ -92,7 +93,7 @@ namespace Core.Render
                     .Select(i => (float)i / segmentLength)
                     .ToArray();
 
-                facs = reversed ? facs.Reverse().ToArray() : facs;
+                facs = reversed ? Enumerable.Reverse(facs).ToArray() : facs;
             }
 
             return facs;
@@ -157,7 +158,7 @@ namespace Core.Render
                     // ColorBlend positions must start at 0 and end at 1 with one per color; colors
                     // are reversed so the top shows the last color.
                     blend.Positions = GenFactors(colors.Count, false);
-                    blend.Colors = colors.ToArray().Reverse().ToArray();
+                    blend.Colors = Enumerable.Reverse(colors.ToArray()).ToArray();
                     brush.InterpolationColors = blend;
 
                     g.FillRectangle(brush, new Drawing.RectangleF(0, 0, width, height));
@@ -299,7 +300,7 @@ namespace Core.Render
                 dX = -height - 10;
 
                 // Reverse the order of number to fit horizontal legend
-                factors = factors.Reverse().ToArray();
+                factors = Enumerable.Reverse(factors).ToArray();
             }
             else
             {

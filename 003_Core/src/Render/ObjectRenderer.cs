@@ -4,7 +4,6 @@ using System.Linq;
 
 using Rhino.Display;
 
-using Core.Model;
 
 namespace Core.Render
 {
@@ -17,6 +16,16 @@ namespace Core.Render
         public static bool ShowSettingDialog { get; set; } = true;
 
         public static bool RecreateRenderMesh { get; set; }
+
+        /// <summary>
+        /// Whether notes, such as "Invalid: missing host", are drawn with the render items.
+        /// </summary>
+        public static bool ShowRenderNote { get; set; } = true;
+
+        /// <summary>
+        /// The property named with the render mode; null when the mode needs none.
+        /// </summary>
+        public static string RenderProperty { get; private set; }
 
         public static RenderMode RenderType = RenderMode.DefaultRhinoView;
 
@@ -129,9 +138,25 @@ namespace Core.Render
         }
 
         /// <summary>
-        /// Disabling any mode sets None, even if a different mode was active.
+        /// Disabling any mode sets DefaultRhinoView, even if a different mode was active.
         /// </summary>
-        public static void RenderBy(RenderMode mode, bool enable) => RenderType = enable ? mode : RenderMode.None;
+        public static void RenderBy(RenderMode mode, bool enable) => RenderBy(mode, null, enable);
+
+        public static void RenderBy(RenderMode mode, string property, bool enable)
+        {
+            RenderType = enable ? mode : RenderMode.DefaultRhinoView;
+            RenderProperty = enable ? property : null;
+        }
+
+        /// <summary>
+        /// Back to Rhino's own display, as for a newly opened document.
+        /// </summary>
+        public static void Reset()
+        {
+            RenderBy(RenderMode.DefaultRhinoView, false);
+            GlobalRenderer.RenderMesh = null;
+            GlobalRenderer.ClearMeshCache();
+        }
 
         /// <summary>
         /// Each list belongs to this renderer. Copies get duplicated items, never shared ones.

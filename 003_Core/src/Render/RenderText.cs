@@ -2,6 +2,7 @@ using Rhino.Geometry;
 using Rhino.Display;
 
 using System.Drawing;
+using Point = Rhino.Geometry.Point;
 
 namespace Core.Render
 {

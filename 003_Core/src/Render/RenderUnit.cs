@@ -63,7 +63,7 @@ namespace Core.Render
             Enum displayEnum = GetDisplayUnit();
             // UnitsNet looks up abbreviations by enum type plus integer value, not by the enum
             // itself.
-            var underlyingType = Convert.ToInt32(displayEnum);
+            var underlyingType = System.Convert.ToInt32(displayEnum);
 
             var type = displayEnum.GetType();
 

@@ -2,6 +2,7 @@ using Rhino.Display;
 using Rhino.Geometry;
 
 using System.Drawing;
+using Point = Rhino.Geometry.Point;
 
 namespace Core.Render
 {

@@ -1,4 +1,4 @@
-using Convert;
+using Honeybee.UI;
 using Eto.Drawing;
 using Eto.Forms;
 using System;

@@ -338,7 +338,7 @@ namespace Zaldetec.RH.RhinoCommands
             var hostFaces =
                 from face3ds in faces
                 let fd = EntityHelper.TryGetFaceDataCopy(face3ds)
-                where fd.Apertures.Count <= 0
+                where fd.ApertureObjRefsWithoutHistory.Count <= 0
                 let hbFace = fd.HBObjectCopy
                 where hbFace.FaceType == HoneybeeSchema.FaceType.Wall
                 where hbFace.BoundaryCondition.Obj is HoneybeeSchema.Outdoors

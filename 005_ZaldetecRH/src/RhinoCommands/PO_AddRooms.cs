@@ -123,7 +123,7 @@ namespace Zaldetec.RH.RhinoCommands
                     // Open breps are dropped quietly, so the reported count covers only closed
                     // solids.
                     var solidObjs =
-                        go.Objects().Where(c => c.Brep()?.IsSolid() == true);
+                        go.Objects().Where(c => c.Brep()?.IsSolid == true);
 
                     objRefs = recreate ? solidObjs.Where(c => !EntityHelper.IsRoom(c)).ToList() : solidObjs.ToList();
                 }
@@ -197,7 +197,7 @@ namespace Zaldetec.RH.RhinoCommands
             Action redoAction = () => { modelEntity.SetModelProperty(libNew); };
             Action undoAction = () => { modelEntity.SetModelProperty(libOld); };
 
-            modelEntity.Add<RoomObject>(doc, rObjs, redoAction: redoAction, undoAction: undoAction);
+            modelEntity.Add<RoomObject>(doc, rObjs, doAct: redoAction, undoAct: undoAction);
         }
 
         private static List<RoomObject> SetProperties(

@@ -1,6 +1,6 @@
 using System;
 using Eto.Forms;
-using Zaldetec.Core;
+using Core;
 using Zaldetec.RH.UI;
 using Rhino;
 using Rhino.Commands;

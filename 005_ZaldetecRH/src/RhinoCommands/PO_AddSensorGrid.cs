@@ -1,4 +1,4 @@
-using Zaldetec.Core;
+using Core;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
@@ -10,10 +10,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zaldetec.Core.Objects;
-using Zaldetec.Core.Data;
+using Core.Objects;
+using Core.Data;
 using Rhino.DocObjects.Custom;
-using Zaldetec.Core.ObjectProperties;
 namespace Zaldetec.RH.RhinoCommands
 {
     /// <summary>

@@ -1,4 +1,4 @@
-using Zaldetec.Core;
+using Core;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
@@ -6,7 +6,7 @@ using Rhino.DocObjects.Custom;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using Zaldetec.Core.Objects;
+using Core.Objects;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using Zaldetec.Core;
+using Core;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zaldetec.Core.Objects;
+using Core.Objects;
 namespace Zaldetec.RH.RhinoCommands
 {
     /// <summary>

@@ -9,7 +9,6 @@ using Rhino.Input.Custom;
 using Rhino.UI;
 using Rhino.Runtime;
 
-using Core = Pollination.Core;
 using HarmonySchema = HoneybeeSchema;
 using Rhino.Display;
 using Rhino.DocObjects;

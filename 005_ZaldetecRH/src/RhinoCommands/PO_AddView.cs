@@ -7,7 +7,6 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 
-using Core = Pollination.Core;
 using HarmonySchema = HoneybeeSchema;
 using Rhino.Display;
 using Rhino.DocObjects;

@@ -14,8 +14,8 @@ using Rhino.Input;
 
 using System.Drawing;
 
-using Pollination.Core;
-using static Pollination.Core.GeometryBaseExtension;
+using Core;
+using static Core.GeometryBaseExtension;
 
 
 namespace Zaldetec.RH.RhinoCommands

@@ -11,8 +11,8 @@ using Rhino.Input.Custom;
 using Rhino.DocObjects;
 using Rhino.Display;
 
-using Pollination.Core;
-using Pollination.Core.Objects;
+using Core;
+using Core.Objects;
 
 namespace Zaldetec.RH.RhinoCommands
 {
@@ -394,7 +394,7 @@ namespace Zaldetec.RH.RhinoCommands
                         {
                             optValue = go.GetSelectedEnumValue<SnapGridSystem.SnapOptions>();
                             isCustom = optValue == SnapGridSystem.SnapOptions.Custom
-                                || optValue == SnapGridSystem.SnapOptions.Full;
+                                || optValue == SnapGridSystem.SnapOptions.Both;
                         }
 
                         if (listOptionX == optIndex)

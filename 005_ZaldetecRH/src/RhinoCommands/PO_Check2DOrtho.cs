@@ -10,7 +10,7 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
 
-using Pollination.Core;
+using Core;
 using Zaldetec.RH.UI;
 
 namespace Zaldetec.RH.RhinoCommands

@@ -8,7 +8,6 @@ using Rhino.DocObjects;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
-using static Core.TypeCaster;
 
 namespace Zaldetec.RH.RhinoCommands
 {
@@ -96,7 +95,7 @@ namespace Zaldetec.RH.RhinoCommands
                     // Only geometry that converts to a solid Brep is kept. Open surfaces and
                     // objects with no Brep form are skipped without a message.
                     var breps = gObj.Objects()
-                        .Where(c => c.Brep()?.IsSolid() == true);
+                        .Where(c => c.Brep()?.IsSolid == true);
                     // The result can be empty when no picked object was solid. The caller then
                     // returns without showing the dialog.
                     return breps.Select(c => c.Object()).Where(c => c.IsValid).ToList();

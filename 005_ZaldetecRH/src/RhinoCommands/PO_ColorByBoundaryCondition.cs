@@ -46,7 +46,7 @@ namespace Zaldetec.RH.RhinoCommands
                 // for the previous mode.
                 GlobalRenderer.ClearMeshCache();
 
-                var renderMode = RenderMode.BoundaryCondition;
+                var renderMode = RenderMode.ByFaceBoundaryCondition;
                 // Off is decided by the current mode alone, so switching from another mode always
                 // turns this one on.
                 var turnOn = ObjectRenderer.RenderType != renderMode;
@@ -95,7 +95,7 @@ namespace Zaldetec.RH.RhinoCommands
 
                 if (showSettingDialog)
                 {
-                    var dialog = new Dialog_RenderFilter(RenderMode.BoundaryCondition);
+                    var dialog = new Dialog_RenderFilter(RenderMode.ByFaceBoundaryCondition);
                     dialog.ShowModal(RhinoEtoApp.MainWindow);
                 }
 

@@ -46,11 +46,11 @@ namespace Zaldetec.RH.RhinoCommands
                 GlobalRenderer.ClearMeshCache();
 
                 // This is true whenever another mode, or none, is active.
-                var turnOn = ObjectRenderer.RenderType != RenderMode.FaceNormal;
+                var turnOn = ObjectRenderer.RenderType != RenderMode.ByFaceNormal;
                 // Filter settings are offered only when turning on.
                 if (turnOn) RendererFilter();
 
-                ObjectRenderer.RenderBy(RenderMode.FaceNormal, turnOn);
+                ObjectRenderer.RenderBy(RenderMode.ByFaceNormal, turnOn);
 
                 var selected = doc.Objects.OfType<HoneybeeBrepObject>();
                 selected?.FirstOrDefault()?.Select(true, false);
@@ -92,7 +92,7 @@ namespace Zaldetec.RH.RhinoCommands
 
                 if (showSettingDialog)
                 {
-                    var dialog = new Dialog_RenderFilter(RenderMode.FaceNormal);
+                    var dialog = new Dialog_RenderFilter(RenderMode.ByFaceNormal);
                     dialog.ShowModal(RhinoEtoApp.MainWindow);
                 }
 

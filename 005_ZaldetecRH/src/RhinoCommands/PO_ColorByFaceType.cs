@@ -47,11 +47,11 @@ namespace Zaldetec.RH.RhinoCommands
                 GlobalRenderer.ClearMeshCache();
 
                 // The command turns on unless face-type is already the active mode.
-                var turnOn = ObjectRenderer.RenderType != RenderMode.FaceType;
+                var turnOn = ObjectRenderer.RenderType != RenderMode.ByFaceType;
                 // The filter prompt runs only on the turn-on path.
                 if (turnOn) RendererFilter();
 
-                ObjectRenderer.RenderBy(RenderMode.FaceType, turnOn);
+                ObjectRenderer.RenderBy(RenderMode.ByFaceType, turnOn);
 
 
                 var selected = doc.Objects.OfType<HoneybeeBrepObject>();
@@ -91,7 +91,7 @@ namespace Zaldetec.RH.RhinoCommands
 
                 if (showSettingDialog)
                 {
-                    var dialog = new Dialog_RenderFilter(RenderMode.FaceType);
+                    var dialog = new Dialog_RenderFilter(RenderMode.ByFaceType);
                     dialog.ShowModal(RhinoEtoApp.MainWindow);
                 }
             }

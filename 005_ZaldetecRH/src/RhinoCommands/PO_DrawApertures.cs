@@ -10,7 +10,6 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using static Core.TypeCaster;
 
 namespace Zaldetec.RH.RhinoCommands
 {

@@ -7,11 +7,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zaldetec.Core.Objects;
-using Zaldetec.Core;
+using Core.Objects;
+using Core;
 using Honeybee.UI;
 using HoneybeeSchema;
-using Zaldetec.Core.Data;
+using Core.Data;
 using Rhino.Geometry;
 
 namespace Zaldetec.RH.RhinoCommands

@@ -4,9 +4,8 @@ using Rhino.DocObjects;
 using Rhino.Input.Custom;
 using System;
 using System.Linq;
-using Zaldetec.RH.Properties;
-using Zaldetec.Core.Objects;
-using Zaldetec.Core;
+using Core.Objects;
+using Core;
 
 namespace Zaldetec.RH.RhinoCommands
 {

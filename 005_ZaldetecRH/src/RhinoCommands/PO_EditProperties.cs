@@ -1,6 +1,5 @@
-using Zaldetec.Core;
-using Zaldetec.Core.Objects;
-using Zaldetec.RH.Properties;
+using Core;
+using Core.Objects;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;

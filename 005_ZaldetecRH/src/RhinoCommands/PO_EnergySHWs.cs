@@ -5,7 +5,6 @@ using Rhino;
 using Rhino.Commands;
 using Core;
 using Honeybee.UI;
-using Zaldetec.UI.Rhino;
 using Rhino.UI;
 using HoneybeeSchema;
 using HoneybeeSchema.Energy;

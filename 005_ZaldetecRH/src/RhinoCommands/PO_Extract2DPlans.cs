@@ -165,7 +165,7 @@ namespace Zaldetec.RH.RhinoCommands
           var solids = rs.Objects().Where(c =>
           {
             var geo = Rhino.Geometry.Brep.TryConvertBrep(c.Geometry());
-            return geo?.IsSolid() == true;
+            return geo?.IsSolid == true;
 
           }).Select(c => c.Object()).Where(c => c.IsValid).ToList();
 

@@ -1,4 +1,4 @@
-using Zaldetec.RH.Core;
+using Core;
 
 using Eto.Forms;
 

@@ -1,10 +1,12 @@
-using Zaldetec.RH.Core;
-using Zaldetec.RH.Core.Objects;
+using Core;
+using Core.Objects;
+using Core.Data;
 
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Rhino.Input;
 using Rhino.Input.Custom;
 
 using System;
@@ -178,7 +180,7 @@ namespace Zaldetec.RH.RhinoCommands
       var rm = room.DuplicateRoomObject();
       // Child objects are taken from the original room, because the rebuilt geometry no longer
       // carries them.
-      var oldAps = room.AperturesObjects;
+      var oldAps = room.ApertureObjects;
       var oldDrs = room.DoorObjects;
       var oldIs = room.IndoorShadeObjects;
       var oldOs = room.OutdoorShadeObjects;
@@ -311,8 +313,8 @@ namespace Zaldetec.RH.RhinoCommands
       rm.Id = room.Id;
       rm = rm.AddApertures(oldAps, out _, out _, tol, atol);
       rm = rm.AddDoors(oldDrs, out _, out _, tol, atol);
-      _ = rm.AddShades(oldIs.ToList(), true);
-      _ = rm.AddShades(oldOs.ToList(), false);
+      rm.AddShades(oldIs.ToList(), true);
+      rm.AddShades(oldOs.ToList(), false);
 
       return rm;
     }

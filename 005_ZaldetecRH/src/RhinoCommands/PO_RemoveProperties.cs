@@ -1,5 +1,5 @@
-using Zaldetec.RH.Core;
-using Zaldetec.RH.Core.Objects;
+using Core;
+using Core.Objects;
 
 using Rhino;
 using Rhino.Commands;

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using HB = HoneybeeSchema;
-using PH = Honeybee.UI.Rhino;
-using P = Zaldetec.Core;
+using P = Core;
 
 using Rhino;
 using Rhino.Commands;

@@ -1,6 +1,6 @@
 using System;
 
-using P = Zaldetec.Core;
+using P = Core;
 
 using Rhino;
 using Rhino.Commands;

@@ -60,7 +60,7 @@ namespace Zaldetec.RH.RhinoCommands
                 {
                     RunSetting runSetting = new RunSetting();
                     runSetting.LBTFolder = Core.Utility.LadybugToolsFolder;
-                    runSetting.RunFolder = Core.Utility.SimulaitonFolder;
+                    runSetting.RunFolder = Core.Utility.SimulaitonFolder();
                     // pop up run simulation dialog
                     Dialog_RunSimulation dialog_RunSimulation =
                         new Dialog_RunSimulation("rhino", "csharp",

@@ -156,7 +156,7 @@ namespace Zaldetec.RH.RhinoCommands
                     if (!(fHB.BoundaryCondition.Obj is HoneybeeSchema.Surface)) { continue; }
 
                     // if there is any apertures they need to be deleted
-                    if (fd.Apertures.Any())
+                    if (fd.ApertureObjRefsWithoutHistory.Any())
                     {
                         // Faces with apertures or doors are reported and left as they are rather
                         // than changed.
@@ -165,7 +165,7 @@ namespace Zaldetec.RH.RhinoCommands
                     }
 
                     // if there is any doors they need to be deleted
-                    if (fd.Doors.Any())
+                    if (fd.DoorObjRefsWithoutHistory.Any())
                     {
                         messages.Add($"Face {fd.DisplayName}[{fd.Identifier}] from the room {roHB.DisplayName}[{roHB.Identifier}] has doors, it cannot be set to air boundary");
                         continue;

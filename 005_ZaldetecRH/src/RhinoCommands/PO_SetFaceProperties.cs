@@ -5,9 +5,9 @@ using Rhino.Geometry;
 using Rhino.Input.Custom;
 using Rhino.UI;
 
-using Zaldetec.Core.Objects;
+using Core.Objects;
 using HoneybeeSchema;
-using Zaldetec.Core;
+using Core;
 
 namespace Zaldetec.RH.RhinoCommands
 {

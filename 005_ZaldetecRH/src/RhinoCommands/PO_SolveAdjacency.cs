@@ -12,8 +12,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Honeybee.UI;
-using Pollination.Core;
-using Pollination.Core.Objects;
+using Core;
+using Core.Objects;
 
 namespace Zaldetec.RH.RhinoCommands
 {
@@ -290,7 +290,7 @@ namespace Zaldetec.RH.RhinoCommands
 
                     // The property swap runs only when at least one room came out, so reversed
                     // constructions added for shade-only results are not applied.
-                    ModelEntity.CurrentModel.Update(doc: doc, objects: res, redoUIAction, undoUIAction);
+                    ModelEntity.CurrentModel.Update(doc: doc, objs: res, redoUIAction, undoUIAction);
                 }
 
 

@@ -137,7 +137,7 @@ namespace Zaldetec.RH.RhinoCommands
             var brps = cutBreps.Select(c => c.IsSolid ? c : c.CapPlanarHoles(tol)).ToList();
             // Fewer than two pieces means the cutter missed the room or only touched it. An
             // uncapped piece means the cut was not planar enough to close.
-            if (brps.Count() < 2 || brps.Any(c => !c.IsSolid()))
+            if (brps.Count() < 2 || brps.Any(c => !c.IsSolid))
                 throw new ArgumentException("Failed to split room, please ensure your cutter plane that cuts through the room");
             var roomData = room.Data;
             List<RoomObject> newRooms = new List<RoomObject>();
@@ -175,8 +175,8 @@ namespace Zaldetec.RH.RhinoCommands
                     
                     // An aperture or door stays on this face only when a point of its first face
                     // lies on this face. The rest are dropped from the face data.
-                    List<ApertureObject> originalApts = data.Apertures.Where(c => c.Brep().Faces.First().HasOnePointOnFace(fc)).Select(c => c.Object() as ApertureObject).ToList();
-                    List<DoorObject> originalDrs = data.Doors.Where(c => c.Brep().Faces.First().HasOnePointOnFace(fc)).Select(c => c.Object() as DoorObject).ToList();
+                    List<ApertureObject> originalApts = data.ApertureObjRefsWithoutHistory.Where(c => c.Brep().Faces.First().HasOnePointOnFace(fc)).Select(c => c.Object() as ApertureObject).ToList();
+                    List<DoorObject> originalDrs = data.DoorObjRefsWithoutHistory.Where(c => c.Brep().Faces.First().HasOnePointOnFace(fc)).Select(c => c.Object() as DoorObject).ToList();
                     // Old references are cleared first because the moved objects get new Guids,
                     // and the old objects are deleted.
                     data.ClearApertures();
@@ -188,8 +188,8 @@ namespace Zaldetec.RH.RhinoCommands
 
                     // Shades are matched by bounding-box overlap with the face, so one shade can
                     // match several faces or pieces.
-                    List<ShadeObject> originalIndoorShds = data.IndoorShades.Where(c => fBox.isIntersected(c.Geometry().GetBoundingBox(false),tol)).Select(c => c.Object() as ShadeObject).ToList();
-                    List<ShadeObject> originalOutdoorShds = data.OutdoorShades.Where(c => fBox.isIntersected(c.Geometry().GetBoundingBox(false), tol)).Select(c => c.Object() as ShadeObject).ToList();
+                    List<ShadeObject> originalIndoorShds = data.IndoorShadeObjRefsWithoutHistory.Where(c => fBox.isIntersected(c.Geometry().GetBoundingBox(false),tol)).Select(c => c.Object() as ShadeObject).ToList();
+                    List<ShadeObject> originalOutdoorShds = data.OutdoorShadeObjRefsWithoutHistory.Where(c => fBox.isIntersected(c.Geometry().GetBoundingBox(false), tol)).Select(c => c.Object() as ShadeObject).ToList();
                     //delete them from the host
                     data.ClearAllShades();
                     //move over
@@ -206,17 +206,17 @@ namespace Zaldetec.RH.RhinoCommands
                 var rmBox = brp.GetBoundingBox(false);
                 // Room-level shades are read from the source room's data and tested against this
                 // piece's bounding box.
-                var originalIndoorShds2 = roomData.IndoorShades
+                var originalIndoorShds2 = roomData.IndoorShadeObjRefsWithoutHistory
                     .Where(c => rmBox.isIntersected(c.Geometry().GetBoundingBox(false), tol))
                     .Select(c => c.Object() as ShadeObject).ToList();
-                var originalOutdoorShds2 = roomData.OutdoorShades
+                var originalOutdoorShds2 = roomData.OutdoorShadeObjRefsWithoutHistory
                                   .Where(c => rmBox.isIntersected(c.Geometry().GetBoundingBox(false), tol))
                                   .Select(c => c.Object() as ShadeObject).ToList();
                 //delete them from the host
                 roomData.ClearAllShades();
                 //move over
                 var indoorShades2 = MoveShdOver(doc, hostId, originalIndoorShds2);
-                roomData.AddShades(indoorShades2, false);
+                roomData.AddShades(indoorShades2, true);
                 var outdoorShades2 = MoveShdOver(doc, hostId, originalOutdoorShds2);
                 roomData.AddShades(outdoorShades2, false);
 

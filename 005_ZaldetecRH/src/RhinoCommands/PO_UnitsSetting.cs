@@ -5,7 +5,7 @@ using Rhino;
 using Rhino.Commands;
 using HoneybeeSchema;
 using Honeybee.UI;
-using Honeybee.UI.Units;
+using static Honeybee.UI.Units;
 using Core.Render;
 using Core;
 using Rhino.UI;

@@ -9,8 +9,8 @@ using HoneybeeSchema;
 
 using Honeybee.UI;
 
-using Zaldetec.RH.Core;
-using Zaldetec.RH.Core.Objects;
+using Core;
+using Core.Objects;
 
 using Rhino;
 using Rhino.DocObjects;

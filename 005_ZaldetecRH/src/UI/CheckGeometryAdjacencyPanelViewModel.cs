@@ -16,7 +16,7 @@ using Rhino.Input;
 using Zaldetec.RH.RhinoCommands;
 using Rhino.DocObjects.Custom;
 using Rhino.UI.Gumball;
-using Zaldetec.RH.Core;
+using Core;
 
 namespace Zaldetec.RH.UI
 {

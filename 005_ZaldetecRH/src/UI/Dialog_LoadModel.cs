@@ -4,9 +4,7 @@ using Honeybee.UI;
 using Eto.Drawing;
 using Eto.Forms;
 using Rhino.UI;
-using Honeybee.Core.Serializer;
-using Honeybee.Core;
-using Zaldetec.RH.Core;
+using Core;
 
 namespace Zaldetec.RH.UI
 {

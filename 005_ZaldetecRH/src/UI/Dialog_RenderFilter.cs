@@ -192,7 +192,7 @@ namespace Zaldetec.RH.UI
         private bool _showNotes = true;
         private bool _display = true;
         private bool _enableTrans = true;
-        private Core.Render.RenderMode _renderMode = Core.Render.RenderMode.DisplayColor;
+        private Core.Render.RenderMode _renderMode = Core.Render.RenderMode.DefaultRhinoView;
         #endregion
 
         #region properties
@@ -414,22 +414,21 @@ namespace Zaldetec.RH.UI
             // This goes through the setter rather than a field, so the stored fraction passes the
             // percent check above and is written back unchanged.
             this.Transparency = Core.Render.ObjectRenderer.Transparency;
-            // The transparency controls are off for the two transparent render modes. The value is
-            // fixed here and never recomputed while the dialog is open.
-            _enableTrans = (renderMode != Core.Render.RenderMode.DisplayTransparent83p &&
-                renderMode != Core.Render.RenderMode.DisplayTransparentByType);
+            // None of this renderer's modes is transparent by itself, so the transparency controls
+            // stay on.
+            _enableTrans = true;
         }
         #endregion
 
         #region method
         private void SetRendererSettings()
         {
-            // With Display unchecked the renderer falls back to DisplayColor instead of the mode
+            // With Display unchecked the renderer falls back to DefaultRhinoView instead of the mode
             // the dialog was opened with.
             if (this.Display)
                 Core.Render.ObjectRenderer.RenderType = _renderMode;
             else
-                Core.Render.ObjectRenderer.RenderType = Core.Render.RenderMode.DisplayColor;
+                Core.Render.ObjectRenderer.RenderType = Core.Render.RenderMode.DefaultRhinoView;
 
             // These lists are the renderer's own collections, cleared and refilled in place, so
             // any other holder of the same list sees the new filter. If every box is unchecked,

@@ -1,12 +1,9 @@
 using Honeybee.UI;
-using Pollination.SDK;
 using Eto.Forms;
-using LBT.Models;
 using Rhino;
 using System;
 using System.Runtime.InteropServices;
 using Pollination.Key;
-using Zaldetec.RH.Properties;
 
 namespace Zaldetec.RH.UI
 {

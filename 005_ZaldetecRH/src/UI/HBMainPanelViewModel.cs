@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Rhino;
 using Rhino.UI;
 using Rhino.DocObjects;
-using Zaldetec.UI.Rhino;
 using Eto.Forms;
 using Eto.Drawing;
 using Core.Objects;
@@ -918,15 +917,13 @@ namespace Zaldetec.RH.UI
             {
                 if(Setting.IsSingleSelectionMode)
                 {
-                    // writeDocument: false changes the mode for this session only and does not
-                    // store it in the document.
-                    Setting.SetRoomSelectMode(writeDocument: false);
+                    Setting.SetRoomSelectMode();
                     SelectModeIcon = ViewDataHelper.RoomSelectionIcon;
                     RhinoApp.WriteLine("Enabled RoomSelection mode");
                 }
                 else
                 {
-                    Setting.SetSingleSelectMode(writeDocument: false);
+                    Setting.SetSingleSelectMode();
                     SelectModeIcon = ViewDataHelper.ElementSelectionIcon;
                     RhinoApp.WriteLine("Disabled RoomSelection mode");
                 }

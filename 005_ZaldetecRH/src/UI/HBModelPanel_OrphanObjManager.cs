@@ -1,7 +1,6 @@
 using Eto.Drawing;
 using Eto.Forms;
-using Pollination.Core;
-using Zaldetec.UI.Rhino;
+using Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -175,18 +174,18 @@ namespace Zaldetec.RH.UI
                 {
                     var hbRef = so.HBObj.Object();
                     // Orphaned faces highlight themselves and have no child rows to walk.
-                    if (hbRef is Pollination.Core.Objects.OrphanedFaceObject obj)
+                    if (hbRef is Core.Objects.OrphanedFaceObject obj)
                     {
                         obj.SelectAndHighlight();
                         continue;
                     }
                     // Single select mode is switched on around the child and host highlight calls
                     // and restored after them, once per selected row.
-                    Pollination.Core.Setting.SetSingleSelectMode(true);
+                    Core.Setting.SetSingleSelectMode(true);
                     var children = so.Children.OfType<OrphanObjViewData>().Select(c => c.HBObj).ToList();
                     children.SelectHighlight();
                     so.HBObj.SelectHighlight();
-                    Pollination.Core.Setting.RestateSelectMode();
+                    Core.Setting.RestateSelectMode();
 
                 }
             }
@@ -246,7 +245,7 @@ namespace Zaldetec.RH.UI
             ManagerPanel.ReloadData();
         }
 
-        private static Pollination.Core.StringComparer _stringComparer = new Pollination.Core.StringComparer();
+        private static Core.StringComparer _stringComparer = new Core.StringComparer();
 
         /// <summary>
         /// The sort key and direction are static, so every instance of this panel shares the last

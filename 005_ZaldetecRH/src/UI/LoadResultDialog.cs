@@ -3,7 +3,6 @@ using Core.Runner;
 using Eto.Drawing;
 using Eto.Forms;
 using Zaldetec.UI;
-using Zaldetec.UI.Rhino;
 using Zaldetec.UI.ViewModel;
 using PollinationSDK;
 using PollinationSDK.Api;

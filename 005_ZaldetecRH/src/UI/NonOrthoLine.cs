@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pollination.Core;
+using Core;
 using Rhino.Display;
 using Rhino.Geometry;
 

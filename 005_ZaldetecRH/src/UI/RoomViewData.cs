@@ -1,6 +1,5 @@
-using Zaldetec.Core;
-using Zaldetec.Core.Forms.Viewers;
-using Zaldetec.Core.Objects;
+using Core;
+using Core.Objects;
 using Zaldetec.RH.UI;
 using HoneybeeSchema;
 using Rhino.DocObjects;
@@ -62,8 +61,8 @@ namespace Zaldetec.RH.UI
                 // grandchildren.
                 Children.AddRange(apertures.Select(c => new RoomChildViewData(c)));
                 Children.AddRange(doors.Select(c => new RoomChildViewData(c)));
-                var shdIn = faceData.IndoorShadesObjects;
-                var shdOut = faceData.OutdoorShadesObjects;
+                var shdIn = faceData.IndoorShadeObjects;
+                var shdOut = faceData.OutdoorShadeObjects;
                 Children.AddRange(shdIn.Select(c => new RoomChildViewData(c)));
                 Children.AddRange(shdOut.Select(c => new RoomChildViewData(c)));
 

@@ -5,18 +5,15 @@ using Rhino.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core = Pollination.Core;
-using Pollination.Core;
-using Pollination.Core.Formula.Data;
+using Core;
 using Pollination.RhinoHandlers.Events;
 using Pollination.RhinoHandlers.Sticky.Grasshopper;
 using Pollination.RhinoHandlers.Sticky.Rhino;
 using Schemas = HoneybeeSchema;
-using ScheduleSchema = HoneybeeSchema.Schedule;
 using System.Windows.Input;
 using HoneybeeSchema;
-using Pollination.Core.Objects;
-using Convert = Pollination.Core.Convert;
+using Core.Objects;
+using Convert = Core.Convert;
 using Rhino.Geometry;
 
 namespace Zaldetec.RH.UI

@@ -3,14 +3,12 @@ using System.Linq;
 using System.Collections.Generic;
 
 using Rhino;
-using Resource = Zaldetec.RH.Properties.Resources;
 
 using Eto.Forms;
 using Eto.Drawing;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Core = Pollination.Core;
-using Pollination.Core.Objects;
+using Core.Objects;
 using HoneybeeSchema;
 
 namespace Zaldetec.RH.UI
@@ -296,7 +294,7 @@ namespace Zaldetec.RH.UI
                 if (obj is OrphanedFaceObject)
                 {
                     mObj = ((OrphanedFaceObject)obj).HBObjectCopy;
-                    children.AddRange(((OrphanedFaceObject)obj).AperturesObjects);
+                    children.AddRange(((OrphanedFaceObject)obj).ApertureObjects);
                     children.AddRange(((OrphanedFaceObject)obj).DoorObjects);
                     children.AddRange(((OrphanedFaceObject)obj).IndoorShadeObjects);
                     children.AddRange(((OrphanedFaceObject)obj).OutdoorShadeObjects);

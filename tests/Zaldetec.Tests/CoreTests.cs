@@ -1,0 +1,112 @@
+using Core;
+using Core.Entity;
+using Core.Objects;
+using HoneybeeSchema;
+using Rhino;
+using Rhino.Geometry;
+using System.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Zaldetec.Tests
+{
+    /// <summary>
+    /// Core as the plug-in calls it: rooms from breps, the model table with undo, the model's JSON, the licence check.
+    /// </summary>
+    public class CoreTests
+    {
+        internal static RhinoDoc NewDoc()
+        {
+            Eto.StandIn.HeadlessPlatform.EnsureInitialized();
+            var doc = RhinoDoc.Create(null);
+            ModelEntityTable.Instance.New();
+            return doc;
+        }
+
+        internal static Brep Box(double x0, double y0, double z0, double x1, double y1, double z1)
+        {
+            return Brep.CreateFromBox(new BoundingBox(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)));
+        }
+
+        [Fact]
+        public void ClosedBoxBecomesRoomWithFacesTypedByNormal()
+        {
+            var doc = NewDoc();
+            var room = new RoomObject(Box(0, 0, 0, 4, 3, 3), doc.ModelAbsoluteTolerance);
+
+            var hbRoom = room.ToHBObject();
+            Assert.Equal(6, hbRoom.Faces.Count);
+            var types = hbRoom.Faces.Select(f => f.FaceType).ToList();
+            Assert.Equal(1, types.Count(t => t == FaceType.Floor));
+            Assert.Equal(1, types.Count(t => t == FaceType.RoofCeiling));
+            Assert.Equal(4, types.Count(t => t == FaceType.Wall));
+            var floor = hbRoom.Faces.Single(f => f.FaceType == FaceType.Floor);
+            Assert.All(floor.Geometry.Boundary, p => Assert.Equal(0, p[2], 6));
+        }
+
+        [Fact]
+        public void OpenBrepIsNotARoom()
+        {
+            var doc = NewDoc();
+            var box = Box(0, 0, 0, 1, 1, 1);
+            var openBrep = Brep.JoinBreps(box.Faces.Take(5).Select(f => f.DuplicateFace(false)), doc.ModelAbsoluteTolerance).First();
+
+            Assert.Throws<InValidHBObj>(() => new RoomObject(openBrep, doc.ModelAbsoluteTolerance));
+        }
+
+        [Fact]
+        public void RoomIsAddedFoundAndRemovedWithUndo()
+        {
+            var doc = NewDoc();
+            var model = ModelEntity.CurrentModel;
+            var room = new RoomObject(Box(0, 0, 0, 4, 3, 3), doc.ModelAbsoluteTolerance);
+            room.Id = System.Guid.NewGuid();
+
+            model.Add(doc, new[] { room });
+            Assert.Equal(room.Id, Assert.Single(model.Rooms).ObjectId);
+            Assert.Single(model.GetHBModel().Rooms);
+
+            // The plug-in finishes an undo or redo after the host's Undo/Redo command ends.
+            Assert.True(doc.Undo());
+            ModelEntity.AwaitingUndoAction.Invoke();
+            Assert.Empty(model.Rooms);
+            Assert.True(doc.Objects.FindId(room.Id)?.IsDeleted ?? true);
+
+            Assert.True(doc.Redo());
+            ModelEntity.AwaitingRedoAction.Invoke();
+            Assert.Single(model.Rooms);
+
+            model.Delete(doc, model.RoomObjects.ToList());
+            Assert.Empty(model.Rooms);
+        }
+
+        [Fact]
+        public void ModelWrittenToJsonReadsBackEqual()
+        {
+            var doc = NewDoc();
+            var model = ModelEntity.CurrentModel;
+            var room = new RoomObject(Box(0, 0, 0, 4, 3, 3), doc.ModelAbsoluteTolerance);
+            room.Id = System.Guid.NewGuid();
+            model.Add(doc, new[] { room });
+
+            var hbModel = model.GetHBModel();
+            var json = hbModel.ToJson();
+            var readBack = Model.FromJson(json);
+
+            Assert.Equal(json, readBack.ToJson());
+            Assert.Equal(hbModel.Rooms[0].Identifier, readBack.Rooms[0].Identifier);
+            Assert.Equal(6, readBack.Rooms[0].Faces.Count);
+            Assert.Equal(Units.Meters, readBack.Units);
+        }
+
+        [Fact]
+        public void LicenceCheckAnswersNotLicensedWithMessage()
+        {
+            var licensed = Utility.CheckIfLicensed(out var message);
+
+            Assert.False(licensed);
+            Assert.Contains("licence", message);
+        }
+    }
+}
