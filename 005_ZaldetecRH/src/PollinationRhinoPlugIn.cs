@@ -159,10 +159,10 @@ namespace Zaldetec.RH
         ///<summary>Called when the plug-in is being loaded.</summary>
         protected override LoadReturnCode OnLoad(ref string errorMessage)
         {
-            Rhino.UI.Panels.RegisterPanel(this, typeof(UI.HBMainPanel), "Pollination", Resource.PollinationIcon);
+            Rhino.UI.Panels.RegisterPanel(this, typeof(UI.HBMainPanel), "Pollination", Resource.ZaldetecIcon);
             Honeybee.UI.Config.Owner = Rhino.UI.RhinoEtoApp.MainWindow;
             Honeybee.UI.Config.PluginName = "Pollination";
-            Honeybee.UI.Config.HoneybeeIcon = Resource.PollinationIcon.ToEto(false);
+            Honeybee.UI.Config.HoneybeeIcon = Resource.ZaldetecIcon.ToEto(false);
 
             return LoadReturnCode.Success;
         }
@@ -443,7 +443,7 @@ namespace Zaldetec.RH
 
             // Objects added by this plug-in's own commands, other than its add commands, are
             // collected as added objects.
-            if (_eventPrep.IsPollinationCommand && !_eventPrep.IsPollinationAddCommand)
+            if (_eventPrep.IsZaldetecCommand && !_eventPrep.IsZaldetecAddCommand)
             {
                 // put it in added objs
                 _eventPrep.AddNewAddedObj();
@@ -650,14 +650,14 @@ namespace Zaldetec.RH
 
             if (e.CommandEnglishName == "Isolate")
             {
-                // Isolate gets a prep without the CheckIfCommandPollinationCares filter. While any
+                // Isolate gets a prep without the CheckIfCommandZaldetecCares filter. While any
                 // prep is valid, the draw and selection handlers return early. EndCommand then
-                // stops at the IsCommandPollinationCares check and only resets the prep.
+                // stops at the IsCommandZaldetecCares check and only resets the prep.
                 _eventPrep = new RhinoEventPrep(e, RhinoObject.NextRuntimeSerialNumber);
                 return;
             }
             
-            if (!RhinoEventPrep.CheckIfCommandPollinationCares(e))
+            if (!RhinoEventPrep.CheckIfCommandZaldetecCares(e))
                 return;
 
             // record the minimium serial number
@@ -710,7 +710,7 @@ namespace Zaldetec.RH
                 // An invalid serial-number range or a command the plug-in does not track ends here
                 // without handling. The outer finally still resets the prep.
                 bool invalid = !_eventPrep.Validate(next_runtime_number);
-                invalid |= !_eventPrep.IsCommandPollinationCares;
+                invalid |= !_eventPrep.IsCommandZaldetecCares;
                 if (invalid)
                     return;
 
@@ -759,7 +759,7 @@ namespace Zaldetec.RH
 
                 try
                 {
-                    if (_eventPrep.IsAdd && !_eventPrep.IsPollinationAddCommand)
+                    if (_eventPrep.IsAdd && !_eventPrep.IsZaldetecAddCommand)
                     {
                         // new object
                         PrintDebugMessage($"EndCommand: {objects.Count} added..");

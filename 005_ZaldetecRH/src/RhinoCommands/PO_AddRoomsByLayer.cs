@@ -15,7 +15,7 @@ namespace Zaldetec.RH.RhinoCommands
     /// Opens the dialog that adds rooms by layer; the licence check runs first, so an unlicensed
     /// session never reaches the dialog.
     /// </summary>
-    public class PO_AddRoomsByLayer : Command
+    public class PO_AddRoomsByLayer : Rhino.Commands.Command
     {
         private static PO_AddRoomsByLayer _instance;
         public PO_AddRoomsByLayer()

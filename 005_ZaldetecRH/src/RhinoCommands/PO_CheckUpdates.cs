@@ -11,7 +11,7 @@ namespace Zaldetec.RH.RhinoCommands
     /// Command that compares the plugin assembly version with the latest one published for "rhino"
     /// and offers a download.
     /// </summary>
-    public class PO_CheckUpdates : Command
+    public class PO_CheckUpdates : Rhino.Commands.Command
     {
         public PO_CheckUpdates()
         {

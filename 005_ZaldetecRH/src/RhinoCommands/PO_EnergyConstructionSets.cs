@@ -14,7 +14,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// <summary>
   /// Energy Construction Sets Manager Command.
   /// </summary>
-  public class PO_EnergyConstructionSets : Command
+  public class PO_EnergyConstructionSets : Rhino.Commands.Command
   {
     /// <summary>
     /// Holds the last instance the host constructed; Instance returns it.

@@ -14,7 +14,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// <summary>
   /// Energy Constructions Manager Command.
   /// </summary>
-  public class PO_EnergyConstructions : Command
+  public class PO_EnergyConstructions : Rhino.Commands.Command
   {
     /// <summary>
     /// Holds the last instance the host constructed; Instance returns it.

@@ -14,7 +14,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// <summary>
   /// Energy HVACs Manager Command.
   /// </summary>
-  public class PO_EnergyHVACs : Command
+  public class PO_EnergyHVACs : Rhino.Commands.Command
   {
     /// <summary>
     /// Holds the last instance the host constructed; Instance returns it.

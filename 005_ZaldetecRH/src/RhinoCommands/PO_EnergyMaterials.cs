@@ -14,7 +14,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// <summary>
   /// Energy Materials Manager Command.
   /// </summary>
-  public class PO_EnergyMaterials : Command
+  public class PO_EnergyMaterials : Rhino.Commands.Command
   {
     /// <summary>
     /// Holds the last instance the host constructed; Instance returns it.

@@ -14,7 +14,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// <summary>
   /// Energy Program Types Manager Command.
   /// </summary>
-  public class PO_EnergyProgramTypes : Command
+  public class PO_EnergyProgramTypes : Rhino.Commands.Command
   {
     /// <summary>
     /// Holds the last instance the host constructed; Instance returns it.

@@ -14,7 +14,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// <summary>
   /// Energy Service Hot Water Systems Manager Command.
   /// </summary>
-  public class PO_EnergySHWs : Command
+  public class PO_EnergySHWs : Rhino.Commands.Command
   {
     /// <summary>
     /// Holds the last instance the host constructed; Instance returns it.

@@ -14,7 +14,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// <summary>
   /// Energy Schedules Manager Command.
   /// </summary>
-  public class PO_EnergySchedules : Command
+  public class PO_EnergySchedules : Rhino.Commands.Command
   {
     /// <summary>
     /// Holds the last instance the host constructed; Instance returns it.

@@ -16,7 +16,7 @@ namespace Zaldetec.RH.RhinoCommands
     /// Rhino command that shows a dialog for loading simulation result packages from the current
     /// model.
     /// </summary>
-    public class PO_LoadResults : Command
+    public class PO_LoadResults : Rhino.Commands.Command
     {
         public PO_LoadResults()
         {

@@ -18,7 +18,7 @@ namespace Zaldetec.RH.RhinoCommands
   /// Opens a dialog on a copy of the model's modifier sets and swaps it in as one undoable step.
   /// Only interactive runs are supported.
   /// </summary>
-  public class PO_RadianceModifierSets : Command
+  public class PO_RadianceModifierSets : Rhino.Commands.Command
   {
     private static PO_RadianceModifierSets _instance;
 

@@ -17,7 +17,7 @@ using Core.Runner;
 
 namespace Zaldetec.RH.RhinoCommands
 {
-    public class PO_RunSimulation : Command
+    public class PO_RunSimulation : Rhino.Commands.Command
     {
         public PO_RunSimulation()
         {

@@ -1691,9 +1691,9 @@ namespace Zaldetec.RH.UI
             UnhookRhinoEvents();
             if (!_events_hooked)
             {
-                ZaldetecRhinoPlugIn.EndSelectHBObjects += OnSelectObjects;
-                ZaldetecRhinoPlugIn.EndDeselectHBObjects += OnEndDeselectHBObjects;
-                ZaldetecRhinoPlugIn.EndDeselectAllHBObjects += OnEndDeselectAllHBObjects;
+                PollinationRhinoPlugIn.EndSelectHBObjects += OnSelectObjects;
+                PollinationRhinoPlugIn.EndDeselectHBObjects += OnEndDeselectHBObjects;
+                PollinationRhinoPlugIn.EndDeselectAllHBObjects += OnEndDeselectAllHBObjects;
 
                 ModelEntity.EndAddingObjects += OnEndAddingHBObject;
                 ModelEntity.EndDeletingObjects += OnEndDeletingHBObjects;
@@ -1708,9 +1708,9 @@ namespace Zaldetec.RH.UI
         {
             if (_events_hooked)
             {
-                ZaldetecRhinoPlugIn.EndSelectHBObjects -= OnSelectObjects;
-                ZaldetecRhinoPlugIn.EndDeselectHBObjects -= OnEndDeselectHBObjects;
-                ZaldetecRhinoPlugIn.EndDeselectAllHBObjects -= OnEndDeselectAllHBObjects;
+                PollinationRhinoPlugIn.EndSelectHBObjects -= OnSelectObjects;
+                PollinationRhinoPlugIn.EndDeselectHBObjects -= OnEndDeselectHBObjects;
+                PollinationRhinoPlugIn.EndDeselectAllHBObjects -= OnEndDeselectAllHBObjects;
 
                 ModelEntity.EndAddingObjects -= OnEndAddingHBObject;
                 ModelEntity.EndDeletingObjects -= OnEndDeletingHBObjects;

@@ -281,7 +281,7 @@ namespace Zaldetec.RH.UI
                 // This flag is raised for the whole loop so Rhino selection handlers can tell
                 // these selections apart from user picks. The finally block always lowers it
                 // again.
-                ZaldetecRhinoPlugIn.IsSelectingByManager = true;
+                PollinationRhinoPlugIn.IsSelectingByManager = true;
 
                 foreach (var sel in selections)
                 {
@@ -322,7 +322,7 @@ namespace Zaldetec.RH.UI
             {
                 // The flag is reset and the view redrawn even when selection throws or returns
                 // early.
-                ZaldetecRhinoPlugIn.IsSelectingByManager = false;
+                PollinationRhinoPlugIn.IsSelectingByManager = false;
                 Rhino.RhinoDoc.ActiveDoc.Views.Redraw();
             }
         }
