@@ -162,7 +162,7 @@ namespace Zaldetec.RH
             Rhino.UI.Panels.RegisterPanel(this, typeof(UI.HBMainPanel), "Pollination", Resource.ZaldetecIcon);
             Honeybee.UI.Config.Owner = Rhino.UI.RhinoEtoApp.MainWindow;
             Honeybee.UI.Config.PluginName = "Pollination";
-            Honeybee.UI.Config.HoneybeeIcon = Resource.ZaldetecIcon.ToEto(false);
+            Honeybee.UI.Config.HoneybeeIcon = Resource.ZaldetecIcon.ToEto();
 
             return LoadReturnCode.Success;
         }

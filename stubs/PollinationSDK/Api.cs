@@ -34,6 +34,37 @@ namespace PollinationSDK
         public RecipeInterface Manifest { get; set; }
     }
 
+    /// <summary>One page of projects.</summary>
+    public class ProjectList
+    {
+        /// <summary>The projects.</summary>
+        public List<Project> Resources { get; set; } = new List<Project>();
+    }
+
+    /// <summary>The files and folders at one path of a project.</summary>
+    public class FileMetaList
+    {
+        /// <summary>The files and folders.</summary>
+        public List<FileMeta> Resources { get; set; } = new List<FileMeta>();
+    }
+
+    /// <summary>A job scheduled on a project.</summary>
+    public class CloudJob
+    {
+        /// <summary>Job id.</summary>
+        public string Id { get; set; }
+
+        /// <summary>Job status, such as Running or Completed.</summary>
+        public string Status { get; set; }
+    }
+
+    /// <summary>One page of jobs.</summary>
+    public class CloudJobList
+    {
+        /// <summary>The jobs.</summary>
+        public List<CloudJob> Resources { get; set; } = new List<CloudJob>();
+    }
+
     /// <summary>One page of licence pools.</summary>
     public class LicensePoolList
     {
@@ -53,6 +84,12 @@ namespace PollinationSDK.Api
             throw Offline.Fail($"get project {owner}/{name}");
         }
 
+        /// <summary>Lists the projects, of the given owners or all: throws, the service cannot be reached.</summary>
+        public ProjectList ListProjects(List<string> owner = null)
+        {
+            throw Offline.Fail("list projects");
+        }
+
         /// <summary>Creates a project and returns its id: throws, the service cannot be reached.</summary>
         public string CreateProject(string owner, ProjectCreate projectCreate)
         {
@@ -63,6 +100,26 @@ namespace PollinationSDK.Api
         public ProjectRecipeFilter CreateProjectRecipeFilter(string owner, string name, ProjectRecipeFilter filter)
         {
             throw Offline.Fail($"add recipe {filter?.Owner}/{filter?.Name} to {owner}/{name}");
+        }
+    }
+
+    /// <summary>Files of the projects on the service.</summary>
+    public class ArtifactsApi
+    {
+        /// <summary>Lists the files and folders at a path of a project: throws, the service cannot be reached.</summary>
+        public FileMetaList ListArtifacts(string owner, string name, List<string> path = null)
+        {
+            throw Offline.Fail($"list files of {owner}/{name}");
+        }
+    }
+
+    /// <summary>Jobs of the projects on the service.</summary>
+    public class JobsApi
+    {
+        /// <summary>Lists the jobs of a project: throws, the service cannot be reached.</summary>
+        public CloudJobList ListJobs(string owner, string name)
+        {
+            throw Offline.Fail($"list jobs of {owner}/{name}");
         }
     }
 

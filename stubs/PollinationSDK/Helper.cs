@@ -16,6 +16,12 @@ namespace PollinationSDK
         /// <summary>Logger the client writes to (set by the host).</summary>
         public static ILogger Logger { get; set; }
 
+        /// <summary>Signs a user in (on the staging server if asked) and returns the user: throws, the service cannot be reached.</summary>
+        public static UserPrivate SignIn(bool staging)
+        {
+            throw Offline.Fail("sign in");
+        }
+
         /// <summary>Gets a project by owner and name: the service cannot be reached, so this throws.</summary>
         public static Project GetAProject(string owner, string name)
         {

@@ -107,6 +107,9 @@ namespace PollinationSDK
 
         /// <summary>File name.</summary>
         public string FileName { get; set; }
+
+        /// <summary>"file" or "folder".</summary>
+        public string FileType { get; set; }
     }
 
     /// <summary>A path in a project, used as a job's path argument.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for PollinationSDK (client of a cloud job service): jobs and runs, cloud or from a local
 // result folder. Cloud look-ups report that the service cannot be reached. Plain replacement, see README.
+using System.Collections.Generic;
 using System.IO;
 
 namespace PollinationSDK.Wrapper
@@ -45,6 +46,12 @@ namespace PollinationSDK.Wrapper
                 throw new System.ArgumentOutOfRangeException(nameof(index), "A local job has one run.");
             }
             throw Offline.Fail($"get run {index} of job {JobID}");
+        }
+
+        /// <summary>All runs: the local run of a local job; cloud runs throw (no service).</summary>
+        public List<RunInfo> GetRunInfos()
+        {
+            return IsCloudJob ? throw Offline.Fail($"list runs of job {JobID}") : new List<RunInfo> { LocalRun };
         }
     }
 

@@ -5,6 +5,7 @@ using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 using Rhino.Commands;
+using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,8 +63,98 @@ namespace Core.Render
     public static void SetLegendParameter(LegendParameter legendParameter)
     {
       LegendParameter = legendParameter;
-      if (RenderMesh != null)
+      // A property colouring is recoloured through the new legend, keeping its category names.
+      if (ObjectRenderer.RenderType == RenderMode.ByRoomCustomProperty || ObjectRenderer.RenderType == RenderMode.ByFaceCustomProperty)
+        UpdateRenderMesh(legendParameter);
+      else if (RenderMesh != null)
         RenderMesh = new RenderValueMesh(RenderMesh.ResultMesh, new LegendScreen(legendParameter));
+    }
+
+    /// <summary>
+    /// The energy library the property colouring reads: the current model's library merged with the
+    /// system library, as of the last refresh.
+    /// </summary>
+    private static HoneybeeSchema.ModelEnergyProperties _energyLibSource;
+
+    /// <summary>
+    /// Takes the current model's energy library, merged with the system library, as the colouring's
+    /// source again, so library edits since the last colouring are seen.
+    /// </summary>
+    public static void RefreshEnergyTempLibSource()
+    {
+      var lib = ModelEntity.CurrentModel.HBModelProperties.Energy.DuplicateModelEnergyProperties();
+      lib.MergeWith(ModelEntity.SystemEnergyLib);
+      _energyLibSource = lib;
+    }
+
+    /// <summary>
+    /// Rebuilds RenderMesh for the renderer's mode. By a custom property, the model's rooms (or their
+    /// faces and the orphaned faces) are coloured by ObjectRenderer.RenderProperty through
+    /// legendParameter, or a new legend over the values: numbers in the property's display unit
+    /// (those not set are left out), texts as categories in name order whose numbers the legend
+    /// labels with the names ("Unassigned" when not set). Other modes have no value mesh.
+    /// </summary>
+    public static void UpdateRenderMesh(LegendParameter legendParameter = null)
+    {
+      RenderMesh?.Dispose();
+      RenderMesh = null;
+      var property = ObjectRenderer.RenderProperty;
+      List<(Brep geometry, object value)> items;
+      RenderUnit unit;
+      if (ObjectRenderer.RenderType == RenderMode.ByRoomCustomProperty && Enum.TryParse(property, out CustomRoomProperties roomProp))
+      {
+        // Room loads may come from program types, and the room menu does not refresh the source.
+        RefreshEnergyTempLibSource();
+        RenderUtility.CustomRoomPropDiscription.TryGetValue(roomProp, out unit);
+        items = ModelEntity.CurrentModel.RoomObjects
+          .Select(b => (b.BrepGeometry, RenderUtility.GetRoomValue(b.Data.HBObjectCopy, roomProp, _energyLibSource))).ToList();
+      }
+      else if (ObjectRenderer.RenderType == RenderMode.ByFaceCustomProperty && Enum.TryParse(property, out CustomFaceProperties faceProp))
+      {
+        if (_energyLibSource == null)
+          RefreshEnergyTempLibSource();
+        RenderUtility.CustomFacePropDiscription.TryGetValue(faceProp, out unit);
+        items = ModelEntity.CurrentModel.RoomObjects
+          .SelectMany(b => b.BrepGeometry.Faces.Select(f => (f.DuplicateFace(false), f.TryGetFaceDataCopy().HBObjectCopy)))
+          .Concat(ModelEntity.CurrentModel.OrphanedFaceObjects.Select(b => (b.BrepGeometry, b.HBObjectCopy)))
+          .Select(b => (b.Item1, RenderUtility.GetFaceValue(b.Item2, faceProp, _energyLibSource))).ToList();
+      }
+      else
+        return;
+
+      var texts = unit == null ? items.Select(b => b.value?.ToString() ?? "Unassigned").ToList() : null;
+      var names = texts?.Distinct().OrderBy(b => b).ToList();
+      var shown = items.Select((b, i) => (b.geometry, value: unit == null ? names.IndexOf(texts[i])
+          : b.value == null ? (double?)null : unit.ToUnitValue(System.Convert.ToDouble(b.value))))
+        .Where(b => b.value != null).ToList();
+      if (shown.Count == 0)
+        return;
+
+      var legend = legendParameter ?? new LegendParameter(shown.Min(b => b.value.Value), shown.Max(b => b.value.Value))
+      {
+        Title = unit?.Title ?? property.Replace("Energy", "Energy - ").Replace("Radiance", "Radiance - "),
+        Unit = unit?.Unit ?? "",
+      };
+      if (names != null && legendParameter == null)
+      {
+        // One stripe and one label per category.
+        legend.NumSegment = names.Count;
+        legend.Continuous = false;
+        legend.StringValues = true;
+      }
+
+      var mesh = new Mesh();
+      foreach (var (geometry, value) in shown)
+      {
+        var part = new Mesh();
+        part.Append(Mesh.CreateFromBrep(geometry, MeshingParameters.Default));
+        part.VertexColors.CreateMonotoneMesh(legend.CalColor(value.Value).ToColor());
+        mesh.Append(part);
+      }
+      LegendParameter = legend;
+      RenderMesh = new RenderValueMesh(mesh, new LegendScreen(legend));
+      if (names != null)
+        RenderMesh.LegendRemap(names.Select((b, i) => (b, i)).ToDictionary(b => (double)b.i, b => b.b));
     }
 
     public static void ClearMeshCache()

@@ -29,7 +29,9 @@ namespace Core.Render
     DefaultRhinoView,
     ByFaceType,
     ByFaceBoundaryCondition,
-    ByFaceNormal
+    ByFaceNormal,
+    ByRoomCustomProperty,
+    ByFaceCustomProperty
   }
 
   /// <summary>

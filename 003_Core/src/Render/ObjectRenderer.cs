@@ -146,6 +146,8 @@ namespace Core.Render
         {
             RenderType = enable ? mode : RenderMode.DefaultRhinoView;
             RenderProperty = enable ? property : null;
+            // The value mesh follows: built for a custom property, dropped otherwise.
+            GlobalRenderer.UpdateRenderMesh();
         }
 
         /// <summary>

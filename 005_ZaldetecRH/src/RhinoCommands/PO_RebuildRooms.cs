@@ -1,6 +1,7 @@
 using Core;
 using Core.Objects;
 using Core.Data;
+using HoneybeeSchema;
 
 using Rhino;
 using Rhino.Commands;

@@ -10,6 +10,7 @@ using Eto.Forms;
 using Eto.Drawing;
 
 using Honeybee.UI;
+using Zaldetec.UI;
 #endregion
 
 namespace Zaldetec.RH.UI

@@ -1019,12 +1019,11 @@ namespace Zaldetec.RH.UI
                 var val = Enum.TryParse(prop, out CustomFaceProperties type);
                 switch(type)
                 {
-                    case CustomFaceProperties.Energy_Construction:
-                    case CustomFaceProperties.Energy_Program_Type:
-                    case CustomFaceProperties.Energy_BC:
-                    case CustomFaceProperties.Energy_BC_Object:
-                    case CustomFaceProperties.Energy_Is_Ground:
-                    case CustomFaceProperties.Energy_Ground_Temperature:
+                    case CustomFaceProperties.EnergyUValue:
+                    case CustomFaceProperties.EnergyRValue:
+                    case CustomFaceProperties.EnergyUFactor:
+                    case CustomFaceProperties.EnergySHGC:
+                    case CustomFaceProperties.EnergyTSolar:
                         // These energy properties are coloured from library data, so that source
                         // is refreshed before recolouring.
                         GlobalRenderer.RefreshEnergyTempLibSource();
