@@ -38,30 +38,45 @@ namespace Zaldetec.Example
         public static int RunRhino(string geometryFile, TextReader script)
         {
             var doc = RhinoDoc.Create(null);
-            var code = PlugIn.LoadPlugIn(Assembly.Load("Zaldetec.RH"), out var plugIn, out var error);
-            if (code != LoadReturnCode.Success)
+            if (LoadRhinoPlugIn(out var error) == null)
             {
                 Console.WriteLine($"Failed to load the plug-in: {error}");
                 return 1;
             }
-            foreach (var panel in Rhino.UI.Panels.Registered.Keys)
-                Rhino.UI.Panels.OpenPanel(panel);
-
             if (geometryFile != null)
                 AddGeometry(doc, geometryFile);
-
-            string line;
-            while ((line = script.ReadLine()) != null)
-            {
-                if (string.IsNullOrWhiteSpace(line))
-                    continue;
-                RhinoApp.RunScript(line, true);
-            }
+            RunScript(script);
             RhinoApp.RaiseClosing();
             return 0;
         }
 
-        private static void AddGeometry(RhinoDoc doc, string file)
+        /// <summary>
+        /// Loads the Rhino plug-in as Rhino does (its commands are created, its load runs, the first idle follows) and
+        /// opens the panels it registered.
+        /// </summary>
+        public static PlugIn LoadRhinoPlugIn(out string error)
+        {
+            if (PlugIn.LoadPlugIn(Assembly.Load("Zaldetec.RH"), out var plugIn, out error) != LoadReturnCode.Success)
+                return null;
+            foreach (var panel in Rhino.UI.Panels.Registered.Keys)
+                Rhino.UI.Panels.OpenPanel(panel);
+            return plugIn;
+        }
+
+        /// <summary>
+        /// Runs each line of the script on the command line.
+        /// </summary>
+        public static void RunScript(TextReader script)
+        {
+            string line;
+            while ((line = script.ReadLine()) != null)
+            {
+                if (!string.IsNullOrWhiteSpace(line))
+                    RhinoApp.RunScript(line, true);
+            }
+        }
+
+        public static void AddGeometry(RhinoDoc doc, string file)
         {
             foreach (var line in File.ReadAllLines(file).Where(l => l.StartsWith("box ")))
             {

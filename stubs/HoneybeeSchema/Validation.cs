@@ -6,6 +6,8 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("honeybee-energy")]
+
 namespace HoneybeeSchema
 {
     /// <summary>Kind of object a validation error is about.</summary>
