@@ -73,12 +73,18 @@ namespace Eto.StandIn
                     default: return $"Headless {_type.FullName}";
                 }
             }
+            if (name == "get_VisualControls" && widget is Eto.Forms.Container container)
+            {
+                // What is seen of a container is its own controls, so loading reaches them.
+                return container.Controls;
+            }
             if (method.IsSpecialName && name.StartsWith("get_") && args.Length == 0)
             {
                 var key = name.Substring(4);
                 if (!_values.TryGetValue(key, out var value) || (value == null && method.ReturnType.IsValueType))
                 {
-                    value = key == "Enabled" || key == "Visible" ? true : DefaultOf(method.ReturnType);
+                    // Containers pass loading on to their children, as the real platforms do.
+                    value = key == "Enabled" || key == "Visible" || key == "RecurseToChildren" ? true : DefaultOf(method.ReturnType);
                     if (value != null && !method.ReturnType.IsValueType)
                     {
                         _values[key] = value;

@@ -86,6 +86,17 @@ namespace Zaldetec.Tests
         }
 
         [Fact]
+        public void MainPanelListsTheModelsRooms()
+        {
+            var doc = CoreTests.NewDoc();
+            _ = PlugIn;
+            var room = AddRoom(doc, 0);
+
+            var rows = Zaldetec.RH.UI.HBMainPanelViewModel.Instance.GridViewRoomViewData.OfType<Zaldetec.RH.UI.BaseViewData>();
+            Assert.Equal(room.Id, Assert.Single(rows).Id);
+        }
+
+        [Fact]
         public void GatedCommandRefusesWithTheLicenceMessage()
         {
             var doc = CoreTests.NewDoc();

@@ -27,7 +27,8 @@ namespace Rhino.UI
 
         /// <summary>
         /// Host side: creates a registered panel for the active document (its constructor taking the document serial
-        /// number, else its parameterless one) and marks it visible; an Eto platform must be initialised.
+        /// number, else its parameterless one), shows it in a dock window, which loads it, and marks it visible; an Eto
+        /// platform must be initialised.
         /// </summary>
         public static object OpenPanel(Type panelType)
         {
@@ -37,6 +38,7 @@ namespace Rhino.UI
                 panel = panelType.GetConstructor(new[] { typeof(uint) }) != null
                     ? Activator.CreateInstance(panelType, serial) : Activator.CreateInstance(panelType);
                 s_open[panelType] = panel;
+                new Eto.Forms.Form { Content = panel as Eto.Forms.Control }.Show();
             }
             return panel;
         }
