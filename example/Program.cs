@@ -16,7 +16,7 @@ namespace Zaldetec.Example
     ///                                     (lines "box x0,y0,z0 x1,y1,z1"), opens the plug-in's panel, then runs each
     ///                                     line of standard input on the command line;
     ///   gh [component [input=value ...]]  loads the Grasshopper plug-ins, lists their components, and solves the
-    ///                                     named one with the inputs given, printing its outputs and messages.
+    ///                                     named one with the inputs given (by name or index), printing its outputs and messages.
     /// </summary>
     public static class Program
     {
@@ -120,7 +120,12 @@ namespace Zaldetec.Example
                 return 1;
             }
             foreach (var input in args.Skip(1).Select(a => a.Split(new[] { '=' }, 2)))
-                component.SetInput(input[0], input[1]);
+            {
+                if (int.TryParse(input[0], out var index))
+                    component.SetInput(index, input[1]);
+                else
+                    component.SetInput(input[0], input[1]);
+            }
             component.Solve();
 
             foreach (var output in component.Params.Output)
