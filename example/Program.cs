@@ -130,6 +130,8 @@ namespace Zaldetec.Example
 
             foreach (var output in component.Params.Output)
                 Console.WriteLine($"{output.Name}: {string.Join(", ", component.GetOutput(output.Name))}");
+            if (!string.IsNullOrEmpty(component.Message))
+                Console.WriteLine($"Message: {component.Message}");
             foreach (Grasshopper.Kernel.GH_RuntimeMessageLevel level in Enum.GetValues(typeof(Grasshopper.Kernel.GH_RuntimeMessageLevel)))
                 foreach (var message in component.RuntimeMessages(level))
                     Console.WriteLine($"{level}: {message}");

@@ -45,10 +45,10 @@ namespace Zaldetec.GH
 
             // The label is chosen when the menu opens; the click handler checks the user again, so
             // it acts on the current state.
-            string userName = Helper.CurrentUser == null ? "Login" : $"Sign out: {Helper.CurrentUser.Username}";
+            string userName = PollinationSDK.Helper.CurrentUser == null ? "Login" : $"Sign out: {PollinationSDK.Helper.CurrentUser.Username}";
             GH_DocumentObject.Menu_AppendItem(menu, userName, (s, e) =>
             {
-                if (Helper.CurrentUser == null)
+                if (PollinationSDK.Helper.CurrentUser == null)
                 {
                     LogHelper.Log.Information("Start logging");
                     // The solution is recomputed only after sign-in succeeds, through the
@@ -58,7 +58,7 @@ namespace Zaldetec.GH
                 else
                 {
                     LogHelper.Log.Information("Logged out");
-                    Helper.CurrentUser = null;
+                    PollinationSDK.Helper.CurrentUser = null;
                     // The solution is recomputed at once so blocks react to the sign-out.
                     ExpireSolution(true);
                 }
@@ -67,7 +67,7 @@ namespace Zaldetec.GH
 
             // The login-block shortcut is offered only while signed out, and never on a login
             // block itself.
-            if (Helper.CurrentUser == null && !(this is LoginComponent))
+            if (PollinationSDK.Helper.CurrentUser == null && !(this is LoginComponent))
                 GH_DocumentObject.Menu_AppendItem(menu, "Login component", (sender, e) =>
                                                                 {
                                                                     LoginComponent comp = new LoginComponent();

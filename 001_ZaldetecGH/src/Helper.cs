@@ -113,24 +113,24 @@ namespace Zaldetec.GH
 
             switch (recipeInputInfo.UIInputType)
             {
-                case UIInputType.inherit:
+                case UIInputType.Generic:
                     // Every branch wraps the single default in a one-item list, so a list default
                     // stays one item.
                     recipeInput = AddGenericParam(new List<dynamic>() { defaultValue });
                     break;
-                case UIInputType.Text:
+                case UIInputType.String:
                     recipeInput = AddStringParam(new List<dynamic>() { defaultValue });
                     break;
-                case UIInputType.Int:
+                case UIInputType.Integer:
                     recipeInput = AddIntParam(new List<dynamic> { defaultValue });
                     break;
-                case UIInputType.Float:
+                case UIInputType.Number:
                     recipeInput = AddDoubleParam(new List<dynamic>() { defaultValue });
                     break;
                 case UIInputType.Boolean:
                     recipeInput = AddBooleanParam(new List<dynamic> { defaultValue });
                     break;
-                // Folder, Path, File and Url inputs are all plain text in Grasshopper.
+                // Folder, Path, File and JSON object inputs are all plain text in Grasshopper.
                 case UIInputType.Folder:
                     recipeInput = AddStringParam(new List<dynamic> { defaultValue });
                     break;
@@ -140,7 +140,7 @@ namespace Zaldetec.GH
                 case UIInputType.File:
                     recipeInput = AddStringParam(new List<dynamic> { defaultValue });
                     break;
-                case UIInputType.Url:
+                case UIInputType.JSONObject:
                     recipeInput = AddStringParam(new List<dynamic> { defaultValue });
                     break;
                 default:

@@ -28,6 +28,19 @@ namespace Zaldetec.GH
         }
 
         /// <summary>
+        /// Writes the Python code of the recipe's component to "HB {recipe name}.py" in the temp
+        /// folder, shows it to be pasted into a Python component, and returns the file's path.
+        /// </summary>
+        public string ExtractRecipe()
+        {
+            var code = GenPythonCode(RecipeInfo);
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"HB {RecipeInfo.Name}.py");
+            System.IO.File.WriteAllText(path, code);
+            Rhino.UI.Dialogs.ShowTextDialog(code, path);
+            return path;
+        }
+
+        /// <summary>
         /// The docstring uses the recipe argument, but the input assignments below use the
         /// RecipeInfo property. The two must describe the same recipe for the names to match.
         /// </summary>

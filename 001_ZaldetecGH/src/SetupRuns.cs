@@ -178,33 +178,31 @@ namespace Zaldetec.GH
           case UIInputType.File:
             GetObjAndListObj_CastingType(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
-          case UIInputType.Text:
+          case UIInputType.String:
             GetObjAndListObj_UsingSolveType<string>(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
           case UIInputType.Integer:
             GetObjAndListObj_UsingSolveType<int>(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
-          case UIInputType.Float:
+          case UIInputType.Number:
             GetObjAndListObj_UsingSolveType<double>(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
-          case UIInputType.Bool:
+          case UIInputType.Boolean:
             GetObjAndListObj_UsingSolveType<bool>(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
-          case UIInputType.ColorData:
+          case UIInputType.Generic:
             GetObjAndListObj_DaAndStringType(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
-          case UIInputType.DictionaryData:
+          case UIInputType.JSONObject:
             GetObjAndListObj_DaAndStringType(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
-          case UIInputType.BaseObject:
-            GetObjAndListObj_DaAndStringType(info, paramIndex, ref listObj, ref obj, ref DA);
-            break;
-          case UIInputType.FolderPath:
+          case UIInputType.Path:
+          case UIInputType.Folder:
             GetObjAndListObj_CastingType(info, paramIndex, ref listObj, ref obj, ref DA);
             break;
-          case UIInputType.Unknown:
-            // Unknown types collect nothing, so they fall into the null check below and only fail
-            // when required.
+          case UIInputType.Hidden:
+            // Hidden inputs (filled in by the platform) collect nothing, so they fall into the null
+            // check below and only fail when required.
             break;
           default:
             throw new ArgumentException($"{info.DagInput.GetType().Name} is not supported, please contact Pollination developer.");

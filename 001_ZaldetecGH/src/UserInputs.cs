@@ -125,6 +125,21 @@ namespace Zaldetec.GH
             return side == GH_ParameterSide.Input;
         }
 
+        public IGH_Param CreateParameter(GH_ParameterSide side, int index)
+        {
+            // A new input is an optional text input like the first two; VariableParameterMaintenance
+            // then gives it its numbered nickname.
+            var param = new Grasshopper.Kernel.Parameters.Param_String
+            {
+                Name = _inputParamName,
+                NickName = _inputParamName,
+                Description = "An user's input for extra meta data of a Pollination run.",
+                Optional = true
+            };
+            param.ObjectChanged += InParam_ObjectChanged;
+            return param;
+        }
+
         // update component if users make changes to inputs
         private void InParam_ObjectChanged(IGH_DocumentObject sender, GH_ObjectChangedEventArgs e)
         {

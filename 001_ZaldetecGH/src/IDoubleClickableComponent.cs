@@ -2,7 +2,7 @@ using System.Windows.Forms;
 using Grasshopper.Kernel;
 using GH_IO.Serialization;
 
-namespace Zaldetec.HB.GH
+namespace Zaldetec.GH
 {
     /// <summary>
     /// Implemented by components that react to a double-click on the canvas.
