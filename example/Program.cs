@@ -38,6 +38,7 @@ namespace Zaldetec.Example
         public static int RunRhino(string geometryFile, TextReader script)
         {
             var doc = RhinoDoc.Create(null);
+            Rhino.UI.RhinoEtoApp.MainWindow = new Eto.Forms.Form { Title = "Rhino" };
             if (LoadRhinoPlugIn(out var error) == null)
             {
                 Console.WriteLine($"Failed to load the plug-in: {error}");

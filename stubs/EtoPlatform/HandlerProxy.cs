@@ -78,6 +78,13 @@ namespace Eto.StandIn
                 // What is seen of a container is its own controls, so loading reaches them.
                 return container.Controls;
             }
+            if (name == "get_SelectedItems" && _values.TryGetValue("DataStore", out var store) && store is IEnumerable items)
+            {
+                // A grid's selected items are its data at the selected rows.
+                var list = items.Cast<object>().ToList();
+                var rows = _values.TryGetValue("SelectedRows", out var r) && r is IEnumerable<int> ints ? ints : new int[0];
+                return rows.Where(i => i >= 0 && i < list.Count).Select(i => list[i]).ToList();
+            }
             if (method.IsSpecialName && name.StartsWith("get_") && args.Length == 0)
             {
                 var key = name.Substring(4);
@@ -174,7 +181,8 @@ namespace Eto.StandIn
             var closing = widget?.GetType().GetMethod("OnClosing", BindingFlags.Instance | BindingFlags.NonPublic,
                 null, new[] { typeof(CancelEventArgs) }, null);
             closing?.Invoke(widget, new object[] { new CancelEventArgs() });
-            Raise(widget, "OnClosed", "OnUnLoad");
+            // Eto's Window.OnClosed unloads the window itself.
+            Raise(widget, "OnClosed");
         }
 
         /// <summary>Writes the message to the console and answers with the default button (OK, else No or Cancel).</summary>

@@ -404,6 +404,8 @@ namespace Core.Render
             if (_legendParameter == null) return;
             _legendParameter.X = x;
             _legendParameter.Y = y;
+            // The labels follow the bar.
+            UpdateLabels(_legendParameter);
         }
 
         private void DisposeHelper()

@@ -46,8 +46,11 @@ namespace Core.Runner
             SavedLocalPath = run.LocalRunFolder;
             SelectedRunID = run.RunID;
             DisplayName = run.RunID;
-            RunOutputAssets = Directory.EnumerateFileSystemEntries(run.LocalRunFolder)
-                .Select(p => new RunOutputAsset { AliasName = Path.GetFileName(p) }).ToList();
+            // The run's hbjson models are its inputs; the other entries are its outputs.
+            var entries = Directory.EnumerateFileSystemEntries(run.LocalRunFolder).Select(Path.GetFileName).OrderBy(n => n).ToList();
+            bool IsModel(string n) => Path.GetExtension(n).ToLowerInvariant() == ".hbjson";
+            RunInputAssets = entries.Where(IsModel).Select(n => new RunInputAsset { Name = n }).ToList();
+            RunOutputAssets = entries.Where(n => !IsModel(n)).Select(n => new RunOutputAsset { AliasName = n }).ToList();
         }
 
         /// <summary>

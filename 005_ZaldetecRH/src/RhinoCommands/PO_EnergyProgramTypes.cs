@@ -82,6 +82,7 @@ namespace Zaldetec.RH.RhinoCommands
     {
       var modelEnt = ModelEntity.CurrentModel;
       var lib = modelEnt.HBModelProperties;
+      var libEnergy = lib.Energy;
       // create copy of model properties
       var dupLib = lib.DuplicateModelProperties();
       Dialog_ProgramTypeManager dialog = new Honeybee.UI.Dialog_ProgramTypeManager(ref dupLib, false);
@@ -93,7 +94,7 @@ namespace Zaldetec.RH.RhinoCommands
                 // do the undo-redo action 
                 Action undoAction = () => modelEnt.HBModelProperties.Energy = dupLib.Energy;
                 // This restores the original Energy object captured before the dialog opened.
-                Action redoAction = () => modelEnt.HBModelProperties.Energy = lib.Energy;
+                Action redoAction = () => modelEnt.HBModelProperties.Energy = libEnergy;
                 doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
                   new UndoRedoActions(redoAction, undoAction));
         // Invoking undoAction applies the edited Energy properties to the model.

@@ -41,6 +41,7 @@ namespace Rhino.Commands
         {
             new HostCommand("Undo", doc => doc.Undo());
             new HostCommand("Redo", doc => doc.Redo());
+            new HostCommand("Show", doc => doc.Objects.ShowAll() > 0);
         }
 
         /// <summary>Creates the command and registers it.</summary>

@@ -202,13 +202,16 @@ namespace Rhino.Geometry
         public static Brep[] CreatePlanarBreps(Curve inputLoop, double tolerance) => CreatePlanarBreps(new[] { inputLoop }, tolerance);
 
         /// <summary>
-        /// One single-face brep per closed planar curve; a curve lying inside a larger coplanar one
-        /// becomes a hole of it. Null when no curve gives a face.
+        /// One single-face brep per closed planar curve (open curves are first joined end to end into
+        /// loops); a curve lying inside a larger coplanar one becomes a hole of it. Null when no curve gives a face.
         /// </summary>
         public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance)
         {
-            var loops = (inputLoops ?? Enumerable.Empty<Curve>())
-                .Where(c => c != null && c.IsClosed && c.IsPlanar(Math.Max(tolerance, 1e-9)))
+            var curves = (inputLoops ?? Enumerable.Empty<Curve>()).Where(c => c != null).ToList();
+            var segments = curves.Where(c => !c.IsClosed).SelectMany(c => c.Points.Zip(c.Points.Skip(1), (a, b) => (a, b))).ToList();
+            var joined = GeoUtil.Chain(segments, Math.Max(tolerance, 1e-9)).Select(l => (Curve)new PolylineCurve(l.Concat(l.Take(1))));
+            var loops = curves.Where(c => c.IsClosed).Concat(joined)
+                .Where(c => c.IsPlanar(Math.Max(tolerance, 1e-9)))
                 .Select(c => new Surface(c.Points))
                 .Where(s => s.IsValid)
                 .OrderByDescending(s => s.GetArea(out _))

@@ -240,6 +240,9 @@ namespace Rhino.DocObjects.Tables
         /// <summary>Hides an object.</summary>
         public bool Hide(RhinoObject obj, bool ignoreLayerMode) => SetMode(obj, true, null);
 
+        // Host side: the Show command, unhiding every hidden object; returns how many.
+        internal int ShowAll() => _objects.Where(o => o.IsHidden).ToList().Count(o => SetMode(o, false, null));
+
         /// <summary>Locks an object.</summary>
         public bool Lock(RhinoObject obj, bool ignoreLayerMode) => SetMode(obj, null, true);
 
