@@ -30,9 +30,6 @@ namespace Eto.StandIn
         /// <summary>Behaves as a desktop platform.</summary>
         public override bool IsDesktop => true;
 
-        /// <summary>The platform in use, or null before <see cref="EnsureInitialized"/>.</summary>
-        public static HeadlessPlatform Current => _current;
-
         /// <summary>Creates and initialises the platform and the Eto application once per process (reusing one set up by hand) and returns the platform.</summary>
         public static HeadlessPlatform EnsureInitialized()
         {

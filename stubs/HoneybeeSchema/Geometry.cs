@@ -24,9 +24,6 @@ namespace HoneybeeSchema
 
         /// <summary>Deep copy.</summary>
         public Face3D DuplicateFace3D() => Duplicate<Face3D>();
-
-        /// <summary>Reads from JSON.</summary>
-        public static Face3D FromJson(string json) => FromJson<Face3D>(json);
     }
 
     /// <summary>A mesh: vertices, faces (3 or 4 vertex indices) and optional colours.</summary>

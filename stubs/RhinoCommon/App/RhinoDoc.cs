@@ -165,29 +165,6 @@ namespace Rhino
         /// <summary>True while the document is being initialised.</summary>
         public bool IsInitializing { get; set; }
 
-        /// <summary>Host side: closes the document, raising CloseDocument.</summary>
-        public void Close()
-        {
-            CloseDocument?.Invoke(this, new DocumentEventArgs(this));
-            s_documents.Remove(this);
-            if (ActiveDoc == this)
-            {
-                ActiveDoc = s_documents.Count > 0 ? s_documents[s_documents.Count - 1] : null;
-            }
-        }
-
-        /// <summary>Host side: raises EndOpenDocument for this document as if <paramref name="fileName"/> was opened.</summary>
-        public void RaiseEndOpenDocument(string fileName, bool merge)
-        {
-            EndOpenDocument?.Invoke(this, new DocumentOpenEventArgs(this, fileName, merge));
-        }
-
-        /// <summary>Host side: raises BeginSaveDocument for this document as if it was saved to <paramref name="fileName"/>.</summary>
-        public void RaiseBeginSaveDocument(string fileName, bool exportSelected)
-        {
-            BeginSaveDocument?.Invoke(this, new DocumentSaveEventArgs(this, fileName, exportSelected));
-        }
-
         /// <summary>Starts an undo record; returns 0 when a record is already open (its events join that one).</summary>
         public uint BeginUndoRecord(string description)
         {

@@ -24,12 +24,6 @@ namespace Rhino.Collections
         /// <summary>Optional name of the dictionary.</summary>
         public string Name { get; set; }
 
-        /// <summary>Number of entries.</summary>
-        public int Count => _keys.Count;
-
-        /// <summary>The keys, in insertion order.</summary>
-        public string[] Keys => _keys.ToArray();
-
         /// <summary>Gets a value (null when missing) or sets one.</summary>
         public object this[string key]
         {
@@ -37,20 +31,12 @@ namespace Rhino.Collections
             set => Set(key, value);
         }
 
-        /// <summary>True when the key is present.</summary>
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
 
         /// <summary>Sets a string.</summary>
         public bool Set(string key, string value) => SetValue(key, value);
 
         /// <summary>Sets a number.</summary>
         public bool Set(string key, double value) => SetValue(key, value);
-
-        /// <summary>Sets an integer.</summary>
-        public bool Set(string key, int value) => SetValue(key, value);
-
-        /// <summary>Sets a flag.</summary>
-        public bool Set(string key, bool value) => SetValue(key, value);
 
         /// <summary>Sets a Guid.</summary>
         public bool Set(string key, Guid value) => SetValue(key, value);
@@ -145,9 +131,6 @@ namespace Rhino.Collections
             value = 0;
             return false;
         }
-
-        /// <summary>Gets a flag.</summary>
-        public bool TryGetBool(string key, out bool value) => TryGet(key, out value);
 
         /// <summary>Gets a Guid.</summary>
         public bool TryGetGuid(string key, out Guid value) => TryGet(key, out value);

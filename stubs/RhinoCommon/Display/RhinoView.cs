@@ -48,8 +48,6 @@ namespace Rhino.Display
         {
         }
 
-        /// <summary>Host side: makes the view active, raising SetActive.</summary>
-        public void Activate() => SetActive?.Invoke(this, new ViewEventArgs(this));
     }
 
     /// <summary>A viewport: camera and construction plane.</summary>

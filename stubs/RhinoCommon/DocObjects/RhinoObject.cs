@@ -261,11 +261,6 @@ namespace Rhino.DocObjects
         /// <summary>True when the object is drawn in the viewport.</summary>
         public bool IsActiveInViewport(RhinoViewport viewport) => Visible;
 
-        /// <summary>Drops cached render meshes (nothing is cached here).</summary>
-        public void ClearRenderMeshes()
-        {
-        }
-
         /// <summary>Called after the object was added to a document.</summary>
         protected virtual void OnAddToDocument(RhinoDoc doc)
         {

@@ -16,12 +16,6 @@ namespace Rhino.Geometry
             Max = max;
         }
 
-        /// <summary>Creates a box from coordinates.</summary>
-        public BoundingBox(double minX, double minY, double minZ, double maxX, double maxY, double maxZ)
-            : this(new Point3d(minX, minY, minZ), new Point3d(maxX, maxY, maxZ))
-        {
-        }
-
         /// <summary>The smallest box holding all the points (Empty for none).</summary>
         public BoundingBox(IEnumerable<Point3d> points) : this()
         {

@@ -448,9 +448,6 @@ namespace Rhino.Geometry.Collections
             _items = items;
         }
 
-        /// <summary>Number of surfaces.</summary>
-        public int Count => _items.Count;
-
         /// <summary>The surface at an index.</summary>
         public Surface this[int index] => _items[index];
 
@@ -469,12 +466,6 @@ namespace Rhino.Geometry.Collections
         {
             _items = items;
         }
-
-        /// <summary>Number of loops.</summary>
-        public int Count => _items.Count;
-
-        /// <summary>The loop at an index.</summary>
-        public BrepLoop this[int index] => _items[index];
 
         /// <inheritdoc/>
         public IEnumerator<BrepLoop> GetEnumerator() => _items.GetEnumerator();

@@ -179,10 +179,6 @@ namespace Rhino.Geometry
         /// <summary>Area centroid.</summary>
         public Point3d Centroid { get; }
 
-        /// <summary>Area properties of a brep's faces (holes subtracted).</summary>
-        public static AreaMassProperties Compute(Brep brep) =>
-            brep == null ? null : Combine(brep.Faces.Select(f => f.UnderlyingSurface()));
-
         /// <summary>Area properties of a planar face or surface.</summary>
         public static AreaMassProperties Compute(Surface surface) => surface == null ? null : Combine(new[] { surface });
 

@@ -284,9 +284,6 @@ namespace Rhino.Geometry.Collections
         /// <summary>Number of colours.</summary>
         public int Count => _items.Count;
 
-        /// <summary>The colour at an index.</summary>
-        public Color this[int index] => _items[index];
-
         /// <summary>Adds a colour; returns its index.</summary>
         public int Add(Color color)
         {

@@ -47,14 +47,6 @@ namespace Rhino.Geometry
             return t;
         }
 
-        /// <summary>Uniform scaling about an anchor point.</summary>
-        public static Transform Scale(Point3d anchor, double scaleFactor)
-        {
-            var t = new Transform(scaleFactor);
-            t._m[15] = 1;
-            return Translation(new Vector3d(anchor)) * t * Translation(-new Vector3d(anchor));
-        }
-
         /// <summary>Right-handed rotation by an angle in radians about an axis through a centre point.</summary>
         public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)
         {
@@ -76,18 +68,11 @@ namespace Rhino.Geometry
             return Translation(v) * r * Translation(-v);
         }
 
-        /// <summary>Rotation about the world Z axis through a centre point.</summary>
-        public static Transform Rotation(double angleRadians, Point3d rotationCenter) =>
-            Rotation(angleRadians, Vector3d.ZAxis, rotationCenter);
-
         /// <summary>
         /// Change of basis: maps coordinates described in plane0 to coordinates described in plane1
         /// (a point p = plane0.Origin + x·X0 + y·Y0 + z·Z0 gets the coordinates it has in plane1).
         /// </summary>
         public static Transform ChangeBasis(Plane plane0, Plane plane1) => ToPlaneSpace(plane1) * FromPlaneSpace(plane0);
-
-        /// <summary>Moves geometry from one plane to another, keeping its plane coordinates.</summary>
-        public static Transform PlaneToPlane(Plane plane0, Plane plane1) => FromPlaneSpace(plane1) * ToPlaneSpace(plane0);
 
         /// <summary>Maps plane coordinates (x,y,z) to the world point they describe.</summary>
         private static Transform FromPlaneSpace(Plane p)

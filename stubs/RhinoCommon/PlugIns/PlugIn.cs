@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Rhino.Commands;
 using Rhino.FileIO;
 
@@ -32,19 +31,12 @@ namespace Rhino.PlugIns
     public abstract class PlugIn
     {
         private static readonly List<PlugIn> s_loaded = new List<PlugIn>();
-        private PersistentSettings _settings;
 
         /// <summary>Host side: the loaded plug-ins.</summary>
         public static IReadOnlyList<PlugIn> Loaded => s_loaded;
 
-        /// <summary>Plug-in id, from its Guid attribute.</summary>
-        public Guid Id => GetType().GetCustomAttribute<GuidAttribute>() is GuidAttribute g ? new Guid(g.Value) : Guid.Empty;
-
         /// <summary>Plug-in name (its assembly name).</summary>
         public string Name => GetType().Assembly.GetName().Name;
-
-        /// <summary>Settings of the plug-in, kept for the session.</summary>
-        public PersistentSettings Settings => _settings ?? (_settings = new PersistentSettings());
 
         /// <summary>When the plug-in is loaded.</summary>
         public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
