@@ -29,6 +29,31 @@ namespace Zaldetec.Tests
             return Brep.CreateFromBox(new BoundingBox(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)));
         }
 
+        /// <summary>A room of a box from x0 to x1 (3 deep, 3 high), added to the current model.</summary>
+        internal static RoomObject AddRoom(RhinoDoc doc, double x0, double x1)
+        {
+            var room = new RoomObject(Box(x0, 0, 0, x1, 3, 3), doc.ModelAbsoluteTolerance) { Id = System.Guid.NewGuid() };
+            ModelEntity.CurrentModel.Add(doc, new[] { room });
+            return room;
+        }
+
+        /// <summary>Runs the action and returns what it wrote on the console (command line and message boxes).</summary>
+        internal static string Told(System.Action action)
+        {
+            var old = System.Console.Out;
+            var text = new System.IO.StringWriter();
+            System.Console.SetOut(text);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Console.SetOut(old);
+            }
+            return text.ToString();
+        }
+
         [Fact]
         public void ClosedBoxBecomesRoomWithFacesTypedByNormal()
         {

@@ -48,21 +48,11 @@ namespace Zaldetec.Tests
         [Fact]
         public void HostLoadsBothPlugInsAndListsTheirComponents()
         {
-            var console = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try
-            {
-                Example.Program.RunGrasshopper(new string[0]);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            var text = CoreTests.Told(() => Example.Program.RunGrasshopper(new string[0]));
 
-            Assert.Contains("Loaded PollinationGH", text.ToString());
-            Assert.Contains("  PO Room (Room)", text.ToString());
-            Assert.Contains("  Setup Runs (Setup Runs)", text.ToString());
+            Assert.Contains("Loaded PollinationGH", text);
+            Assert.Contains("  PO Room (Room)", text);
+            Assert.Contains("  Setup Runs (Setup Runs)", text);
             Assert.Contains("  User Inputs (User Inputs)", text.ToString());
         }
 

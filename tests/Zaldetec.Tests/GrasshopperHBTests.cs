@@ -30,8 +30,7 @@ namespace Zaldetec.Tests
         public void ComponentSolvedFromTheStartStopsAtTheLicenceCheck()
         {
             var doc = CoreTests.NewDoc();
-            var room = new RoomObject(CoreTests.Box(0, 0, 0, 4, 3, 3), doc.ModelAbsoluteTolerance) { Id = Guid.NewGuid() };
-            ModelEntity.CurrentModel.Add(doc, new[] { room });
+            var room = CoreTests.AddRoom(doc, 0, 4);
             var component = Instances.ComponentServer.CreateComponent(typeof(PO_Room));
 
             component.SetInput(0, new GH_HBRefBrepObjGoo(room.Id, "Room"));
@@ -46,8 +45,7 @@ namespace Zaldetec.Tests
         public void ReferenceParamGivesTheHoneybeeObjectOfItsId()
         {
             var doc = CoreTests.NewDoc();
-            var room = new RoomObject(CoreTests.Box(0, 0, 0, 4, 3, 3), doc.ModelAbsoluteTolerance) { Id = Guid.NewGuid() };
-            ModelEntity.CurrentModel.Add(doc, new[] { room });
+            var room = CoreTests.AddRoom(doc, 0, 4);
             var param = (Param_HBRefBrepObj)Instances.ComponentServer.CreateComponent(typeof(PO_Room)).Params.Input[0];
             param.PersistentData.Append(new GH_HBRefBrepObjGoo(room.Id, "Room"));
 

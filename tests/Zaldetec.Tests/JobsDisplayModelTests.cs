@@ -24,13 +24,6 @@ namespace Zaldetec.Tests
     /// </summary>
     public class JobsDisplayModelTests
     {
-        private static RoomObject AddRoom(Rhino.RhinoDoc doc, double x0, double x1)
-        {
-            var room = new RoomObject(CoreTests.Box(x0, 0, 0, x1, 3, 3), doc.ModelAbsoluteTolerance) { Id = Guid.NewGuid() };
-            ModelEntity.CurrentModel.Add(doc, new[] { room });
-            return room;
-        }
-
         /// <summary>Triangles of the room's render meshes per colour, in the current render mode.</summary>
         private static Dictionary<Color, int> Triangles(RoomObject room)
         {
@@ -42,7 +35,7 @@ namespace Zaldetec.Tests
         public void ColourByFaceTypeBoundaryConditionAndNormalDrawEachFaceThroughTheFilters()
         {
             var doc = CoreTests.NewDoc();
-            var room = AddRoom(doc, 0, 4);
+            var room = CoreTests.AddRoom(doc, 0, 4);
             try
             {
                 // As PO_ColorByFaceType: the mode turns on when it is not the current one.
@@ -83,7 +76,7 @@ namespace Zaldetec.Tests
         {
             // A run folder: the model sent to the run (a room and a 2 x 1 sensor grid) and one result per sensor.
             var doc = CoreTests.NewDoc();
-            AddRoom(doc, 0, 4);
+            CoreTests.AddRoom(doc, 0, 4);
             var floor = Brep.CreateFromCornerPoints(new Point3d(0, 0, 0), new Point3d(2, 0, 0), new Point3d(2, 1, 0), new Point3d(0, 1, 0), doc.ModelAbsoluteTolerance);
             var grid = new SensorGridObject(floor, 1, 0.8, doc.ModelAbsoluteTolerance) { Id = Guid.NewGuid() };
             ModelEntity.CurrentModel.Add(doc, new[] { grid });
@@ -120,7 +113,7 @@ namespace Zaldetec.Tests
             GlobalRenderer.ClearMeshCache();
             Assert.Equal((10, 100), (model.TryGetLegendParameter("moved").X, model.TryGetLegendParameter("moved").Y));
             Assert.Equal(new Rectangle(10, 100, 25, 400), result.LegendScreen.Boundary);
-            var title = Labels(result.LegendScreen).Single(l => l.label == gridId);
+            var title = RenderTests.Labels(result.LegendScreen).Single(l => l.label == gridId);
             Assert.Equal(10, title.x);
         }
 
@@ -128,9 +121,9 @@ namespace Zaldetec.Tests
         public void SyncModelListsTheChangesAndMergesTheAcceptedOnes()
         {
             var doc = CoreTests.NewDoc();
-            Utility.LadybugToolsFolder = ToolsRoot();
-            var kept = AddRoom(doc, 0, 4).ToHBObject().Identifier;
-            var removed = AddRoom(doc, 4, 8).ToHBObject().Identifier;
+            Utility.LadybugToolsFolder = PluginTests.ToolsRoot();
+            var kept = CoreTests.AddRoom(doc, 0, 4).ToHBObject().Identifier;
+            var removed = CoreTests.AddRoom(doc, 4, 8).ToHBObject().Identifier;
             var incoming = ModelEntity.CurrentModel.GetHBModel();
             incoming.Rooms.RemoveAll(r => r.Identifier == removed);
             incoming.Rooms.Single().DisplayName = "Renamed";
@@ -175,8 +168,8 @@ namespace Zaldetec.Tests
         public void ExportersWriteTheHbjsonAndStopAtTheTranslationTools()
         {
             var doc = CoreTests.NewDoc();
-            Utility.LadybugToolsFolder = ToolsRoot();
-            var room = AddRoom(doc, 0, 4).ToHBObject().Identifier;
+            Utility.LadybugToolsFolder = PluginTests.ToolsRoot();
+            var room = CoreTests.AddRoom(doc, 0, 4).ToHBObject().Identifier;
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             var output = new StringWriter();
             var console = Console.Out;
@@ -300,18 +293,5 @@ namespace Zaldetec.Tests
             Eto.Style.Add<Dialog>(null, d => d.Shown += (s, e) => _dialogUser?.Invoke(d));
         }
 
-        /// <summary>The folder of the validation tool's stand-in, as the tools' root folder.</summary>
-        private static string ToolsRoot()
-        {
-            var tool = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "HoneybeeEnergyCLI", "bin");
-            return Path.GetFullPath(Path.Combine(Directory.GetFiles(tool, "honeybee-energy", SearchOption.AllDirectories).First(), "..", "..", ".."));
-        }
-
-        /// <summary>The texts a screen legend draws, with their place.</summary>
-        private static (float x, float y, double raw, string label)[] Labels(LegendScreen legend)
-        {
-            var labels = typeof(LegendScreen).GetProperty("_legendLabels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(legend);
-            return ((IEnumerable<(float x, float y, double raw, string label)>)labels).ToArray();
-        }
     }
 }

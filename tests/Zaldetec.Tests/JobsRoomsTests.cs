@@ -76,23 +76,6 @@ namespace Zaldetec.Tests
 
         private static BrepObject AddBrep(RhinoDoc doc, Brep brep) => (BrepObject)doc.Objects.FindId(doc.Objects.AddBrep(brep));
 
-        /// <summary>What the action wrote on the command line.</summary>
-        private static string Told(Action action)
-        {
-            var old = System.Console.Out;
-            var text = new System.IO.StringWriter();
-            System.Console.SetOut(text);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                System.Console.SetOut(old);
-            }
-            return text.ToString();
-        }
-
         [Fact]
         public void RoomsFromClosedBrepsAreAddedRebuiltSplitAndRelinked()
         {
@@ -202,7 +185,7 @@ namespace Zaldetec.Tests
 
             // PO_AddSkylightsByRatio: the room goes to the Python engine as JSON; its error is shown and nothing changes.
             var before = Room().ToHBObject().ToJson();
-            var told = Told(() => Assert.Equal(Result.Failure, Call(typeof(PO_AddSkylightsByRatio), PO_AddSkylightsByRatio.Instance, "AddSkylightFromScript", doc, Result.Failure, new List<RoomObject> { Room() })));
+            var told = CoreTests.Told(() => Assert.Equal(Result.Failure, Call(typeof(PO_AddSkylightsByRatio), PO_AddSkylightsByRatio.Instance, "AddSkylightFromScript", doc, Result.Failure, new List<RoomObject> { Room() })));
             Assert.Contains("Python engine is not available", told);
             Assert.Equal(before, Room().ToHBObject().ToJson());
 

@@ -21,7 +21,8 @@ namespace Zaldetec.Tests
         private static readonly Lazy<(PlugIn plugIn, string loadOutput)> _loaded = new Lazy<(PlugIn, string)>(() =>
         {
             Eto.StandIn.HeadlessPlatform.EnsureInitialized();
-            var output = Capture(() => Example.Program.LoadRhinoPlugIn(out _), out var plugIn);
+            PlugIn plugIn = null;
+            var output = CoreTests.Told(() => plugIn = Example.Program.LoadRhinoPlugIn(out _));
             return (plugIn, output);
         });
 
@@ -37,36 +38,12 @@ namespace Zaldetec.Tests
             Command.EndCommand += onEnd;
             try
             {
-                return Capture(() => { Example.Program.RunScript(new StringReader(script)); return 0; }, out _);
+                return CoreTests.Told(() => Example.Program.RunScript(new StringReader(script)));
             }
             finally
             {
                 Command.EndCommand -= onEnd;
             }
-        }
-
-        private static string Capture<T>(Func<T> action, out T result)
-        {
-            var console = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try
-            {
-                result = action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return text.ToString();
-        }
-
-        private static RoomObject AddRoom(RhinoDoc doc, double x)
-        {
-            var room = new RoomObject(CoreTests.Box(x, 0, 0, x + 4, 3, 3), doc.ModelAbsoluteTolerance);
-            room.Id = Guid.NewGuid();
-            ModelEntity.CurrentModel.Add(doc, new[] { room });
-            return room;
         }
 
         [Fact]
@@ -90,7 +67,7 @@ namespace Zaldetec.Tests
         {
             var doc = CoreTests.NewDoc();
             _ = PlugIn;
-            var room = AddRoom(doc, 0);
+            var room = CoreTests.AddRoom(doc, 0, 4);
 
             var rows = Zaldetec.RH.UI.HBMainPanelViewModel.Instance.GridViewRoomViewData.OfType<Zaldetec.RH.UI.BaseViewData>();
             Assert.Equal(room.Id, Assert.Single(rows).Id);
@@ -115,14 +92,14 @@ namespace Zaldetec.Tests
         {
             var doc = CoreTests.NewDoc();
             Utility.LadybugToolsFolder = ToolsRoot();
-            var first = AddRoom(doc, 0);
+            var first = CoreTests.AddRoom(doc, 0, 4);
             var results = new List<Result>();
 
             var output = Run("PO_ValidateModel No", results);
             Assert.Contains("Congratulations, your model is valid!", output);
 
             // A second room under the first one's identifier makes the model invalid.
-            var second = AddRoom(doc, 4);
+            var second = CoreTests.AddRoom(doc, 4, 8);
             var hbRoom = second.ToHBObject();
             hbRoom.Identifier = first.ToHBObject().Identifier;
             second.UpdateHBObjectProperty(hbRoom);
@@ -134,7 +111,7 @@ namespace Zaldetec.Tests
             Assert.Equal(2, results.Count(r => r == Result.Success));
         }
 
-        private static string ToolsRoot()
+        internal static string ToolsRoot()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "Zaldetec.sln")))
@@ -161,7 +138,7 @@ namespace Zaldetec.Tests
         public void IsolateAdjacenciesWithNothingSelectedHidesNothing()
         {
             var doc = CoreTests.NewDoc();
-            AddRoom(doc, 0);
+            CoreTests.AddRoom(doc, 0, 4);
             var results = new List<Result>();
 
             Run("PO_IsolateAdjacencies", results);
@@ -186,7 +163,7 @@ namespace Zaldetec.Tests
         public void DocumentWrittenAndReadBackKeepsItsModel()
         {
             var doc = CoreTests.NewDoc();
-            var room = AddRoom(doc, 0);
+            var room = CoreTests.AddRoom(doc, 0, 4);
             ModelEntity.CurrentModel.SetModelDisplayName("Written model");
             var writer = new BinaryArchiveWriter();
             Assert.True(PlugIn.SaveDocumentData(doc, writer, new FileWriteOptions()));

@@ -36,25 +36,24 @@ namespace Zaldetec.Tests
             ObjectRenderer.RenderBy(RenderMode.ByRoomCustomProperty, nameof(CustomRoomProperties.EnergyProgramType), true);
             Assert.Equal(2, GlobalRenderer.RenderMesh.ResultMesh.VertexColors.Distinct().Count());
             Assert.Equal(2, GlobalRenderer.LegendParameter.NumSegment);
-            Assert.Equal(new[] { "Lab", "Office" }, Labels().Take(2));
+            Assert.Equal(new[] { "Lab", "Office" }, Labels(GlobalRenderer.RenderMesh.LegendScreen).Select(l => l.label).Take(2));
 
             ObjectRenderer.RenderBy(RenderMode.ByRoomCustomProperty, nameof(CustomRoomProperties.EnergyLighting), true);
             var unit = RenderUtility.CustomRoomPropDiscription[CustomRoomProperties.EnergyLighting];
             Assert.Equal((8.0, 12.0), (GlobalRenderer.LegendParameter.Min, GlobalRenderer.LegendParameter.Max));
-            Assert.Contains($"{unit.Title} [{unit.Unit}]", Labels());
+            Assert.Contains($"{unit.Title} [{unit.Unit}]", Labels(GlobalRenderer.RenderMesh.LegendScreen).Select(l => l.label));
 
             ObjectRenderer.RenderBy(RenderMode.ByRoomCustomProperty, "Off", false);
             Assert.Null(GlobalRenderer.RenderMesh);
         }
 
         /// <summary>
-        /// The texts the screen legend draws.
+        /// The texts a screen legend draws, with their place.
         /// </summary>
-        private static string[] Labels()
+        internal static (float x, float y, double raw, string label)[] Labels(LegendScreen legend)
         {
-            var labels = typeof(LegendScreen).GetProperty("_legendLabels", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(GlobalRenderer.RenderMesh.LegendScreen);
-            return ((IEnumerable)labels).Cast<(float x, float y, double raw, string label)>().Select(b => b.label).ToArray();
+            var labels = typeof(LegendScreen).GetProperty("_legendLabels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(legend);
+            return ((IEnumerable)labels).Cast<(float x, float y, double raw, string label)>().ToArray();
         }
     }
 }

@@ -27,23 +27,6 @@ namespace Zaldetec.Tests
             Eto.Style.Add<Dialog_EnterLicenseKey>(null, d => d.Shown += (s, e) => _keyDialogUser?.Invoke(d));
         }
 
-        /// <summary>Runs the action and returns what the message boxes told the user.</summary>
-        static string Told(Action action)
-        {
-            var old = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return text.ToString();
-        }
-
         /// <summary>Runs the action with a user counted as signed in (no one can sign in here).</summary>
         static void AsSignedInUser(Action action)
         {
@@ -74,7 +57,7 @@ namespace Zaldetec.Tests
             var dialog = new Dialog_Download();
             var vm = DownloadViewModel.Instance;
 
-            var told = Told(() => vm.StartDownloadCommand.Execute(null));
+            var told = CoreTests.Told(() => vm.StartDownloadCommand.Execute(null));
 
             Assert.Contains("Failed to sign in", told);
             Assert.Contains("cannot be reached", told);
@@ -90,7 +73,7 @@ namespace Zaldetec.Tests
                 new Dialog_Download();
                 var vm = DownloadViewModel.Instance;
 
-                var told = Told(() => vm.StartDownloadCommand.Execute(null));
+                var told = CoreTests.Told(() => vm.StartDownloadCommand.Execute(null));
 
                 Assert.Contains("Please select a file to download first", told);
                 Assert.Null(vm.StatusText);
@@ -105,7 +88,7 @@ namespace Zaldetec.Tests
                 new Dialog_Download();
                 var vm = DownloadViewModel.Instance;
 
-                var told = Told(() => vm.GetProjectCommand.Execute(null));
+                var told = CoreTests.Told(() => vm.GetProjectCommand.Execute(null));
 
                 Assert.Contains("Failed to get the list from the server!", told);
                 Assert.Equal("tester/demo", vm.SelectedProjectName);
@@ -119,7 +102,7 @@ namespace Zaldetec.Tests
             new Dialog_Upload(file);
             var vm = UploadViewModel.Instance;
 
-            var told = Told(() => vm.StartUploadCommand.Execute(null));
+            var told = CoreTests.Told(() => vm.StartUploadCommand.Execute(null));
             File.Delete(file);
 
             Assert.Contains("Failed to sign in", told);
@@ -135,7 +118,7 @@ namespace Zaldetec.Tests
                 new Dialog_Upload(file);
                 var vm = UploadViewModel.Instance;
 
-                var told = Told(() => vm.StartUploadCommand.Execute(null));
+                var told = CoreTests.Told(() => vm.StartUploadCommand.Execute(null));
                 File.Delete(file);
 
                 Assert.Contains("cannot be reached", told);
@@ -153,7 +136,7 @@ namespace Zaldetec.Tests
                 var vm = LicenseViewModel.Instance;
                 EnterKey(ValidKey.ToLower());
 
-                var told = Told(() => vm.EnterKeyCommand.Execute(null));
+                var told = CoreTests.Told(() => vm.EnterKeyCommand.Execute(null));
                 _keyDialogUser = null;
 
                 Assert.Contains("Failed to activate with your license key!", told);
@@ -172,7 +155,7 @@ namespace Zaldetec.Tests
                 var vm = LicenseViewModel.Instance;
                 EnterKey("");
 
-                var told = Told(() => vm.EnterKeyCommand.Execute(null));
+                var told = CoreTests.Told(() => vm.EnterKeyCommand.Execute(null));
                 _keyDialogUser = null;
 
                 Assert.Contains("doesn't match the following format", told);

@@ -155,8 +155,8 @@ namespace Core.Render
         /// </summary>
         public static void Reset()
         {
+            // Leaving the property colouring also drops its value mesh.
             RenderBy(RenderMode.DefaultRhinoView, false);
-            GlobalRenderer.RenderMesh = null;
             GlobalRenderer.ClearMeshCache();
         }
 
