@@ -37,6 +37,15 @@ namespace Zaldetec.Tests
             return room;
         }
 
+        /// <summary>Solves the adjacency of the rooms as PO_SolveAdjacency does with no interior constructions chosen.</summary>
+        internal static void SolveAdjacency(RhinoDoc doc, params RoomObject[] rooms)
+        {
+            var none = new Honeybee.UI.InteriorSet();
+            var refs = rooms.Select(r => new Rhino.DocObjects.ObjRef(r.Id)).ToList();
+            var outputs = new AdjacencySolver(false, none, none, none).Execute(refs, true, true, doc.ModelAbsoluteTolerance * 2);
+            ModelEntity.CurrentModel.Update(doc, outputs.Where(o => o.IsRoom).Select(o => o.ToRoomObject()), null, null);
+        }
+
         /// <summary>Runs the action and returns what it wrote on the console (command line and message boxes).</summary>
         internal static string Told(System.Action action)
         {

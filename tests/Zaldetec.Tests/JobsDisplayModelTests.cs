@@ -35,6 +35,7 @@ namespace Zaldetec.Tests
         public void ColourByFaceTypeBoundaryConditionAndNormalDrawEachFaceThroughTheFilters()
         {
             var doc = CoreTests.NewDoc();
+            _ = PluginTests.PlugIn;
             var room = CoreTests.AddRoom(doc, 0, 4);
             try
             {
@@ -45,6 +46,12 @@ namespace Zaldetec.Tests
                 Assert.Equal(2, byType[ObjectRenderer.GroundFloorMat.Diffuse]);
                 Assert.Equal(8, byType[ObjectRenderer.ExteriorWallMat.Diffuse]);
                 Assert.Equal(2, byType[ObjectRenderer.RoofMat.Diffuse]);
+
+                // Its redraw draws through the plug-in's display handler: one cached mesh for each face type's colour.
+                doc.Views.Redraw();
+                var cache = typeof(GlobalRenderer).GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var meshes = (Dictionary<Color, RenderMesh>)cache.GetType().GetField("_meshCaches", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cache);
+                Assert.Equal(byType, meshes.Where(m => m.Value.Mesh.Faces.Count > 0).ToDictionary(m => m.Key, m => m.Value.Mesh.Faces.Count));
 
                 // As PO_ColorByBoundaryCondition, with walls left out in the filter dialog it offers.
                 var turnOn = ObjectRenderer.RenderType != RenderMode.ByFaceBoundaryCondition;
@@ -134,7 +141,7 @@ namespace Zaldetec.Tests
 
             // The user looks at the differences and presses Sync.
             List<Diff> diffs = null;
-            _dialogUser = d =>
+            DialogUser = d =>
             {
                 diffs = ((Dialog_SyncModel)d).GridView.DataStore.Cast<Diff>().ToList();
                 d.Children.OfType<Button>().Single(b => b.Text == "Sync").Command.Execute(null);
@@ -146,7 +153,7 @@ namespace Zaldetec.Tests
             }
             finally
             {
-                _dialogUser = null;
+                DialogUser = null;
                 doc.EndUndoRecord(record);
             }
 
@@ -214,14 +221,14 @@ namespace Zaldetec.Tests
                 Assert.Same(original, Library());
 
                 // Answered with OK: the edited copy replaces it, undone and redone as one step.
-                _dialogUser = d => d.DefaultButton.PerformClick();
+                DialogUser = d => d.DefaultButton.PerformClick();
                 try
                 {
                     Manage();
                 }
                 finally
                 {
-                    _dialogUser = null;
+                    DialogUser = null;
                 }
                 var edited = Library();
                 Assert.NotSame(original, edited);
@@ -233,7 +240,7 @@ namespace Zaldetec.Tests
         }
 
         [Fact]
-        public async Task MainPanelRenamesFiltersIsolatesAndSwitchesTheSelectMode()
+        public async Task MainPanelRenamesFiltersIsolatesDeletesAndSwitchesTheSelectMode()
         {
             var doc = CoreTests.NewDoc();
             _ = PluginTests.PlugIn;
@@ -270,6 +277,18 @@ namespace Zaldetec.Tests
                 Assert.Equal(rooms.Select(r => r.Id), Listed());
                 Assert.DoesNotContain(rooms, r => r.IsHidden);
 
+                // Isolated through the host's SelAll and Zoom: the rooms shown end selected. Deleted from the panel: the
+                // selected room leaves the document and the model; the host's Undo brings it back.
+                Assert.All(rooms, r => Assert.NotEqual(0, r.IsSelected(false)));
+                doc.Objects.UnselectAll();
+                doc.Objects.Select(rooms[0].Id);
+                panel.DeleteObjectCommand.Execute(null);
+                Assert.True(rooms[0].IsDeleted);
+                Assert.Equal(new[] { rooms[1].Id }, ModelEntity.CurrentModel.RoomObjects.Select(r => r.Id));
+                PluginTests.Run("Undo");
+                Assert.False(rooms[0].IsDeleted);
+                Assert.Equal(2, ModelEntity.CurrentModel.RoomObjects.Count());
+
                 // The selection mode button switches between room and single-object selection.
                 var roomMode = Setting.IsRoomSelectionMode;
                 panel.RoomSelCommand.Execute(null);
@@ -285,12 +304,12 @@ namespace Zaldetec.Tests
         }
 
         /// <summary>What the test's user does in a dialog once it shows; null leaves it to close unanswered.</summary>
-        private static Action<Dialog> _dialogUser;
+        internal static Action<Dialog> DialogUser;
 
         static JobsDisplayModelTests()
         {
             Eto.StandIn.HeadlessPlatform.EnsureInitialized();
-            Eto.Style.Add<Dialog>(null, d => d.Shown += (s, e) => _dialogUser?.Invoke(d));
+            Eto.Style.Add<Dialog>(null, d => d.Shown += (s, e) => DialogUser?.Invoke(d));
         }
 
     }

@@ -43,7 +43,7 @@ namespace Zaldetec.Tests
         }
 
         /// <summary>Runs the job with the answers given on the command line.</summary>
-        private static void RunJob(string answers, Func<RhinoDoc, Result> job)
+        internal static void RunJob(string answers, Func<RhinoDoc, Result> job)
         {
             var results = new List<Result>();
             ScriptedJob.Job = job;
@@ -52,7 +52,7 @@ namespace Zaldetec.Tests
         }
 
         /// <summary>Calls a command's private helper (static when target is null) as its RunCommand does.</summary>
-        private static object Call(Type command, object target, string name, params object[] args)
+        internal static object Call(Type command, object target, string name, params object[] args)
         {
             var flags = BindingFlags.NonPublic | (target == null ? BindingFlags.Static : BindingFlags.Instance);
             try

@@ -80,7 +80,7 @@ namespace Zaldetec.Tests
             doc.Objects.AddBrep(CoreTests.Box(0, 0, 0, 1, 1, 1));
             var results = new List<Result>();
 
-            var output = Run("PO_AddRooms SelAll", results);
+            var output = Run("PO_AddRooms", results);
 
             Assert.Contains("No valid licence: the licence server cannot be reached.", output);
             Assert.Equal(Result.Failure, Assert.Single(results));
@@ -145,6 +145,22 @@ namespace Zaldetec.Tests
 
             Assert.Equal(Result.Cancel, Assert.Single(results));
             Assert.DoesNotContain(doc.Objects, o => o.IsHidden);
+        }
+
+        [Fact]
+        public void IsolateAdjacenciesKeepsTheRoomAndItsNeighbourSelected()
+        {
+            _ = PlugIn;
+            var doc = CoreTests.NewDoc();
+            var (a, b, apart) = (CoreTests.AddRoom(doc, 0, 4), CoreTests.AddRoom(doc, 4, 8), CoreTests.AddRoom(doc, 20, 24));
+            CoreTests.SolveAdjacency(doc, a, b);
+            var results = new List<Result>();
+
+            Run($"PO_IsolateAdjacencies {a.Id}", results);
+
+            Assert.Equal(Enumerable.Repeat(Result.Success, 3), results);
+            Assert.True(doc.Objects.FindId(apart.Id).IsHidden);
+            Assert.All(new[] { a.Id, b.Id }.Select(doc.Objects.FindId), o => Assert.True(!o.IsHidden && o.IsSelected(false) != 0));
         }
 
         [Fact]

@@ -25,8 +25,9 @@ namespace Rhino
         public static void WriteLine(string message) => Console.WriteLine(message);
 
         /// <summary>
-        /// Runs a script: the first token names a registered command (leading '_' or '-' dropped), the remaining
-        /// whitespace-separated tokens (double quotes group) answer its prompts in order.
+        /// Runs a script: the first token names a registered command (leading '_' or '-' dropped; '-' runs it scripted,
+        /// else it runs interactively), the next whitespace-separated tokens (double quotes group) answer its prompts in
+        /// order, and the tokens it leaves start the next command.
         /// </summary>
         public static bool RunScript(string script, bool echo)
         {
@@ -39,21 +40,25 @@ namespace Rhino
             {
                 WriteLine(script);
             }
-            var name = CommandLine.Clean(tokens[0]);
-            var command = Command.Find(name);
-            if (command == null)
+            while (tokens.Count > 0)
             {
-                WriteLine($"Unknown command: {name}");
-                return false;
-            }
-            CommandLine.Push(tokens.Skip(1));
-            try
-            {
-                command.Run(RhinoDoc.ActiveDoc ?? RhinoDoc.Create(null), RunMode.Scripted);
-            }
-            finally
-            {
-                CommandLine.Pop();
+                var name = CommandLine.Clean(tokens[0]);
+                var command = Command.Find(name);
+                if (command == null)
+                {
+                    WriteLine($"Unknown command: {name}");
+                    return false;
+                }
+                CommandLine.Push(tokens.Skip(1));
+                try
+                {
+                    var mode = tokens[0].TrimStart('_').StartsWith("-") ? RunMode.Scripted : RunMode.Interactive;
+                    command.Run(RhinoDoc.ActiveDoc ?? RhinoDoc.Create(null), mode);
+                }
+                finally
+                {
+                    tokens = CommandLine.Pop();
+                }
             }
             return true;
         }

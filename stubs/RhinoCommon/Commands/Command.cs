@@ -1,8 +1,10 @@
 // Stand-in for RhinoCommon (the CAD host's API): commands – the base class a plug-in derives from, the registry
-// scripts run commands from, command events and custom undo event data. Plain replacement, see README.
+// scripts run commands from, the host commands the plug-in runs (Undo, Redo, Show, Delete, SelAll, Zoom), command
+// events and custom undo event data. Plain replacement, see README.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Rhino.Input.Custom;
 using Rhino.PlugIns;
 
 namespace Rhino.Commands
@@ -39,9 +41,13 @@ namespace Rhino.Commands
 
         static Command()
         {
-            new HostCommand("Undo", doc => doc.Undo());
-            new HostCommand("Redo", doc => doc.Redo());
+            new HostCommand("Undo", doc => doc.Undo(), false);
+            new HostCommand("Redo", doc => doc.Redo(), false);
             new HostCommand("Show", doc => doc.Objects.ShowAll() > 0);
+            new HostCommand("Delete", doc => doc.Objects.Delete(doc.Objects.GetSelectedObjects(false, false).Select(o => o.Id), false) > 0);
+            new HostCommand("SelAll", doc => doc.Objects.Select(doc.Objects.Select(o => o.Id), true) > 0);
+            new HostCommand("Zoom", doc => doc.Views.ActiveView.ActiveViewport.ZoomBoundingBox(doc.Objects.ZoomBox(
+                CommandLine.IsWord(CommandLine.Next("Zoom ( All Selected )"), "Selected"))));
         }
 
         /// <summary>Creates the command and registers it.</summary>
@@ -81,7 +87,7 @@ namespace Rhino.Commands
         internal Result Run(RhinoDoc doc, RunMode mode)
         {
             BeginCommand?.Invoke(this, new CommandEventArgs(this, doc, Result.Nothing));
-            var record = this is HostCommand ? 0 : doc.BeginUndoRecord(EnglishName);
+            var record = this is HostCommand host && !host.RecordsUndo ? 0 : doc.BeginUndoRecord(EnglishName);
             Result result;
             try
             {
@@ -108,14 +114,18 @@ namespace Rhino.Commands
             private readonly string _name;
             private readonly Func<RhinoDoc, bool> _action;
 
-            public HostCommand(string name, Func<RhinoDoc, bool> action) : base()
+            public HostCommand(string name, Func<RhinoDoc, bool> action, bool recordsUndo = true) : base()
             {
                 _name = name;
                 _action = action;
+                RecordsUndo = recordsUndo;
                 s_registry[name] = this;
             }
 
             public override string EnglishName => _name;
+
+            // False for Undo and Redo, which replay records instead of making one.
+            public bool RecordsUndo { get; }
 
             protected override Result RunCommand(RhinoDoc doc, RunMode mode) => _action(doc) ? Result.Success : Result.Nothing;
         }

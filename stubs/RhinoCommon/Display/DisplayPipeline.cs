@@ -1,8 +1,10 @@
-// Stand-in for RhinoCommon (the CAD host's API): the display pipeline, conduits and drawing data. Nothing is drawn
-// here: every Draw call does nothing. Plain replacement, see README.
+// Stand-in for RhinoCommon (the CAD host's API): the display pipeline, conduits and drawing data. A view redraw runs
+// one drawing pass (the drawing events and the enabled conduits), but nothing is drawn here: every Draw call does
+// nothing. Plain replacement, see README.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 
@@ -207,6 +209,13 @@ namespace Rhino.Display
         public void DrawConstructionPlane(ConstructionPlane constructionPlane)
         {
         }
+
+        // Raises the events of the pass that draws the objects: transparent objects, then after the objects.
+        internal static void RaiseDrawObjects(DrawEventArgs e)
+        {
+            PreDrawTransparentObjects?.Invoke(null, e);
+            PostDrawObjects?.Invoke(null, e);
+        }
     }
 
     /// <summary>Event data of a drawing pass.</summary>
@@ -244,8 +253,34 @@ namespace Rhino.Display
     /// <summary>Draws extra content in the views; nothing is drawn here.</summary>
     public class DisplayConduit
     {
+        private static readonly List<DisplayConduit> s_enabled = new List<DisplayConduit>();
+
         /// <summary>True when the conduit takes part in drawing.</summary>
-        public bool Enabled { get; set; }
+        public bool Enabled
+        {
+            get => s_enabled.Contains(this);
+            set
+            {
+                s_enabled.Remove(this);
+                if (value)
+                {
+                    s_enabled.Add(this);
+                }
+            }
+        }
+
+        // Host side: one drawing pass on a viewport – the enabled conduits and the pipeline's events, in drawing order.
+        internal static void DrawPass(RhinoViewport viewport)
+        {
+            var conduits = s_enabled.ToList();
+            var e = new DrawEventArgs(viewport);
+            conduits.ForEach(c => c.CalculateBoundingBox(new CalculateBoundingBoxEventArgs(viewport)));
+            conduits.ForEach(c => c.PreDrawObjects(e));
+            DisplayPipeline.RaiseDrawObjects(e);
+            conduits.ForEach(c => c.PostDrawObjects(e));
+            conduits.ForEach(c => c.DrawForeground(e));
+            conduits.ForEach(c => c.DrawOverlay(e));
+        }
 
         /// <summary>Computes the box of what the conduit draws.</summary>
         protected virtual void CalculateBoundingBox(CalculateBoundingBoxEventArgs e)

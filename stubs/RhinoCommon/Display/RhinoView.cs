@@ -1,5 +1,5 @@
 // Stand-in for RhinoCommon (the CAD host's API): the view and its viewport (camera and construction plane kept as
-// values; nothing is shown). Plain replacement, see README.
+// values; a redraw runs a drawing pass that shows nothing). Plain replacement, see README.
 using System;
 using System.Drawing;
 using Rhino.DocObjects;
@@ -43,10 +43,8 @@ namespace Rhino.Display
         /// <summary>Screen rectangle of the view.</summary>
         public Rectangle Bounds => ActiveViewport.Bounds;
 
-        /// <summary>Redraws the view (nothing is drawn here).</summary>
-        public void Redraw()
-        {
-        }
+        /// <summary>Redraws the view: one drawing pass on the active viewport (nothing is drawn here).</summary>
+        public void Redraw() => DisplayConduit.DrawPass(ActiveViewport);
 
     }
 

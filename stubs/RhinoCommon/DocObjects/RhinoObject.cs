@@ -453,6 +453,12 @@ namespace Rhino.DocObjects
             GeometryComponentIndex = ComponentIndex.Unset;
         }
 
+        // References one part of an object, such as a face picked on the command line.
+        internal ObjRef(RhinoObject rhinoObject, ComponentIndex componentIndex) : this(rhinoObject)
+        {
+            GeometryComponentIndex = componentIndex;
+        }
+
         /// <summary>Id of the object.</summary>
         public Guid ObjectId { get; }
 

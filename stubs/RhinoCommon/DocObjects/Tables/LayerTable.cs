@@ -98,9 +98,7 @@ namespace Rhino.DocObjects.Tables
         /// <summary>The active view.</summary>
         public RhinoView ActiveView { get; }
 
-        /// <summary>Redraws the views (nothing is drawn here).</summary>
-        public void Redraw()
-        {
-        }
+        /// <summary>Redraws the views: a drawing pass on the active view (nothing is drawn here).</summary>
+        public void Redraw() => ActiveView.Redraw();
     }
 }

@@ -243,6 +243,17 @@ namespace Rhino.DocObjects.Tables
         // Host side: the Show command, unhiding every hidden object; returns how many.
         internal int ShowAll() => _objects.Where(o => o.IsHidden).ToList().Count(o => SetMode(o, false, null));
 
+        // Host side: the Zoom command's box around the visible objects, the selected ones only when asked.
+        internal BoundingBox ZoomBox(bool selectedOnly)
+        {
+            var box = BoundingBox.Empty;
+            foreach (var obj in _objects.Where(o => o.Visible && (!selectedOnly || o.IsSelected(false) != 0)))
+            {
+                box.Union(obj.Geometry.GetBoundingBox(true));
+            }
+            return box;
+        }
+
         /// <summary>Locks an object.</summary>
         public bool Lock(RhinoObject obj, bool ignoreLayerMode) => SetMode(obj, null, true);
 

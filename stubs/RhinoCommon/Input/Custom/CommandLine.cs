@@ -12,7 +12,8 @@ namespace Rhino.Input.Custom
 
         internal static void Push(IEnumerable<string> tokens) => s_answers.Push(new Queue<string>(tokens));
 
-        internal static void Pop() => s_answers.Pop();
+        /// <summary>Ends the script's answers; returns those no prompt took.</summary>
+        internal static List<string> Pop() => new List<string>(s_answers.Pop());
 
         /// <summary>Command or option name without its leading '_' or '-'.</summary>
         internal static string Clean(string token) => token?.TrimStart('_', '-');

@@ -1,5 +1,6 @@
 // Stand-in for RhinoCommon (the CAD host's API): the object, option and point getters, answered from the running
-// script (objects by "SelAll" or id, options by name, points as x,y,z). Plain replacement, see README.
+// script (objects by "SelAll" or id, one face by id:index, options by name, points as x,y,z). Plain replacement, see
+// README.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +11,10 @@ using Rhino.UI;
 
 namespace Rhino.Input.Custom
 {
-    /// <summary>Gets objects: "SelAll" picks every matching object, an id picks one; preselected objects count.</summary>
+    /// <summary>
+    /// Gets objects: "SelAll" picks every matching object, an id picks one, "id:index" one face of a brep where
+    /// sub-objects are allowed; preselected objects count.
+    /// </summary>
     public class GetObject : GetBaseClass
     {
         private readonly List<ObjRef> _picked = new List<ObjRef>();
@@ -80,6 +84,10 @@ namespace Rhino.Input.Custom
             var needed = Math.Max(1, minimumNumber);
             return Ask(token =>
             {
+                if (SubObjectSelect && PickFace(doc, token))
+                {
+                    return single && _picked.Count > 0 ? GetResult.Object : GetResult.NoResult;
+                }
                 var found = CommandLine.IsWord(token, "SelAll") ? doc.Objects.Where(Accepts).ToList()
                     : Guid.TryParse(token, out var id) ? new[] { doc.Objects.FindId(id) }.Where(o => o != null && !o.IsDeleted).ToList()
                     : null;
@@ -111,10 +119,7 @@ namespace Rhino.Input.Custom
 
         private void Pick(RhinoDoc doc, List<RhinoObject> objects)
         {
-            if (DeselectAllBeforePostSelect && _picked.Count == 0 && doc.Objects.GetSelectedObjects(false, false).Any())
-            {
-                doc.Objects.UnselectAll();
-            }
+            DeselectBeforeFirstPick(doc);
             var context = new PickContext();
             var picked = new List<Guid>();
             foreach (var obj in objects)
@@ -136,6 +141,43 @@ namespace Rhino.Input.Custom
                 _selectedHere.Add(id);
             }
             doc.Objects.Select(picked, true);
+        }
+
+        // An "id:index" answer picks that face of a brep and selects it as a sub-object; false when it is no such answer.
+        private bool PickFace(RhinoDoc doc, string token)
+        {
+            var at = token.IndexOf(':');
+            if (at < 0 || !Guid.TryParse(token.Substring(0, at), out var id) || !int.TryParse(token.Substring(at + 1), out var index))
+            {
+                return false;
+            }
+            var obj = doc.Objects.FindId(id);
+            if (obj == null || !Accepts(obj) || !(obj.Geometry is Brep brep) || index < 0 || index >= brep.Faces.Count)
+            {
+                RhinoApp.WriteLine($"No face {token}.");
+                return true;
+            }
+            if (_picked.Any(p => p.ObjectId == id && p.GeometryComponentIndex.Index == index))
+            {
+                return true;
+            }
+            DeselectBeforeFirstPick(doc);
+            var face = new ComponentIndex(ComponentIndexType.BrepFace, index);
+            _picked.Add(new ObjRef(obj, face));
+            if (obj.IsSelected(true) == 0)
+            {
+                _selectedHere.Add(id);
+            }
+            obj.SelectSubObject(face, true, true, true);
+            return true;
+        }
+
+        private void DeselectBeforeFirstPick(RhinoDoc doc)
+        {
+            if (DeselectAllBeforePostSelect && _picked.Count == 0 && doc.Objects.GetSelectedObjects(false, false).Any())
+            {
+                doc.Objects.UnselectAll();
+            }
         }
 
         private bool Accepts(RhinoObject obj)
