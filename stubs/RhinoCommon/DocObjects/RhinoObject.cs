@@ -86,9 +86,10 @@ namespace Rhino.DocObjects
         {
         }
 
+        // The object keeps its own copy of the geometry it is built on, as the host's objects do.
         internal RhinoObject(GeometryBase geometry)
         {
-            _geometry = geometry;
+            _geometry = geometry?.Duplicate();
         }
 
         /// <summary>The serial number the next object added to a document gets.</summary>
@@ -293,8 +294,6 @@ namespace Rhino.DocObjects
         protected virtual void OnPicked(PickContext context, IEnumerable<ObjRef> pickedItems)
         {
         }
-
-        internal void SetGeometry(GeometryBase geometry) => _geometry = geometry;
 
         internal void Added(RhinoDoc doc)
         {

@@ -136,7 +136,7 @@ namespace Rhino.DocObjects.Tables
             {
                 return false;
             }
-            var obj = Wrap(geometry?.Duplicate());
+            var obj = Wrap(geometry);
             if (obj == null)
             {
                 return false;
