@@ -735,9 +735,9 @@ namespace Zaldetec.GH
       {
         GH_ObjectWrapper value = null;
         DA.GetData(paramIndex, ref value);
+        if (value == null) { obj = null; return; }
         object v = null;
-        // No null check on the wrapper, so a missing value throws a NullReferenceException instead
-        // of reaching the required check.
+        // A missing wrapper leaves obj null, so the caller's required check decides what happens.
         v = value.Value;
         string val = string.Empty;
         if (v is GH_String gh_string) 
