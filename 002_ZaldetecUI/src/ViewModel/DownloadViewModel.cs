@@ -241,6 +241,8 @@ namespace Zaldetec.UI.ViewModel
             {
                 ClearMessage();
                 _project = newProj;
+                _file = null;
+                SelectedFileName = "Select";
                 SelectedProjectName = $"{_project.Owner.Name}/{_project.Name}";
             }
             return;
