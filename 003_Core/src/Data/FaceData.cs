@@ -423,10 +423,9 @@ namespace Core.Data
                 var drObject = objRef.Object() as DoorObject;
                 var rObject = drObject.DuplicateDoorObject();
                 rObject.Id = drObject.Id;
-                // Here the host is set on the existing object and that object is returned, while
-                // the stored replacement is the copy made before the change.
-                drObject.SetDirectHost(fObjRef);
-                doors.Add(drObject);
+                // The host is set on the copy, which is returned and stored as the replacement.
+                rObject.SetDirectHost(fObjRef);
+                doors.Add(rObject);
                 drObject.Document.Objects.Replace(drObject.Id, rObject);
             }
 
@@ -442,10 +441,9 @@ namespace Core.Data
                 var sObject = objRef.Object() as ShadeObject;
                 var rObject = sObject.DuplicateShadeObject();
                 rObject.Id = sObject.Id;
-                // The host is set on the existing shade's data after the copy is made, and the
-                // existing shade is returned.
-                sObject.Data.SetDirectHost(fObjRef);
-                shades.Add(sObject);
+                // The host is set on the copy's data, and the copy is returned.
+                rObject.Data.SetDirectHost(fObjRef);
+                shades.Add(rObject);
                 sObject.Document.Objects.Replace(sObject.Id, rObject);
             }
 
@@ -461,8 +459,8 @@ namespace Core.Data
                 var sObject = objRef.Object() as ShadeObject;
                 var rObject = sObject.DuplicateShadeObject();
                 rObject.Id = sObject.Id;
-                sObject.Data.SetDirectHost(fObjRef);
-                shades.Add(sObject);
+                rObject.Data.SetDirectHost(fObjRef);
+                shades.Add(rObject);
                 sObject.Document.Objects.Replace(sObject.Id, rObject);
             }
 
