@@ -104,10 +104,11 @@ namespace Core.DisplayConduit
           if (_showArrow)
           {
             BrepFace brepFace = face;
-            // The arrow starts at the face area centroid, but the normal is taken at parameter
-            // (0.5, 0.5), which may be a different point on a trimmed face.
+            // The arrow starts at the face area centroid, and the normal is taken at the point of
+            // the face closest to it.
             Point3d testPoint = AreaMassProperties.Compute(brepFace).Centroid;
-            Vector3d normal = brepFace.NormalAt(0.5, 0.5);
+            brepFace.ClosestPoint(testPoint, out double u, out double v);
+            Vector3d normal = brepFace.NormalAt(u, v);
             e.Display.DrawDirectionArrow(testPoint, normal, Color.Red);
           }
           // This runs once per face, so a brep with n faces is shaded and wired n times.

@@ -62,6 +62,13 @@ namespace Rhino.Geometry
             return true;
         }
 
+        /// <summary>Parameters, the surface plane's coordinates, of the closest point on the trimmed region.</summary>
+        public bool ClosestPoint(Point3d testPoint, out double u, out double v)
+        {
+            u = v = 0;
+            return TryGetPlane(out var plane, double.MaxValue) && plane.ClosestParameter(ClosestPoint(testPoint), out u, out v);
+        }
+
         /// <summary>Closest point on the trimmed region.</summary>
         internal Point3d ClosestPoint(Point3d point)
         {
