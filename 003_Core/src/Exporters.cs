@@ -37,7 +37,7 @@ namespace Core
             var simuParams = modelGeo.GetSimulationParameter();
             var json1 = simuParams.ToJson(false);
             // For example, "Office.hbjson" gives "Office_simu_param.json" in the same folder.
-            simuParamPath = hbJsonSaveAs.Replace(".hbjson", "_simu_param.json");
+            simuParamPath = Path.ChangeExtension(hbJsonSaveAs, null) + "_simu_param.json";
             File.WriteAllText(simuParamPath, json1);
             if (!File.Exists(simuParamPath))
                 throw new ArgumentException(
