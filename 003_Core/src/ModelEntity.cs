@@ -1402,7 +1402,9 @@ namespace Core
                 // Undo restores the snapshot taken at the start of the call. That snapshot is a
                 // full model, so its geometry lists are put back into HBObject along with its
                 // properties.
+                var idMap = curModel.HBIDGuidMap;
                 curModel.ResetModelProperties(curHBModel);
+                curModel.HBIDGuidMap = idMap;
                 this.Delete(addedObjs); // counter action
             };
             #endregion
