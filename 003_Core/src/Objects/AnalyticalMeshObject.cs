@@ -117,10 +117,27 @@ namespace Core.Objects
             if (_source == null)
                 return;
 
-            // The duplicate shares the same LegendMesh and LegendTexts instances as the source.
+            // The duplicate gets its own copies of the LegendMesh and LegendTexts.
             Data = _source.Data;
-            LegendMesh = _source.LegendMesh;
-            LegendTexts = _source.LegendTexts;
+            LegendMesh = _source.LegendMesh?.DuplicateMesh();
+            LegendTexts = CopyLegendTexts(_source.LegendTexts);
+        }
+
+        private static IList<Text3d> CopyLegendTexts(IList<Text3d> texts)
+        {
+            if (texts == null)
+                return null;
+            var copies = new List<Text3d>(texts.Count);
+            foreach (var t in texts)
+            {
+                if (t == null) { copies.Add(null); continue; }
+                var c = new Text3d(t.Text, t.TextPlane, t.Height);
+                c.FontFace = t.FontFace;
+                c.Bold = t.Bold;
+                c.Italic = t.Italic;
+                copies.Add(c);
+            }
+            return copies;
         }
 
         protected override void OnDraw(DrawEventArgs e)

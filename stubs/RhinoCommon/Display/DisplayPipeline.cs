@@ -72,8 +72,31 @@ namespace Rhino.Display
     /// <summary>Text placed on a plane in the model.</summary>
     public class Text3d
     {
+        /// <summary>Text of a height on a plane.</summary>
+        public Text3d(string text, Plane plane, double height)
+        {
+            Text = text;
+            TextPlane = plane;
+            Height = height;
+        }
+
+        /// <summary>The text shown.</summary>
+        public string Text { get; set; }
+
         /// <summary>The plane of the text.</summary>
         public Plane TextPlane { get; set; }
+
+        /// <summary>The text height.</summary>
+        public double Height { get; set; }
+
+        /// <summary>The font's face name.</summary>
+        public string FontFace { get; set; }
+
+        /// <summary>True for bold text.</summary>
+        public bool Bold { get; set; }
+
+        /// <summary>True for italic text.</summary>
+        public bool Italic { get; set; }
     }
 
     /// <summary>Draws into a viewport; nothing is drawn here.</summary>
