@@ -365,10 +365,10 @@ namespace Core.Objects
             {
                 var list = new List<ShadeObject>();
                 // A ref that does not resolve to a ShadeObject gives null here, which the filter
-                // below will dereference.
+                // below skips.
                 list.AddRange(IndoorShades.Select(i => i.Object() as ShadeObject));
                 list.AddRange(OutdoorShades.Select(o => o.Object() as ShadeObject));
-                return list.Where(m => m.IsRenderFiltered).ToList();
+                return list.Where(m => m != null && m.IsRenderFiltered).ToList();
             }
 
 
@@ -452,10 +452,10 @@ namespace Core.Objects
 
             // update children top host
             foreach(var shdRef in IndoorShades)
-            { (shdRef.Object() as ShadeObject).Data.SetTopHostRef(oprHostRef); }
+            { (shdRef.Object() as ShadeObject)?.Data.SetTopHostRef(oprHostRef); }
 
             foreach (var shdRef in OutdoorShades)
-            { (shdRef.Object() as ShadeObject).Data.SetTopHostRef(oprHostRef); }
+            { (shdRef.Object() as ShadeObject)?.Data.SetTopHostRef(oprHostRef); }
         }
 
 
