@@ -164,7 +164,7 @@ namespace Core.Objects
             childRefs = childRefs ?? ChildObjects;
             // Children that no longer resolve to a valid object are dropped before they are
             // grouped by type.
-            var children = childRefs.Select(b => b.Object()).Where(b => b.IsValid).ToList();
+            var children = childRefs.Select(b => b.Object()).Where(b => b != null && b.IsValid).ToList();
             var childApts = children.OfType<ApertureObject>().ToList();
             var childDoors = children.OfType<DoorObject>().ToList();
             var childShades = children.OfType<ShadeObject>().ToList();
