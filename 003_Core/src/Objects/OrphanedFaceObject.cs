@@ -564,10 +564,10 @@ namespace Core.Objects
                 // 01. get all arrows
                 var allBreps = BrepGeometry.Faces.ToList();
 
-                var childBreps = Apertures.Select(b => b.Brep().Faces[0]);
+                var childBreps = Apertures.Select(b => b.Brep()).Where(b => b != null).Select(b => b.Faces[0]);
                 allBreps.AddRange(childBreps);
 
-                var doorBreps = Doors.Select(doorRef => doorRef.Brep().Faces[0]);
+                var doorBreps = Doors.Select(doorRef => doorRef.Brep()).Where(b => b != null).Select(b => b.Faces[0]);
                 allBreps.AddRange(doorBreps);
 
                 var shadeBreps = getAllShades().SelectMany(s => s.BrepGeometry.Faces);
@@ -603,17 +603,17 @@ namespace Core.Objects
             List<ShadeObject> getAllShades()
             {
                 var shades = new List<ShadeObject>();
-                shades.AddRange(IndoorShades.Select(p => p.Object() as ShadeObject));
-                shades.AddRange(OutdoorShades.Select(s => s.Object() as ShadeObject));
+                shades.AddRange(IndoorShades.Select(p => p.Object()).OfType<ShadeObject>());
+                shades.AddRange(OutdoorShades.Select(s => s.Object()).OfType<ShadeObject>());
 
-                var apertures = Apertures.Select(a => a.Object() as ApertureObject);
-                var doors = Doors.Select(b => b.Object() as DoorObject);
+                var apertures = Apertures.Select(a => a.Object()).OfType<ApertureObject>();
+                var doors = Doors.Select(b => b.Object()).OfType<DoorObject>();
 
                 var subChildrenFromApertures = apertures.SelectMany(b => b.IndoorShades.Concat(b.OutdoorShades));
-                shades.AddRange(subChildrenFromApertures.Select(shadeRef => shadeRef.Object() as ShadeObject));
+                shades.AddRange(subChildrenFromApertures.Select(shadeRef => shadeRef.Object()).OfType<ShadeObject>());
 
                 var subChildrenFromDoors = doors.SelectMany(door => door.IndoorShades.Concat(door.OutdoorShades));
-                shades.AddRange(subChildrenFromDoors.Select(shadeRef => shadeRef.Object() as ShadeObject));
+                shades.AddRange(subChildrenFromDoors.Select(shadeRef => shadeRef.Object()).OfType<ShadeObject>());
 
                 // Only shades that pass the render filter are returned. Nested shades of apertures
                 // and doors are included.
@@ -634,9 +634,9 @@ namespace Core.Objects
 
             var hostBrepFace = hostFace.BrepGeometry;
 
-            // ObjRefs that do not resolve to the expected child type give null here.
-            var aperturesGeo = data.ApertureObjRefsWithoutHistory.Select(b => b.Object() as ApertureObject);
-            var doorsGeo = data.DoorObjRefsWithoutHistory.Select(b => b.Object() as DoorObject);
+            // ObjRefs that do not resolve to the expected child type are skipped here.
+            var aperturesGeo = data.ApertureObjRefsWithoutHistory.Select(b => b.Object()).OfType<ApertureObject>();
+            var doorsGeo = data.DoorObjRefsWithoutHistory.Select(b => b.Object()).OfType<DoorObject>();
 
             var apertureBreps = aperturesGeo.Select(b => b.BrepGeometry);
             var doorBreps = doorsGeo.Select(b => b.BrepGeometry);
