@@ -384,7 +384,9 @@ namespace Core.Objects
         {
             foreach (BrepFace item in BrepGeometry.Faces)
             {
-                EntityHelper.TryGetFaceDataCopy(item).CleanHistory();
+                FaceData f = EntityHelper.TryGetFaceDataCopy(item);
+                f.CleanHistory();
+                FaceData.SetData(item, f);
             }
             Data.CleanHistory();
         }
