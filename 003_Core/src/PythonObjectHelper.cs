@@ -325,7 +325,7 @@ constructions = []
 construction_sets = []
 schedule_type_limits = []
 schedules = []
-programs = []
+program_types = []
 hvacs = []
 shws = []
 {prop_name} = objects_
@@ -333,7 +333,7 @@ shws = []
 ";
 
             pyscript += $@"
-prop = ModelEnergyProperties.dump_properties_to_dict(materials, constructions, construction_sets, schedule_type_limits, schedules, programs, hvacs, shws)
+prop = ModelEnergyProperties.dump_properties_to_dict(materials, constructions, construction_sets, schedule_type_limits, schedules, program_types, hvacs, shws)
 model = Model('cModel').to_dict()
 
 # clean non-related props
