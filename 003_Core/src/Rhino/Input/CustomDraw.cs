@@ -215,6 +215,7 @@ namespace Rhino.Input
       {
         elevOption = new OptionDouble(ElevationHeight);
         heightOption = new OptionDouble(Height);
+        gp.SetBasePlane(_cPlaneManager.SetCPlane(ElevationHeight));
       }
 
       while (true)
@@ -335,7 +336,10 @@ namespace Rhino.Input
             gp.ClearConstraints();
           }
           else if (idx_option == idx_freeform)
+          {
             drawType = DrawType.Freeform;
+            gp.ClearConstraints();
+          }
           else if (drawSolid)
           {
             if (idx_option == idx_elevation_by_point)
@@ -442,6 +446,8 @@ namespace Rhino.Input
         // Extrudes along world Z whatever the draw plane, e.g. height 3 gives (0,0,3).
         var direction = Vector3d.ZAxis * height;
         var srf = Surface.CreateExtrusion(polyline, direction);
+        if (srf == null)
+          return Result.Failure;
         var extrusion = Brep.TryConvertBrep(srf);
         solid = extrusion.CapPlanarHoles(tol);
       }
