@@ -207,7 +207,7 @@ namespace Core
         {
             if (obj == null)
                 return 0;
-            return (obj.ObjectId.GetHashCode() ^ obj.GeometryComponentIndex.GetHashCode());
+            return obj.ObjectId.GetHashCode();
         }
     }
 }
