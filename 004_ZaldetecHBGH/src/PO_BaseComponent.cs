@@ -409,7 +409,8 @@ namespace Zaldetec.HB.GH
                 // Five characters of a new GUID are added to every object ID, so repeated bakes do
                 // not collide with earlier ones.
                 var newid = Guid.NewGuid().ToString().Substring(0, 5);
-                _hbModel = PythonObjectHelper.AddPrefixToObjectsID(_hbModel, newid);
+                model = PythonObjectHelper.AddPrefixToObjectsID(_hbModel, newid);
+                return model;
             }
 
             model = _hbModel;
