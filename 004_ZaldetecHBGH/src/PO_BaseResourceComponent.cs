@@ -263,6 +263,8 @@ namespace Zaldetec.HB.GH
             }
             else
             {
+                if (_hasInputCollected)
+                    _hbModel = PythonObjectHelper.GetModelFromPythonObjects(_python_model_path, _pythonObjs);
                 // make sure no input is defined for the component
                 param.ClearParamData();
             }
@@ -286,7 +288,7 @@ namespace Zaldetec.HB.GH
         internal Model GetModelToBake()
         {
             Model model = null;
-            if (HasGHInputSources)
+            if (HasGHInputSources || _hasInputCollected)
             {
                 _hbModel = PythonObjectHelper.GetModelFromPythonObjects(_python_model_path, _pythonObjs);
             }
