@@ -74,6 +74,7 @@ namespace Zaldetec.HB.GH
             // The first ruleset is looked up along with its type limit by identifier. The limit is
             // null when no identifier matches.
             var obj = inputModel.Properties.Energy.ScheduleList.OfType<ScheduleRulesetAbridged>().FirstOrDefault();
+            if (obj == null) { return inputModel; }
             var limit = inputModel.Properties.Energy.ScheduleTypeLimits
                 .FirstOrDefault(_ => _.Identifier == obj.ScheduleTypeLimit);
 
@@ -99,7 +100,7 @@ namespace Zaldetec.HB.GH
                 null, null);
             prop.FillNulls();
             prop.AddSchedule(abridged);
-            prop.AddScheduleTypeLimit(typeLimit);
+            if (typeLimit != null) prop.AddScheduleTypeLimit(typeLimit);
             return new Model("moid", new ModelProperties(prop, null));
         }
 
@@ -121,7 +122,7 @@ namespace Zaldetec.HB.GH
             abridged.WinterDesigndaySchedule = r.WinterDesigndaySchedule;
             // The abridged form keeps only the identifier, so the limit object is returned on its
             // own.
-            abridged.ScheduleTypeLimit = r.ScheduleTypeLimit.Identifier;
+            abridged.ScheduleTypeLimit = r.ScheduleTypeLimit?.Identifier;
             typeLimit = r.ScheduleTypeLimit;
         }
 
