@@ -38,9 +38,9 @@ namespace Zaldetec.RH
             // do not zoom at high scale
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
 
-            // A single character gets a square, and longer tags get one tag-height of width per
-            // character; for example, "ABC" at height 24 gives a width of 72.
-            var textWidth = tag.Length > 1 ? (width * tag.Length) : width;
+            // The caller passes the full width: a single character gets a square, and longer tags get
+            // one tag-height of width per character; for example, "ABC" at height 24 gives a width of 72.
+            var textWidth = width;
 
             RectangleF textRec = new RectangleF(0, 0, textWidth, height);
             // One character sits in a circle, and longer text sits in a rectangle.
@@ -71,8 +71,8 @@ namespace Zaldetec.RH
         /// <returns></returns>
         public static Bitmap BuildIcon(string tag, int height = 24)
         {
-            // This must match the width rule in DrawIconTag, or the tag would be clipped or
-            // padded.
+            // DrawIconTag uses this width as is, so the tag fills the bitmap without clipping or
+            // padding.
             var width = tag.Length > 1 ? (height * tag.Length) : height;
 
             Bitmap img = new Bitmap(width, height);
