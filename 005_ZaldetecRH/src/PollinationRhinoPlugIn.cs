@@ -245,7 +245,7 @@ namespace Zaldetec.RH
                     e.Document.Objects.Where(c => c.GetSelectedSubObjects() != null).ToList() : alreadySelectedObjs;
 
                 var topObjs = alreadySelectedObjs.OfType<ITopHost>().Select(c => c.TopObj.Object()).Distinct().OfType<HoneybeeBrepObject>();
-                if (!topObjs.Any())
+                if (!topObjs.Any() && !alreadySelectedObjs.OfType<SensorGridObject>().Any() && !alreadySelectedObjs.OfType<ViewObject>().Any())
                     return;
                 
                 var honeybeeObjs = alreadySelectedObjs.OfType<HoneybeeBrepObject>();
@@ -486,7 +486,7 @@ namespace Zaldetec.RH
             if (_eventPrep.IsMoveCommand)
             {
                 var subObjs = e.OldRhinoObject.GetSelectedSubObjects();
-                if (subObjs.Any())
+                if (subObjs != null && subObjs.Any())
                 {
                     // Only a plain brep replacing a Honeybee brep is tracked. Any other pair is
                     // left to Rhino.
@@ -684,8 +684,8 @@ namespace Zaldetec.RH
                 try
                 {
                     // A pending undo or redo action replaces all other handling for this command.
-                    // The finally block clears the undo action on every path, including when no
-                    // undo ran.
+                    // The finally block clears the undo and redo actions on every path, including
+                    // when neither ran.
                     if (_eventPrep.IsUndoCommand && _awaitingUndoAction is not null)
                     {
                         _awaitingUndoAction?.Invoke();
@@ -700,6 +700,7 @@ namespace Zaldetec.RH
                 finally
                 {
                     ClearAwaitingUndoAction();
+                    ClearAwaitingRedoAction();
                 }
 
                 if (!_eventPrep.IsValid)
