@@ -261,13 +261,15 @@ namespace Zaldetec.RH.RhinoCommands
                                                     .Where(c => c.TopObj.Object() is RoomObject).ToList();
 
                     finalRooms = apertures
-                            .Select(c => c.TopObj.Object()).OfType<RoomObject>().ToList();
+                            .Select(c => c.TopObj.Object()).OfType<RoomObject>()
+                            .GroupBy(c => c.Id).Select(g => g.First()).ToList();
 
                     addShadeToOrphanedFace = objRefs.Select(c => c.Object()).OfType<ApertureObject>()
                                                     .Where(c => c.TopObj.Object() is OrphanedFaceObject).ToList();
 
                     finalOrphanedFace = addShadeToOrphanedFace
-                                        .Select(c => c.TopObj.Object()).OfType<OrphanedFaceObject>().ToList();
+                                        .Select(c => c.TopObj.Object()).OfType<OrphanedFaceObject>()
+                                        .GroupBy(c => c.Id).Select(g => g.First()).ToList();
 
                     #endregion
 
@@ -437,6 +439,8 @@ namespace Zaldetec.RH.RhinoCommands
 
                 // add object
                 var res = shadeConverter(doc, aptJson);
+                if (res != Result.Success)
+                    continue;
                 var result = m_python.GetVariable("shades") as IList<object>;
                 if (result == null)
                     continue;
@@ -499,7 +503,8 @@ if hb_obj: hb_obj = hb_obj.duplicate()
 shades = generate_shades(hb_obj, _depth, _indoor)
 ";
 
-            m_python.ExecuteScript(script);
+            if (!m_python.ExecuteScript(script))
+                return Result.Failure;
 
             return Result.Success;
         }
@@ -591,7 +596,8 @@ orient_i = face_orient_index(hb_obj, angles)
 depth, count, dist, off, angle, vec, flip, indr = inputs_by_index(orient_i, all_inputs)
 shades = assign_louvers(hb_obj, depth, count, dist, off, angle, vec, flip, indr)
 ";
-            m_python.ExecuteScript(script);
+            if (!m_python.ExecuteScript(script))
+                return Result.Failure;
 
             return Result.Success;
         }
