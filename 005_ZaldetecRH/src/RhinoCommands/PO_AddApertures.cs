@@ -456,13 +456,13 @@ namespace Zaldetec.RH.RhinoCommands
             // it is cancelled.
             var aps = objs.Select(c => c.HBObjectCopy).ToList();
             var libTesting = lib.DuplicateModelProperties();
-            updatedLib = libTesting;
+            updatedLib = lib;
             var apDialog = new Honeybee.UI.Dialog_ApertureProperty(libTesting, aps);
 
             // show dialog
             var dialog = apDialog.ShowModal(Rhino.UI.RhinoEtoApp.MainWindow);
-            // A null result means the dialog was cancelled; updatedLib stays as the duplicate,
-            // which holds the same data as lib.
+            // A null result means the dialog was cancelled; updatedLib stays as the input lib,
+            // untouched by the dialog.
             if (dialog == null)
                 return objs;
             updatedLib = libTesting;
