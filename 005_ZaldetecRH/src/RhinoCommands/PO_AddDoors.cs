@@ -229,7 +229,7 @@ namespace Zaldetec.RH.RhinoCommands
 
                     // find hosts
                     ObjRef topObjRef = new ObjRef(guid);
-                    RoomObject roomObj = (topObjRef.Object() as RoomObject);
+                    RoomObject roomObj = modifiedRooms.FirstOrDefault(r => r.Id == guid) ?? (topObjRef.Object() as RoomObject);
                     // Each face's identifier becomes the dictionary key, so two faces that share
                     // an identifier make ToDictionary throw.
                     var faceDictionary = roomObj.BrepGeometry.Faces.ToDictionary(c => c.TryGetFaceDataCopy().Identifier);
