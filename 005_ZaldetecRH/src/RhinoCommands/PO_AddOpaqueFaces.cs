@@ -106,6 +106,10 @@ namespace Zaldetec.RH.RhinoCommands
                             }
                             break;
                         }
+                        else if (go_res == GetResult.Object)
+                        {
+                            break;
+                        }
                         else
                         {
                             RhinoApp.WriteLine("No planar surface is selected!");
