@@ -105,6 +105,10 @@ namespace Zaldetec.RH.RhinoCommands
                             }
                             break;
                         }
+                        else if (res == GetResult.Object)
+                        {
+                            break;
+                        }
                         else
                         {
                             return Result.Cancel;
