@@ -200,15 +200,17 @@ namespace Zaldetec.RH.RhinoCommands
                 // check if the object is a Honeybee Room
                 if (rhObj is RoomObject roomObj)
                 {
-                    // Only floor faces of a room are kept; a room with no floor faces makes
-                    // JoinBreps return an empty array, and indexing [0] then throws.
+                    // Only floor faces of a room are kept; a room with no floor faces is
+                    // skipped.
                     var brepArr = from face in roomObj.BrepGeometry.Faces
                                   where EntityHelper.TryGetFaceDataCopy(face).FaceType == FaceType.Floor
                                   select face.DuplicateFace(false);
 
                     // Only the first joined brep is used; if the floors join into several pieces,
                     // the rest are dropped.
-                    block = Brep.JoinBreps(brepArr, tol)[0];
+                    var joinedFloors = Brep.JoinBreps(brepArr, tol);
+                    if (joinedFloors == null || joinedFloors.Length == 0) continue;
+                    block = joinedFloors[0];
                     // Flipped so the grid faces the other way from the floor faces.
                     block.Flip();
                 }
