@@ -79,7 +79,7 @@ namespace Zaldetec.RH.RhinoCommands
 
                 // select shades
                 List<ObjRef> objs = new List<ObjRef>();
-                bool isIndoorShade = false;
+                bool isIndoorShade = true;
                 using (GetObject go = new GetObject())
                 {
                     go.SetCommandPrompt("Select shade surfaces");
@@ -92,8 +92,8 @@ namespace Zaldetec.RH.RhinoCommands
                     go.DisablePreSelect();
                     go.SubObjectSelect = false;
 
-                    // The toggle starts as true, which is the "Indoor" label, yet isIndoorShade
-                    // stays false until the option is clicked.
+                    // The toggle starts as true, which is the "Indoor" label, matching the
+                    // initial isIndoorShade value.
                     OptionToggle toggle = new OptionToggle(true, "Outdoor", "Indoor");
                     while (true)
                     {
