@@ -115,7 +115,7 @@ namespace Zaldetec.RH.RhinoCommands
                         foreach (var hbShade in hbShades)
                         {
                             var geo = Core.Convert.ToRHBrep(hbShade, tol);
-                            var shade = new ShadeObject(geo, hbShade);
+                            var shade = new ShadeObject(geo, true);
                             shade.SetGroupID(groupId);
                             // Fresh ids keep shades from one face distinct, and the group id ties
                             // them to the deleted source.
