@@ -224,6 +224,7 @@ namespace Zaldetec.RH.RhinoCommands
                 try
                 {
                     status = RunFaceSkylightScript(doc, json);
+                    if (status != Result.Success) continue;
                     // The script leaves its result in the skylights variable; a failed run raises
                     // here and is reported per face, so one bad face does not stop the rest.
                     var breps = m_python.GetVariable("skylights") as IList<object>;
@@ -262,6 +263,7 @@ namespace Zaldetec.RH.RhinoCommands
                 try
                 {
                     status = RunRoomSkylightScript(doc, json);
+                    if (status != Result.Success) continue;
                     var breps = m_python.GetVariable("skylights") as IList<object>;
                     var skylightBreps = breps.ToList();
 
@@ -412,7 +414,7 @@ for face in hb_obj.faces:
     if brep:
         skylights.extend(brep)
 ";
-            m_python.ExecuteScript(py_script);
+            if (!m_python.ExecuteScript(py_script)) return Result.Failure;
             return Result.Success;
         }
 
@@ -476,7 +478,7 @@ brep = create_brep_from_ratio(ratio, x_dim, y_dim, hb_obj)
 if brep:
     skylights.extend(brep)
 ";
-            m_python.ExecuteScript(py_script);
+            if (!m_python.ExecuteScript(py_script)) return Result.Failure;
             return Result.Success;
         }
     }
