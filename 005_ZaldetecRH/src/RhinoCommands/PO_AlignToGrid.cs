@@ -82,12 +82,9 @@ namespace Zaldetec.RH.RhinoCommands
                 var shadesOnBaseHostObjs = hbObjs.OfType<HoneybeeBrepObject>()
                     .Where(c => c.IsTopHost);
 
-                var allChildGuids = shadesOnBaseHostObjs
-                    .SelectMany(c => c.ChildObjects)
-                    .Select(c => c.ObjectId).ToList();
-
                 var newObjs = new List<HoneybeeBrepObject>();
                 var errors = new List<Exception>();
+                var replacedIds = new List<Guid>();
                 // One failing element does not stop the rest. Errors are collected and reported
                 // together after every object has been handled.
                 foreach (var item in shadesOnBaseHostObjs)
@@ -130,7 +127,11 @@ namespace Zaldetec.RH.RhinoCommands
                     // A conversion that threw leaves newObj null, so only successful results reach
                     // the model.
                     if (newObj != null)
+                    {
                         newObjs.Add(newObj);
+                        replacedIds.Add(item.Id);
+                        replacedIds.AddRange(item.ChildObjects.Select(c => c.ObjectId));
+                    }
                 }
 
                 // Plain solids and surfaces are snapped as geometry and added straight to the
@@ -144,7 +145,8 @@ namespace Zaldetec.RH.RhinoCommands
                         var obj = Brep.TryConvertBrep(item.Geometry);
                         var snapped = Extension.SnapToGrid(obj, gridSys, tol);
                         var attributes = item.Attributes.Duplicate();
-                        doc.Objects.AddBrep(snapped, attributes);
+                        if (doc.Objects.AddBrep(snapped, attributes) != Guid.Empty)
+                            replacedIds.Add(item.Id);
                     }
                     catch (Exception ex)
                     {
@@ -154,19 +156,19 @@ namespace Zaldetec.RH.RhinoCommands
 
                 // Hosts, plain objects and child objects are deleted together. Distinct keeps an
                 // id listed twice from being deleted twice.
-                var idsToDelete = hbObjs.Select(c => c.Id)
-                    .Concat(allChildGuids)
+                var idsToDelete = replacedIds
                     .Distinct();
-                // This delete also covers objects whose conversion failed, so a failed element is
-                // removed without a replacement.
+                // Only objects that were replaced are deleted, so a failed or skipped element
+                // stays in the document.
                 doc.Objects.Delete(idsToDelete, true);
 
                 // These callbacks are handed to the model add so it can delete or restore the
                 // original hosts in the model records.
+                var replacedHosts = shadesOnBaseHostObjs.Where(c => replacedIds.Contains(c.Id));
                 Action deleteOriginals = () =>
-                    ModelEntity.CurrentModel.Delete((IEnumerable<RhinoObject>)shadesOnBaseHostObjs);
+                    ModelEntity.CurrentModel.Delete((IEnumerable<RhinoObject>)replacedHosts);
                 Action restoreOriginals = () =>
-                    ModelEntity.CurrentModel.Add((IEnumerable<RhinoObject>)shadesOnBaseHostObjs);
+                    ModelEntity.CurrentModel.Add((IEnumerable<RhinoObject>)replacedHosts);
                 ModelEntity.CurrentModel.Add<HoneybeeBrepObject>(doc, newObjs, deleteOriginals, restoreOriginals);
 
                 RhinoApp.WriteLine($"{hbObjs.Count()} geometries are checked.");
