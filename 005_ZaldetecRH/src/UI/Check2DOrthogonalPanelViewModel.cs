@@ -247,6 +247,7 @@ namespace Zaldetec.RH.UI
             if (_sourceCurves == null || !_sourceCurves.Any()) return;
             // remove old group and replace it with new one
             var ogs = _sourceCurves.Where(c => c.Id != newCurve.Id).ToList();
+            if (ogs.Count == _sourceCurves.Count) return;
             ogs.Add(newCurve);
             Update(this.DocumentRuntimeSerialNumber, _plane, _atol, ogs);
             Document.Views.Redraw();
