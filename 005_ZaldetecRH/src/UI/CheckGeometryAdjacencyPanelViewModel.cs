@@ -195,10 +195,9 @@ namespace Zaldetec.RH.UI
             CheckGeometryAdjacencyPanelViewModel.Clear();
 
 
-            // These setters can call Recheck, which calls Update again; the equality checks in the
-            // setters stop that from repeating.
-            this.MaxTol = maxTol;
-            this.MinTol = minTol;
+            // The backing fields are set directly so no nested Recheck runs on the old objects.
+            SetProperty(maxTol, ref this._maxTol, nameof(MaxTol));
+            SetProperty(minTol, ref this._minTol, nameof(MinTol));
             this._sourceObjs = sourceObjs;
             CheckGeometryAdjacencyPanelViewModel._checkCurves = checkCurves;
 
