@@ -411,9 +411,9 @@ namespace Zaldetec.RH.UI
 
             this._showNotes = Core.Render.ObjectRenderer.ShowRenderNote;
 
-            // This goes through the setter rather than a field, so the stored fraction passes the
-            // percent check above and is written back unchanged.
-            this.Transparency = Core.Render.ObjectRenderer.Transparency;
+            // This goes through the setter rather than a field, so the stored fraction is passed
+            // as a percent and the setter writes it back as the same fraction.
+            this.Transparency = Core.Render.ObjectRenderer.Transparency * 100;
             // None of this renderer's modes is transparent by itself, so the transparency controls
             // stay on.
             _enableTrans = true;
