@@ -1042,8 +1042,8 @@ namespace Zaldetec.RH.UI
             {
                 var contextMenu = new Eto.Forms.ContextMenu();
 
-                // The repair menu's commands are built once and cached in a static field that all
-                // panel instances share. The menu lists them in insertion order.
+                // The repair menu's commands are built once and cached in a field of this panel
+                // instance. The menu lists them in insertion order.
                 if (_repairCommands == null)
                 {
                     _repairCommands = new Dictionary<string, ICommand>();
@@ -1360,7 +1360,7 @@ namespace Zaldetec.RH.UI
         public RhinoDoc Document => RhinoDoc.FromRuntimeSerialNumber(DocumentRuntimeSerialNumber);
         public static HBMainPanelViewModel Instance;
 
-        static Dictionary<string, ICommand> _repairCommands;
+        Dictionary<string, ICommand> _repairCommands;
 
         HBModelPanel_RoomManager _modelPanel_RoomManager;
         /// <summary>
@@ -2190,12 +2190,12 @@ namespace Zaldetec.RH.UI
         {
             var f = FilterKey;
             // The key is wrapped as a contains-anywhere pattern. For example, "FL=[Level 1]"
-            // becomes ".*FL=\[Level 1\].*".
-            string regexPatten = ".*" + f + ".*";
-            // Square brackets are escaped so the FL=[...] and PT=[...] keys built by
-            // FilterByClickCommand match literally instead of acting as character classes. Every
-            // other character in the key keeps its regex meaning.
-            regexPatten = regexPatten.Replace("[", "\\[").Replace("]", "\\]");
+            // becomes ".*FL=\[Level\ 1\].*".
+            string regexPatten = ".*" + Regex.Escape(f ?? string.Empty) + ".*";
+            // Every character of the key is escaped, so the FL=[...] and PT=[...] keys built by
+            // FilterByClickCommand and any typed key match literally. The closing bracket, which
+            // Regex.Escape leaves as is, is escaped as well.
+            regexPatten = regexPatten.Replace("]", "\\]");
 
             // Only the list currently on display is filtered. The other two grids keep whatever
             // their last sync put in them.
