@@ -441,7 +441,7 @@ namespace Zaldetec.RH.UI
         public void DeselectItems(IEnumerable<OrphanObjViewData> items)
         {
             var selectedIdx = ManagerPanel.SelectedRows;
-            var data = _viewModel.GridViewRoomViewData;
+            var data = _viewModel.GridViewOrphanObjViewData;
 
             var tobeDeselected = new List<int>();
 
@@ -449,7 +449,7 @@ namespace Zaldetec.RH.UI
             {
                 var index = 0;
                 var expandedChildrenCount = 0;
-                RoomViewData targetItem = null;
+                OrphanObjViewData targetItem = null;
 
                 // Find the index of the target item
                 for (int i = 0; i < data.Count; i++)
