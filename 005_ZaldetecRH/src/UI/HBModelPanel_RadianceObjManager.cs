@@ -436,7 +436,7 @@ namespace Zaldetec.RH.UI
         public void DeselectItems(IEnumerable<RadianceObjViewData> items)
         {
             var previousSelectedItemIndexs = ManagerPanel.SelectedRows;
-            var currentList = _viewModel.GridViewRoomViewData;
+            var currentList = _viewModel.GridViewRadianceObjViewData;
 
             List<int> tobeDeselected = new List<int>();
 
@@ -446,7 +446,7 @@ namespace Zaldetec.RH.UI
                 // We need to count every top object index ahead of the current object index plus the count of tree children
                 int topObjIndex = 0;
                 int plusCount = 0;
-                RoomViewData topRadianceObj = null;
+                RadianceObjViewData topRadianceObj = null;
 
                 for (int i = 0; i < currentList.Count; i++)
                 {
