@@ -546,18 +546,11 @@ namespace Zaldetec.RH.UI
             foreach (var child in childrenCopy)
             {
                 // The row counter advances once per child, and the child's expanded rows are added
-                // for each face index that does not match it. With several face indexes, the
-                // offset can therefore grow more than once for the same child.
+                // once after it, whether or not it matches a face index.
                 globalIndex++;
-                foreach (var ind in indexes)
-                {
-                    if (child.ComponentIndex.Index == ind.Index)
-                        rList.Add(globalIndex);
-                    else
-                    {
-                        globalIndex += CountExpandedChildren(child);
-                    }
-                }
+                if (indexes.Any(ind => child.ComponentIndex.Index == ind.Index))
+                    rList.Add(globalIndex);
+                globalIndex += CountExpandedChildren(child);
             }
             return rList;
         }
@@ -602,8 +595,8 @@ namespace Zaldetec.RH.UI
 
         /// <summary>
         /// Rebuilds the selected rows without the given rooms. A room's row index is its list
-        /// position plus the child counts of every expanded room before it; grandchildren are not
-        /// counted.
+        /// position plus the visible rows below every expanded room before it, nested rows
+        /// included.
         /// </summary>
         public void DeselectItems(IEnumerable<RoomViewData> items)
         {
@@ -629,7 +622,7 @@ namespace Zaldetec.RH.UI
                     {
                         if (gItem.Expanded)
                         {
-                            cCount += gItem.Children.Count;
+                            cCount += CountExpandedChildren(gItem);
                         }
                     }
                     pIndex++;
@@ -646,7 +639,11 @@ namespace Zaldetec.RH.UI
             var refreshListt = selectedRows.Where(c => !tobeDeselected.Contains(c));
             try
             {
-                if (!refreshListt.Any()) return;
+                if (!refreshListt.Any())
+                {
+                    this.ManagerPanel.UnselectAll();
+                    return;
+                }
 
                 this.ManagerPanel.SelectedRows = refreshListt;
                 this.ManagerPanel.ScrollToRow(refreshListt.LastOrDefault());
