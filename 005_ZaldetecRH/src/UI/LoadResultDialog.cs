@@ -201,8 +201,8 @@ namespace Zaldetec.RH.UI
                     // first item of each list, or null when the list is null or empty.
                     RunInputsAvailable = value.RunInputAssets;
                     RunOutputsAvailable = value.RunOutputAssets;
-                    // Only the run ID is copied; CurrentRun keeps whatever RunInfo was picked for
-                    // a previous job.
+                    // Only the run ID is copied; the RunInfo picked for a previous job is cleared.
+                    _currentRun = null;
                     CurrentRunID = value.SelectedRunID;
                 }
             }
@@ -669,9 +669,7 @@ namespace Zaldetec.RH.UI
                 catch (Exception ex)
                 {
                     Utility.ShowMessage(ex, "SelectRunCommand: Failed to select a run");
-                    // The error is shown and then rethrown, so it also propagates out of the
-                    // command handler.
-                    throw;
+                    // The error is shown and does not propagate out of the command handler.
                 }
             });
         }
