@@ -231,6 +231,7 @@ namespace Zaldetec.RH.UI
                 var newObj = diff.NewObj;
                 var syncGeo = diff.SyncGeometry;
                 var syncData = diff.SyncMetadata;
+                if (!syncGeo && !syncData) return;
 
                 if (oldObj is Room rm)
                 {
@@ -238,7 +239,7 @@ namespace Zaldetec.RH.UI
                     removedObj.Add(rhObj);
                     var childs = rhObj.ChildObjects.Select(c => c.Object()).ToList();
                     removedObj.AddRange(childs);
-                    // This placeholder is what gets converted when neither sync flag is set.
+                    // This placeholder is replaced by one of the branches below.
                     var rrm = new Room("null",faces:new List<Face>(), new RoomPropertiesAbridged());
                     if(syncData & syncGeo)
                     {
