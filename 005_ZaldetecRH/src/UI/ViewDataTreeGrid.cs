@@ -198,8 +198,11 @@ namespace Zaldetec.RH.UI
                 using (var stream = new System.IO.MemoryStream())
                 {
                     // Saving in the bitmap's own RawFormat keeps the original encoding, so Eto
-                    // decodes the same bytes the resource held.
-                    image.Save(stream, image.RawFormat);
+                    // decodes the same bytes the resource held. In-memory bitmaps are saved as PNG.
+                    var format = image.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.MemoryBmp)
+                        ? System.Drawing.Imaging.ImageFormat.Png
+                        : image.RawFormat;
+                    image.Save(stream, format);
                     var boo = stream.ToArray();
                     var ico = new Eto.Drawing.Bitmap(boo);
                     returnIcon = ico.WithSize(size, size);
