@@ -42,7 +42,7 @@ namespace Core.Data
     /// <summary>
     /// Door HBObject DisplayName
     /// </summary>
-    public string DisplayName { get => HBObject.DisplayName ?? Identifier.Substring(0, 8); }
+    public string DisplayName { get => HBObject.DisplayName ?? Identifier.Substring(0, System.Math.Min(8, Identifier.Length)); }
 
     /// <summary>
     /// Validate if current data is valid as an Honeybee Door

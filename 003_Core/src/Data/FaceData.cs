@@ -51,10 +51,9 @@ namespace Core.Data
         public string Identifier => HBObject.Identifier;
 
         /// <summary>
-        /// Falls back to the first 8 characters of the identifier, so an identifier shorter than 8
-        /// characters throws here.
+        /// Falls back to the first 8 characters of the identifier, or all of it if it is shorter.
         /// </summary>
-        public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, 8);
+        public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, System.Math.Min(8, Identifier.Length));
 
         public FaceType FaceType => HBObject.FaceType;
 

@@ -29,9 +29,9 @@ namespace Core.Data
         public string Identifier => HBObject.Identifier;
 
         /// <summary>
-        /// Falls back to the first 8 characters of the identifier, which throws if it is shorter.
+        /// Falls back to the first 8 characters of the identifier, or all of it if it is shorter.
         /// </summary>
-        public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, 8);
+        public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, System.Math.Min(8, Identifier.Length));
 
         /// <summary>
         /// Sensor grids have no host, so they always count as orphaned.

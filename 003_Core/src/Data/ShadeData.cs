@@ -21,7 +21,7 @@ namespace Core.Data
     /// Falls back to the first eight characters of the identifier when no display name is set, so
     /// the identifier must be at least eight characters long.
     /// </summary>
-    public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, 8);
+    public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, System.Math.Min(8, Identifier.Length));
     
     public Rhino.DocObjects.ObjRef TopHostRef { get; protected set; }
 

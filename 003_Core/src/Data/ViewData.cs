@@ -21,7 +21,7 @@ namespace Core.Data
     /// <summary>
     /// Same eight-character fallback as for shades; the identifier must be at least that long.
     /// </summary>
-    public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, 8);
+    public string DisplayName => HBObject.DisplayName ?? Identifier.Substring(0, System.Math.Min(8, Identifier.Length));
 
     public Point3d Location => HBObject.Position.ToRHPoint3d();
     
