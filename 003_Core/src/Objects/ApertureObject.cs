@@ -494,7 +494,7 @@ namespace Core.Objects
                 allShades.AddRange(OutdoorShades.Select(pt => pt.Object() as ShadeObject));
 
                 // Shades that fail their own render filters are left out of every render mode.
-                var allShadeRenderable = allShades.Where(m => m.IsRenderFiltered).ToList();
+                var allShadeRenderable = allShades.Where(m => m != null && m.IsRenderFiltered).ToList();
 
                 return allShadeRenderable;
             }
@@ -581,12 +581,12 @@ namespace Core.Objects
             var newHost = Data.IsOrphaned ? null : host;
             foreach (var item in IndoorShades)
             {
-                (item.Object() as ShadeObject).Data.SetTopHostRef(newHost);
+                (item.Object() as ShadeObject)?.Data.SetTopHostRef(newHost);
             }
 
             foreach (var item in OutdoorShades)
             {
-                (item.Object() as ShadeObject).Data.SetTopHostRef(newHost);
+                (item.Object() as ShadeObject)?.Data.SetTopHostRef(newHost);
             }
         }
         #endregion

@@ -827,8 +827,8 @@ namespace Core.Objects
                 List<BrepFace> allFaces = faces.ToList();
                 // Only the first face of each aperture and door brep is used for its normal
                 // vector.
-                allFaces.AddRange(Apertures.Select(b => b.Brep().Faces[0]));
-                allFaces.AddRange(Doors.Select(b => b.Brep().Faces[0]));
+                allFaces.AddRange(Apertures.Select(b => b.Brep()).Where(b => b != null).Select(b => b.Faces[0]));
+                allFaces.AddRange(Doors.Select(b => b.Brep()).Where(b => b != null).Select(b => b.Faces[0]));
                 allFaces.AddRange(getAllShades().SelectMany(b => b.BrepGeometry.Faces));
 
                 foreach (var face in allFaces)
@@ -858,14 +858,14 @@ namespace Core.Objects
             List<ShadeObject> getAllShades()
             {
                 List<ShadeObject> all = new List<ShadeObject>();
-                all.AddRange(IndoorShades.Select(p => p.Object() as ShadeObject));
-                all.AddRange(OutdoorShades.Select(s => s.Object() as ShadeObject));
+                all.AddRange(IndoorShades.Select(p => p.Object()).OfType<ShadeObject>());
+                all.AddRange(OutdoorShades.Select(s => s.Object()).OfType<ShadeObject>());
 
-                IEnumerable<ApertureObject> cas = Apertures.Select(b => b.Object() as ApertureObject);
-                IEnumerable<DoorObject> cds = Doors.Select(b => b.Object() as DoorObject);
+                IEnumerable<ApertureObject> cas = Apertures.Select(b => b.Object()).OfType<ApertureObject>();
+                IEnumerable<DoorObject> cds = Doors.Select(b => b.Object()).OfType<DoorObject>();
 
-                all.AddRange(cas.SelectMany(b => b.IndoorShades.Concat(b.OutdoorShades)).Select(b => b.Object() as ShadeObject));
-                all.AddRange(cds.SelectMany(b => b.IndoorShades.Concat(b.OutdoorShades)).Select(b => b.Object() as ShadeObject));
+                all.AddRange(cas.SelectMany(b => b.IndoorShades.Concat(b.OutdoorShades)).Select(b => b.Object()).OfType<ShadeObject>());
+                all.AddRange(cds.SelectMany(b => b.IndoorShades.Concat(b.OutdoorShades)).Select(b => b.Object()).OfType<ShadeObject>());
                 // Only shades whose IsRenderFiltered is true are drawn.
                 return all.Where(b => b.IsRenderFiltered).ToList();
             }
