@@ -425,13 +425,13 @@ namespace Zaldetec.RH.RhinoCommands
             // cancelling leaves both the doors and lib unchanged.
             var props = objs.Select(c => c.HBObjectCopy).ToList();
             var modProps = lib.DuplicateModelProperties();
-            updatedLib = modProps;
+            updatedLib = lib;
 
             var dlg = new Dialog_DoorProperty(modProps, props);
             var updatedProps = dlg.ShowModal(RhinoEtoApp.MainWindow);
 
             // A cancelled dialog gives null, and the doors come back unchanged with updatedLib
-            // still set to an unedited copy.
+            // still set to lib, untouched by the dialog.
             if (updatedProps == null) return objs;
             else
             {

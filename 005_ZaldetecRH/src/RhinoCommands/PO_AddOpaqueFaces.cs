@@ -146,11 +146,11 @@ namespace Zaldetec.RH.RhinoCommands
             // if the dialog is cancelled.
             var faces = objs.Select(c => c.HBObjectCopy).ToList();
             var properties = lib.DuplicateModelProperties();
-            updatedLib = properties;
+            updatedLib = lib;
             var dlg = new Honeybee.UI.Dialog_FaceProperty(properties, faces);
             var rc = dlg.ShowModal(Rhino.UI.RhinoEtoApp.MainWindow);
-            // On cancel the original faces come back and updatedLib holds an unedited duplicate of
-            // lib.
+            // On cancel the original faces come back and updatedLib is lib, untouched by the
+            // dialog.
             if (rc == null) return objs;
             updatedLib = properties;
             // update the face properties

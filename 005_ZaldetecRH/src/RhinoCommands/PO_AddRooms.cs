@@ -210,7 +210,7 @@ namespace Zaldetec.RH.RhinoCommands
         {
             var rooms = objs.Select(c => c.Data.HBObjectCopy).ToList();
             var properties = lib.DuplicateModelProperties();
-            updatedLib = properties;
+            updatedLib = lib;
             var dlg = new Dialog_RoomProperty(properties, rooms);
             var rc = dlg.ShowModal(Rhino.UI.RhinoEtoApp.MainWindow);
             if (rc==null) return objs;
