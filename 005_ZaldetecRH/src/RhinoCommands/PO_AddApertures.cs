@@ -259,7 +259,7 @@ namespace Zaldetec.RH.RhinoCommands
                     // and room becomes null.
                     _ = customHBMEntity.HBIDGuidMap.TryGetValue(roomID, out Guid guid);
                     var roomRef = new ObjRef(guid);
-                    var room = roomRef.Object() as RoomObject;
+                    var room = testRooms.FirstOrDefault(r => r.Id == guid) ?? roomRef.Object() as RoomObject;
                     // Faces are keyed by their Honeybee identifier; two faces with the same
                     // identifier make ToDictionary throw.
                     var facesByWindows = room.BrepGeometry.Faces.ToDictionary(
