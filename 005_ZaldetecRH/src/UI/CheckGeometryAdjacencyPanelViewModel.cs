@@ -258,6 +258,7 @@ namespace Zaldetec.RH.UI
             // Drops the old entry with the same Id and appends the replacement, so a replaced
             // curve is checked in its new form.
             var sourceObjs = this._sourceObjs.Where(c => c.Id != newCurve.Id).ToList();
+            if (sourceObjs.Count == this._sourceObjs.Count) return;
             sourceObjs.Add(newCurve);
 
             this.Update(this.DocumentRuntimeSerialNumber, sourceObjs, this.MinTol, this.MaxTol, _checkCurves);
