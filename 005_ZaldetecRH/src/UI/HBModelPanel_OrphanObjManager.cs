@@ -464,14 +464,14 @@ namespace Zaldetec.RH.UI
 
                     if (topItem.Expanded)
                     {
-                        expandedChildrenCount += topItem.Children.Count;
+                        expandedChildrenCount += CountExpandedChildren(topItem);
                     }
                 }
 
                 if (targetItem == null)
                     return;
-                // This row index adds the full child count of every expanded item above the
-                // target, without recursing into nested children.
+                // This row index adds the visible rows below every expanded item above the target,
+                // nested rows included.
                 var trueIndex = index + expandedChildrenCount;
 
                 tobeDeselected.Add(trueIndex);
@@ -482,9 +482,12 @@ namespace Zaldetec.RH.UI
 
             try
             {
-                // When nothing remains selected the grid selection is not changed.
+                // When nothing remains selected the grid selection is cleared.
                 if (!tobeSelected.Any())
+                {
+                    ManagerPanel.UnselectAll();
                     return;
+                }
                 ManagerPanel.SelectedRows = tobeSelected;
                 ManagerPanel.ScrollToRow(tobeSelected.LastOrDefault());
             }

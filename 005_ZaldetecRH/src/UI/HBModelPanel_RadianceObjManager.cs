@@ -460,7 +460,7 @@ namespace Zaldetec.RH.UI
                     {
                         if (item.Expanded)
                         {
-                            plusCount += item.Children.Count;
+                            plusCount += CountExpandedChildren(item);
                         }
                         topObjIndex = i + 1;
                     }
@@ -469,7 +469,7 @@ namespace Zaldetec.RH.UI
                 if (topRadianceObj == null)
                     return;
 
-                // The index counts earlier top-level rows plus the direct children of those that
+                // The index counts earlier top-level rows plus the visible rows below those that
                 // are expanded. If any item is not found, the method returns and the selection
                 // stays unchanged.
                 var index = topObjIndex + plusCount;
@@ -477,12 +477,13 @@ namespace Zaldetec.RH.UI
             }
 
             // This is evaluated lazily against the rows that were selected before the change. If
-            // nothing would remain, the selection is left as it was.
+            // nothing would remain, the selection is cleared.
             var toBeSelected = previousSelectedItemIndexs.Where(c => !tobeDeselected.Contains(c));
             try
             {
                 if (!toBeSelected.Any())
                 {
+                    ManagerPanel.UnselectAll();
                     return;
                 }
 
