@@ -113,6 +113,17 @@ namespace Zaldetec.Tests
 
             model.Delete(doc, model.RoomObjects.ToList());
             Assert.Empty(model.Rooms);
+
+            // A model merged into one that has a room: undoing the merge keeps that room's identifier found.
+            AddRoom(NewDoc(), 8, 12);
+            var merged = ModelEntity.CurrentModel.GetHBModel();
+            doc = NewDoc();
+            model = ModelEntity.CurrentModel;
+            var kept = AddRoom(doc, 0, 4);
+            model.Merge(doc, merged, null, out _);
+            Assert.Equal(2, model.Rooms.Count);
+            Assert.True(doc.Undo());
+            Assert.Equal(kept.Id, model.HBIDGuidMap[kept.Data.Identifier]);
         }
 
         [Fact]

@@ -184,6 +184,7 @@ namespace Zaldetec.Tests
             try
             {
                 Assert.True(Exporters.ToHBJson(Path.Combine(folder, "tower.hbjson")));
+                Assert.True(Exporters.ToHBJson(Path.Combine(folder, "copy.HBJSON")));
                 Assert.False(Exporters.ToGbxml(Path.Combine(folder, "tower.xml"), true));
                 Assert.False(Exporters.ToRad(Path.Combine(folder, "tower.rad"), true));
             }
@@ -194,6 +195,9 @@ namespace Zaldetec.Tests
 
             Assert.Equal(room, Model.FromJson(File.ReadAllText(Path.Combine(folder, "tower.hbjson"))).Rooms.Single().Identifier);
             Assert.NotNull(SimulationParameter.FromJson(File.ReadAllText(Path.Combine(folder, "tower_simu_param.json"))));
+            // Another letter case of the extension keeps the model apart from its parameters.
+            Assert.Equal(room, Model.FromJson(File.ReadAllText(Path.Combine(folder, "copy.HBJSON"))).Rooms.Single().Identifier);
+            Assert.True(File.Exists(Path.Combine(folder, "copy_simu_param.json")));
             // The energy tool's stand-in refuses the translation; the radiance tool is not installed.
             Assert.Contains("translate model-to-gbxml", output.ToString());
             Assert.Contains("is not available in this stand-in", output.ToString());

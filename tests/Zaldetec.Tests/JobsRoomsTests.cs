@@ -177,6 +177,11 @@ namespace Zaldetec.Tests
             Assert.Equal(2, Room().ToHBObject().Faces.Sum(f => f.Doors?.Count ?? 0));
             Assert.Equal(2, Room().Apertures.Count);
 
+            // A face's doors given a new host, as exploding a room does: the document's doors carry it.
+            var newHost = new ObjRef(Guid.NewGuid());
+            var hosted = Room().BrepGeometry.Faces.Select(f => f.TryGetFaceDataCopy()).First(d => d.DoorObjRefsWithoutHistory.Any()).UpdateDoorHost(newHost);
+            Assert.All(hosted, d => Assert.Equal(newHost.ObjectId, ((DoorObject)doc.Objects.FindId(d.Id)).Data.DirectHostRef.ObjectId));
+
             // PO_AddAperturesByWWR: the two walls left without windows go to the host's Python engine, which cannot run here.
             var wwr = PO_AddAperturesByWWR.Instance;
             Assert.Throws<NotSupportedException>(() => Call(typeof(PO_AddAperturesByWWR), wwr, "AddApertures", doc, new List<ObjRef> { new ObjRef(Room().Id) }));
@@ -216,6 +221,25 @@ namespace Zaldetec.Tests
             var drawn = (BrepObject)doc.Objects.Skip(count).Single();
             Assert.Equal(2, drawn.BrepGeometry.GetArea(), 6);
             Assert.False(EntityHelper.IsHBObj(drawn));
+        }
+
+        [Fact]
+        public void OpeningsOnASharedWallKeepTheNeighboursOwnOpenings()
+        {
+            _ = PluginTests.PlugIn;
+            var doc = CoreTests.NewDoc();
+            var model = ModelEntity.CurrentModel;
+            var (a, b) = (CoreTests.AddRoom(doc, 0, 4), CoreTests.AddRoom(doc, 4, 8));
+            CoreTests.SolveAdjacency(doc, a, b);
+            int Count(RoomObject room, Func<HoneybeeSchema.Face, int> children) => ((RoomObject)doc.Objects.FindId(room.Id)).ToHBObject().Faces.Sum(children);
+
+            // PO_AddApertures and PO_AddDoors on both rooms: one on the shared wall, one on B's east wall.
+            PO_AddApertures.AddAperturesToRoom(doc, model.RoomObjects, new[] { AddBrep(doc, Wall('x', 4, 1, 1, 2, 2)), AddBrep(doc, Wall('x', 8, 1, 1, 2, 2)) }, false);
+            Assert.Equal(1, Count(a, f => f.Apertures?.Count ?? 0));
+            Assert.Equal(2, Count(b, f => f.Apertures?.Count ?? 0));
+            PO_AddDoors.AddDoorToRoom(doc, model.RoomObjects, new[] { AddBrep(doc, Wall('x', 4, 2.2, 0, 2.8, 2)), AddBrep(doc, Wall('x', 8, 2.2, 0, 2.8, 2)) }, false);
+            Assert.Equal(1, Count(a, f => f.Doors?.Count ?? 0));
+            Assert.Equal(2, Count(b, f => f.Doors?.Count ?? 0));
         }
 
         [Fact]
