@@ -1383,23 +1383,23 @@ namespace Zaldetec.RH
                 var allExplodedRooms = rms.SelectMany(c => ExplodeRoom(c)).ToList();
 
                 // add action to undo record
-                Action undo = () =>
+                Action redo = () =>
                 {
-                    // By trigger Ctrl + Z in the main view
+                    // By trigger Ctrl + Y in the main view
                     PrintDebugMessage($"EndCommand: {rms.Count} deleted..");
                     Core.ModelEntity.CurrentModel.Delete(rms);
                 };
 
-                Action redo = () =>
+                Action undo = () =>
                 {
-                    // By trigger Ctrl + Y in the main view
+                    // By trigger Ctrl + Z in the main view
                     PrintDebugMessage("_________undo Explode_________");
                     Core.ModelEntity.CurrentModel.Add(rms);
                 };
 
 
                 // create new rooms
-                var newAdded = Core.ModelEntity.CurrentModel.Add(doc, allExplodedRooms, undo, redo);
+                var newAdded = Core.ModelEntity.CurrentModel.Add(doc, allExplodedRooms, redo, undo);
                 if (undoRecordSN != 0) doc.EndUndoRecord(undoRecordSN);
                 result.AddRange(allExplodedRooms.SelectMany(c => c.ChildObjects));
                 result.AddRange(newAdded);
@@ -1475,20 +1475,20 @@ namespace Zaldetec.RH
                 var joinedRooms = ProcessJoinedRoom(doc, addedObjs, deletedObjs, out var objsBeforeJoined);
 
                 // add action to undo record
-                Action undo = () =>
-                {
-                    // By trigger Ctrl + Z in the main view
-                    Core.ModelEntity.CurrentModel.Delete(objsBeforeJoined);
-                };
-
                 Action redo = () =>
                 {
                     // By trigger Ctrl + Y in the main view
+                    Core.ModelEntity.CurrentModel.Delete(objsBeforeJoined);
+                };
+
+                Action undo = () =>
+                {
+                    // By trigger Ctrl + Z in the main view
                     PrintDebugMessage("_________undo Join _________");
                     Core.ModelEntity.CurrentModel.Add(objsBeforeJoined);
                 };
 
-                var joinedHBObjs = Core.ModelEntity.CurrentModel.Add(doc, joinedRooms, undo, redo);
+                var joinedHBObjs = Core.ModelEntity.CurrentModel.Add(doc, joinedRooms, redo, undo);
                 if (undoRecordSN != 0) doc.EndUndoRecord(undoRecordSN);
                 result.AddRange(joinedRooms.SelectMany(c => c.ChildObjects));
                 result.AddRange(joinedHBObjs);

@@ -129,11 +129,11 @@ namespace Zaldetec.RH.RhinoCommands
                 new_rhinoObj.Id = pairedTuple.rm.Id;
                 rhinoObjs.Add(new_rhinoObj);
             }
-            // Undo restores the duplicated library the dialog worked on, and redo restores the
+            // Redo restores the duplicated library the dialog worked on, and undo restores the
             // library read before the dialog opened.
-            System.Action undoAction = () => { modelEntity.SetModelProperty(libDup); };
-            System.Action redoAction = () => { modelEntity.SetModelProperty(lib); };
-            ModelEntity.CurrentModel.Update(doc, rhinoObjs,undoAction, redoAction);
+            System.Action redoAction = () => { modelEntity.SetModelProperty(libDup); };
+            System.Action undoAction = () => { modelEntity.SetModelProperty(lib); };
+            ModelEntity.CurrentModel.Update(doc, rhinoObjs,redoAction, undoAction);
         }
 
         /// <summary>
@@ -179,9 +179,9 @@ namespace Zaldetec.RH.RhinoCommands
                 newRoomObj.Id = rhinoObjId;
                 rhinoObjs.Add(newRoomObj);
             }
-            System.Action undoAction = () => { modelEntity.SetModelProperty(libDup); };
-            System.Action redoAction = () => { modelEntity.SetModelProperty(lib); };
-            ModelEntity.CurrentModel.Update(doc, rhinoObjs, undoAction, redoAction);
+            System.Action redoAction = () => { modelEntity.SetModelProperty(libDup); };
+            System.Action undoAction = () => { modelEntity.SetModelProperty(lib); };
+            ModelEntity.CurrentModel.Update(doc, rhinoObjs, redoAction, undoAction);
 
         }
 

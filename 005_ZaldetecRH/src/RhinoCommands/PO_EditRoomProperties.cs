@@ -184,21 +184,21 @@ namespace Zaldetec.RH.RhinoCommands
             }
 
             // do action
-            Action undo= () =>
+            Action redo= () =>
             {
                 // The dialog edited libNew, and the update invokes these two actions to switch
                 // between the edited and original libraries.
                 modelEntity.SetModelProperty(libNew);
             };
 
-            Action redo= () =>
+            Action undo= () =>
             {
                 modelEntity.SetModelProperty(libOld);
             };
 
             // Passing both actions lets undo and redo restore the library together with the
             // objects.
-            ModelEntity.CurrentModel.Update(doc, rhinoObjs, undo, redo);
+            ModelEntity.CurrentModel.Update(doc, rhinoObjs, redo, undo);
         }
     }
 }

@@ -145,18 +145,18 @@ namespace Zaldetec.RH.RhinoCommands
             }
             
             // do action
-            Action undo = () =>
+            Action redo = () =>
             {
                 // libDup holds the dialog edits, and lib is the library as it was before.
                 modelEntity.SetModelProperty(libDup);
             };
 
-            Action redo = () =>
+            Action undo = () =>
             {
                 modelEntity.SetModelProperty(lib);
             };
 
-            ModelEntity.CurrentModel.Update(doc, rhinoObjs, undo, redo);
+            ModelEntity.CurrentModel.Update(doc, rhinoObjs, redo, undo);
         }
     }
 }

@@ -93,14 +93,14 @@ namespace Zaldetec.RH.RhinoCommands
       if (result != null)
       {
         // do the undo-redo action 
-        Action undoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
-        // The original properties object is captured so the undo event can put it back. undoAction
+        Action redoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
+        // The original properties object is captured so the undo event can put it back. redoAction
         // holds the edited copy.
-        Action redoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
+        Action undoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
         doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
-          new UndoRedoActions(redoAction, undoAction));
+          new UndoRedoActions(undoAction, redoAction));
         // This call applies the confirmed edits. The undo event registered above can reverse it.
-        undoAction?.Invoke();
+        redoAction?.Invoke();
       }
     }
     

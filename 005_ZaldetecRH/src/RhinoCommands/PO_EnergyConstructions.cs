@@ -92,14 +92,13 @@ namespace Zaldetec.RH.RhinoCommands
 
       if (result != null)
       {
-        // Despite its name, undoAction applies the edited copy and redoAction restores the
-        // original. Both are passed to UndoRedoActions in that swapped order.
-        Action undoAction =  () => modelEnt.HBModelProperties.Energy = dupLib;
-        Action redoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
+        // redoAction applies the edited copy and undoAction restores the original.
+        Action redoAction =  () => modelEnt.HBModelProperties.Energy = dupLib;
+        Action undoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
         doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
-          new UndoRedoActions(redoAction, undoAction));
-        // Invoking undoAction here is what actually writes the edits into the model.
-        undoAction?.Invoke();
+          new UndoRedoActions(undoAction, redoAction));
+        // Invoking redoAction here is what actually writes the edits into the model.
+        redoAction?.Invoke();
       }
     }
   }

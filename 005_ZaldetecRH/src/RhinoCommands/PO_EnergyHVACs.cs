@@ -91,14 +91,14 @@ namespace Zaldetec.RH.RhinoCommands
       if (result != null)
       {
                 // do the undo-redo action 
-                Action undoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
-                // redoAction restores the captured original, while undoAction installs the edited
-                // duplicate. Keep that pairing if the order changes.
-                Action redoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
+                Action redoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
+                // undoAction restores the captured original, while redoAction installs the edited
+                // duplicate.
+                Action undoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
                 doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
-                  new UndoRedoActions(redoAction, undoAction));
+                  new UndoRedoActions(undoAction, redoAction));
         // This invocation is what applies the edits to the current model.
-        undoAction?.Invoke();
+        redoAction?.Invoke();
       }
     }
     

@@ -92,14 +92,14 @@ namespace Zaldetec.RH.RhinoCommands
       if (result != null)
       {
                 // do the undo-redo action 
-                Action undoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
-                // The original object is captured for the undo event, and undoAction carries the
+                Action redoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
+                // The original object is captured for the undo event, and redoAction carries the
                 // edited duplicate.
-                Action redoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
+                Action undoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
                 doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
-                  new UndoRedoActions(redoAction, undoAction));
-        // Running undoAction now applies the confirmed material edits.
-        undoAction?.Invoke();
+                  new UndoRedoActions(undoAction, redoAction));
+        // Running redoAction now applies the confirmed material edits.
+        redoAction?.Invoke();
       }
     }
     

@@ -92,13 +92,13 @@ namespace Zaldetec.RH.RhinoCommands
       if (result != null)
       {
                 // do the undo-redo action 
-                Action undoAction = () => modelEnt.HBModelProperties.Energy = dupLib.Energy;
+                Action redoAction = () => modelEnt.HBModelProperties.Energy = dupLib.Energy;
                 // This restores the original Energy object captured before the dialog opened.
-                Action redoAction = () => modelEnt.HBModelProperties.Energy = libEnergy;
+                Action undoAction = () => modelEnt.HBModelProperties.Energy = libEnergy;
                 doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
-                  new UndoRedoActions(redoAction, undoAction));
-        // Invoking undoAction applies the edited Energy properties to the model.
-        undoAction?.Invoke();
+                  new UndoRedoActions(undoAction, redoAction));
+        // Invoking redoAction applies the edited Energy properties to the model.
+        redoAction?.Invoke();
       }
     }
     

@@ -94,14 +94,14 @@ namespace Zaldetec.RH.RhinoCommands
       if (result != null)
       {
                 // do the undo-redo action 
-                Action undoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
-                // The original captured properties are restored by redoAction, and the edited copy
-                // is applied by undoAction.
-                Action redoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
+                Action redoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
+                // The original captured properties are restored by undoAction, and the edited copy
+                // is applied by redoAction.
+                Action undoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
                 doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
-                  new UndoRedoActions(redoAction, undoAction));
-        // Invoking undoAction here applies the confirmed hot-water system edits.
-        undoAction?.Invoke();
+                  new UndoRedoActions(undoAction, redoAction));
+        // Invoking redoAction here applies the confirmed hot-water system edits.
+        redoAction?.Invoke();
       }
     }
 

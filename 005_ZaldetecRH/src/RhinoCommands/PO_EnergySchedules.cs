@@ -92,14 +92,14 @@ namespace Zaldetec.RH.RhinoCommands
       if (result != null)
       {
                 // do the undo-redo action 
-                Action undoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
-                // redoAction puts back the original captured properties; undoAction installs the
+                Action redoAction = () => modelEnt.HBModelProperties.Energy = dupLib;
+                // undoAction puts back the original captured properties; redoAction installs the
                 // edited copy.
-                Action redoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
+                Action undoAction = () => modelEnt.HBModelProperties.Energy = modelEnergyProperties;
                 doc.AddCustomUndoEvent(EnglishName, UndoHandler.OnCustomUndo,
-                  new UndoRedoActions(redoAction, undoAction));
+                  new UndoRedoActions(undoAction, redoAction));
         // This call applies the confirmed schedule edits to the model.
-        undoAction?.Invoke();
+        redoAction?.Invoke();
       }
     }
     

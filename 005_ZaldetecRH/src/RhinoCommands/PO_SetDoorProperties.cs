@@ -128,12 +128,12 @@ namespace Zaldetec.RH.RhinoCommands
             }
 
 
-            // Undo restores libDup and redo restores lib, the two property sets captured around
+            // Redo restores libDup and undo restores lib, the two property sets captured around
             // the dialog.
-            Action undoAction = () => currentModel.SetModelProperty(libDup);
-            Action redoAction = () => currentModel.SetModelProperty(lib);
+            Action redoAction = () => currentModel.SetModelProperty(libDup);
+            Action undoAction = () => currentModel.SetModelProperty(lib);
 
-            ModelEntity.CurrentModel.Update(doc, objs, undoAction, redoAction);
+            ModelEntity.CurrentModel.Update(doc, objs, redoAction, undoAction);
         }
     }
 

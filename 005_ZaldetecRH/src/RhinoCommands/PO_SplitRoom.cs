@@ -227,11 +227,11 @@ namespace Zaldetec.RH.RhinoCommands
             // The source room is deleted only after every piece exists, so its children could
             // still be read throughout the loop.
             doc.Objects.Delete(room, true, true);
-            // Undo deletes the source room from the model and redo adds it back. The new rooms are
+            // Redo deletes the source room from the model and undo adds it back. The new rooms are
             // registered with these actions.
-            Action undo = () => { ModelEntity.CurrentModel.Delete(new List<RhinoObject>() { room }); };
-            Action redo = () => { ModelEntity.CurrentModel.Add(new List<RhinoObject>() { room }); };
-            ModelEntity.CurrentModel.Add(doc, newRooms, undo, redo);
+            Action redo = () => { ModelEntity.CurrentModel.Delete(new List<RhinoObject>() { room }); };
+            Action undo = () => { ModelEntity.CurrentModel.Add(new List<RhinoObject>() { room }); };
+            ModelEntity.CurrentModel.Add(doc, newRooms, redo, undo);
         }
 
         /// <summary>
