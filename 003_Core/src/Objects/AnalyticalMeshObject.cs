@@ -35,8 +35,7 @@ namespace Core.Objects
                 if(Geometry.Disposed) return false;
                 if(!Geometry.IsValid) return false;
 
-                var val = Data.IsValid;
-                return val;
+                return Data.IsValid;
             }
         }
 

@@ -166,9 +166,9 @@ namespace Zaldetec.RH.RhinoCommands
                 // original hosts in the model records.
                 var replacedHosts = shadesOnBaseHostObjs.Where(c => replacedIds.Contains(c.Id));
                 Action deleteOriginals = () =>
-                    ModelEntity.CurrentModel.Delete((IEnumerable<RhinoObject>)replacedHosts);
+                    ModelEntity.CurrentModel.Delete(replacedHosts);
                 Action restoreOriginals = () =>
-                    ModelEntity.CurrentModel.Add((IEnumerable<RhinoObject>)replacedHosts);
+                    ModelEntity.CurrentModel.Add(replacedHosts);
                 ModelEntity.CurrentModel.Add<HoneybeeBrepObject>(doc, newObjs, deleteOriginals, restoreOriginals);
 
                 RhinoApp.WriteLine($"{hbObjs.Count()} geometries are checked.");

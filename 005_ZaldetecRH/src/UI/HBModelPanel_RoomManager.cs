@@ -477,15 +477,13 @@ namespace Zaldetec.RH.UI
         /// </summary>
         private int FindTopObjIndex(IEnumerable<RoomViewData> list, RoomViewData obj)
         {
-            var rList = list;
-            var rObj = obj;
             if (list == null || obj == null) return -1;
 
             int globalIndex = 0;
             RoomViewData item = null;
-            foreach (var gItem in rList)
+            foreach (var gItem in list)
             {
-                if (gItem.Id == rObj.Id)
+                if (gItem.Id == obj.Id)
                 {
                     item = gItem;
                     break;
