@@ -203,8 +203,8 @@ namespace Zaldetec.RH.UI
                         ? System.Drawing.Imaging.ImageFormat.Png
                         : image.RawFormat;
                     image.Save(stream, format);
-                    var boo = stream.ToArray();
-                    var ico = new Eto.Drawing.Bitmap(boo);
+                    var bytes = stream.ToArray();
+                    var ico = new Eto.Drawing.Bitmap(bytes);
                     returnIcon = ico.WithSize(size, size);
                 }
             }
