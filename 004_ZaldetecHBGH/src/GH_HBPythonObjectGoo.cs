@@ -88,8 +88,7 @@ namespace Zaldetec.HB.GH
         /// </summary>
         public GH_HBPythonObjectGoo(GH_HBPythonObjectGoo other)
         {
-            // Throws if the source has a null Value.
-            Value = other.Value.DuplicateShallow();
+            Value = other.Value?.DuplicateShallow();
             this._runtimePythonObj = other._runtimePythonObj;
             POTypeName = other.POTypeName;
         }
@@ -97,7 +96,7 @@ namespace Zaldetec.HB.GH
         bool IsSensorGrid => POTypeName == Core.ModelEntity.ObjectType.SensorGrid.ToString();
         bool IsAnalyticalMesh => POTypeName == Core.ModelEntity.ObjectType.AnalyticalMesh.ToString();
         bool IsView => POTypeName == Core.ModelEntity.ObjectType.View.ToString();
-        bool IsBrepObject => !IsSensorGrid && !IsSensorGrid && !IsView && POTypeName != Core.ModelEntity.ObjectType.Model.ToString();
+        bool IsBrepObject => !IsSensorGrid && !IsAnalyticalMesh && !IsView && POTypeName != Core.ModelEntity.ObjectType.Model.ToString();
 
         /// <summary>
         /// Runs at most once per instance, and the flag is set even when no branch matches.
@@ -132,7 +131,7 @@ namespace Zaldetec.HB.GH
                 var mesh = new Mesh();
                 // Minimal meshing keeps preview cost low; the meshes only feed shaded display and
                 // the clipping box.
-                var meshes = breps.SelectMany(e => Mesh.CreateFromBrep(e, MeshingParameters.Minimal));
+                var meshes = breps.SelectMany(e => Mesh.CreateFromBrep(e, MeshingParameters.Minimal) ?? new Mesh[0]);
                 mesh.Append(meshes);
 
                 Value = mesh;

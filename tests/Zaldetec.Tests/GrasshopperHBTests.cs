@@ -70,5 +70,14 @@ namespace Zaldetec.Tests
             Assert.Equal(id, readBack.RefRhinoID);
             Assert.True(readBack.IsValidRHRef);
         }
+
+        [Fact]
+        public void ScriptObjectGooWithoutAnObjectIsDuplicatedEmpty()
+        {
+            var copy = new GH_HBPythonObjectGoo().Duplicate();
+
+            Assert.False(copy.IsValid);
+            Assert.Null(((GH_HBPythonObjectGoo)copy).Value);
+        }
     }
 }
