@@ -213,12 +213,12 @@ namespace Zaldetec.RH.RhinoCommands
                                   .Where(c => rmBox.isIntersected(c.Geometry().GetBoundingBox(false), tol))
                                   .Select(c => c.Object() as ShadeObject).ToList();
                 //delete them from the host
-                roomData.ClearAllShades();
+                newRoom.Data.ClearAllShades();
                 //move over
                 var indoorShades2 = MoveShdOver(doc, hostId, originalIndoorShds2);
-                roomData.AddShades(indoorShades2, true);
+                newRoom.Data.AddShades(indoorShades2, true);
                 var outdoorShades2 = MoveShdOver(doc, hostId, originalOutdoorShds2);
-                roomData.AddShades(outdoorShades2, false);
+                newRoom.Data.AddShades(outdoorShades2, false);
 
 
                 newRooms.Add(newRoom);
