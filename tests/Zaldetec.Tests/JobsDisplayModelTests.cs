@@ -172,6 +172,30 @@ namespace Zaldetec.Tests
         }
 
         [Fact]
+        public void SyncModelTellsWhichAcceptedRowsCouldNotBeMerged()
+        {
+            var doc = CoreTests.NewDoc();
+            Utility.LadybugToolsFolder = PluginTests.ToolsRoot();
+            var kept = CoreTests.AddRoom(doc, 0, 4).ToHBObject().Identifier;
+            var incoming = ModelEntity.CurrentModel.GetHBModel();
+            incoming.Rooms.Add(new Room("NoFaces", new List<Face>(), new RoomPropertiesAbridged()));
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".hbjson");
+            File.WriteAllText(path, incoming.ToJson());
+
+            DialogUser = d => d.Children.OfType<Button>().Single(b => b.Text == "Sync").Command.Execute(null);
+            try
+            {
+                var told = CoreTests.Told(() => RH.RhinoCommands.PO_SyncModel.SyncModel(doc, path));
+                Assert.Contains("Invalid Room: Room [NoFaces]: the room has no faces.", told);
+            }
+            finally
+            {
+                DialogUser = null;
+            }
+            Assert.Equal(new[] { kept }, ModelEntity.CurrentModel.GetHBModel().Rooms.Select(r => r.Identifier));
+        }
+
+        [Fact]
         public void ExportersWriteTheHbjsonAndStopAtTheTranslationTools()
         {
             var doc = CoreTests.NewDoc();

@@ -111,6 +111,8 @@ namespace Zaldetec.RH.UI
             };
             modelEntity.Delete(doc,removedObjs,addAction, removeAction);
             doc.Views.Redraw();
+            if (errors.Any())
+                Rhino.UI.Dialogs.ShowTextDialog(string.Join(Environment.NewLine, errors.Select(c => c.FormatedErrorMessage)), "Error");
             _dialog.Close();
         });
 
