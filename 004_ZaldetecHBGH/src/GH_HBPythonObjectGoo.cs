@@ -277,7 +277,7 @@ namespace Zaldetec.HB.GH
             foreach (Brep brep3 in breps)
             {
                 Mesh[] meshArray = Mesh.CreateFromBrep(brep3, parameters);
-                mesh.Append(meshArray);
+                mesh.Append(meshArray ?? new Mesh[0]);
             }
             return mesh;
         }
